@@ -1,0 +1,11 @@
+namespace Galtetec.Core.ViewModels
+{
+    public enum TaskActions
+    {
+        /// <summary>
+        /// Only two outcomes are defined, so any task action maps to one of them.
+        /// </summary>
+        Positive,
+        Negative
+    }
+}

@@ -1,0 +1,23 @@
+using Android.Content;
+
+using Android.Net;
+
+using MvvmCross.Platform.Droid.Platform;
+using Galtetec.Core.Services;
+
+namespace Galtetec.Droid
+{
+    public class MvxSendEmailTask : MvxAndroidTask, IMvxSendEmailTask
+    {
+        public void SendEmail(string email)
+        {
+            // A mailto URI with ActionSendto limits the choice to e-mail apps; email becomes the
+            // recipient.
+            var email1 = new Intent(Intent.ActionSendto); var uri = Uri.FromParts("mailto", email, null);
+
+            email1.SetData(uri);
+            
+            this.StartActivity(email1);
+        }
+    }
+}
