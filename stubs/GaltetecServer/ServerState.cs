@@ -377,7 +377,7 @@ namespace GaltetecServer
 		void Apply(User a, JsonObject ev, string device)
 		{
 			var uid = S(ev["eventUID"]);
-			if (uid != null && !_seen.Add(uid)) return;
+			if (!string.IsNullOrEmpty(uid) && !_seen.Add(uid)) return;
 			var type = S(ev["eventType"]);
 			if (string.IsNullOrEmpty(type)) return;
 			var data = ev["eventData"] as JsonObject ?? new JsonObject();
