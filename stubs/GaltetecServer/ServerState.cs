@@ -572,7 +572,7 @@ namespace GaltetecServer
 				d.Remove("notifications");
 				d.Remove("archive");
 				_tasks[id] = t = new TaskRec { Data = d };
-				_deleted.RemoveAll(x => x.TaskId == id);
+				_deleted.RemoveAll(x => x.TaskId == id && Visible(t, x.User));
 			}
 			else
 			{
