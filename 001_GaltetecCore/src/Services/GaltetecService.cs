@@ -5,8 +5,6 @@ using System.Text;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
 using Galtetec.Core.Models;
-using Galtetec.Core.Settings;
-using Galtetec.Core.Utils;
 using Newtonsoft.Json.Linq;
 using MvvmCross.Platform;
 using SQLite.Net.Async;

@@ -3,10 +3,8 @@ using System.Linq;
 using System.Windows.Input;
 using MvvmCross.Plugins.Messenger;
 using Newtonsoft.Json;
-using Galtetec.Core.Messages;
 using Galtetec.Core.Models;
 using Galtetec.Core.Services;
-using Galtetec.Core.Services.Responces;
 using Galtetec.Core.ViewModels.Tasks;
 using TaskStatus = Galtetec.Core.Models.TaskStatus;
 
@@ -63,7 +61,7 @@ namespace Galtetec.Core.ViewModels
                     await HideArchive();
                 else if (!string.IsNullOrEmpty(SelectedItem.TaskEventData.friend_group_id))
                     ShowViewModel<GroupTaskViewModel>(new {taskId = SelectedItem.TaskEventData.id});
-                else if (SelectedItem.TaskEventData.status == TaskStatus.New)
+                else if (SelectedItem.TaskEventData.status == TaskStatus.@new)
                     ShowViewModel<UserTaskViewModel>(new {taskId = SelectedItem.TaskEventData.id});
                 else if (SelectedItem.TaskEventData.status == TaskStatus.work)
                     ShowViewModel<UserTaskViewModel>(new {taskId = SelectedItem.TaskEventData.id});
@@ -83,7 +81,7 @@ namespace Galtetec.Core.ViewModels
         {
             if (task != null)
             {
-                if (task.status == TaskStatus.New)
+                if (task.status == TaskStatus.@new)
                     ShowViewModel<UserTaskViewModel>(new {taskId = task.id});
                 else if (task.status == TaskStatus.work)
                     ShowViewModel<UserTaskViewModel>(new {taskId = task.id});

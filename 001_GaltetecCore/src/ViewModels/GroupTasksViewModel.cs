@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Galtetec.Core.Messenger;
+using TaskStatus = Galtetec.Core.Models.TaskStatus;
 using Galtetec.Core.Models;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Plugins.Messenger;

@@ -9,9 +9,11 @@ using System.Windows.Input;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Core.Views;
 using MvvmCross.Platform;
+using static MvvmCross.Platform.Mvx;
 using MvvmCross.Platform.Exceptions;
 using MvvmCross.Plugins.Messenger;
 using Galtetec.Core.Models;
+using Group = Galtetec.Core.Models.Group;
 using Galtetec.Core.Properties;
 using Galtetec.Core.Services;
 using Galtetec.Core.ViewModels.Base;
@@ -138,7 +140,7 @@ namespace Galtetec.Core.ViewModels
                             // scheduler-side screen.
                             if(task.executor == GaltetecSingletone.Profile.id)
                             {
-                                if (task.status == Models.TaskStatus.none)
+                                if (task.status == Models.TaskStatus.@new)
                                 {
                                     // new
                                     ShowViewModel<NewTaskViewModel>(new { id = task.id });
@@ -175,7 +177,7 @@ namespace Galtetec.Core.ViewModels
                                 if (!string.IsNullOrEmpty(task.friend_group_id))
                                 {
                                     ShowViewModel<GroupTaskViewModel>(new { id = task.id });
-                                }else if (task.status == Models.TaskStatus.none)
+                                }else if (task.status == Models.TaskStatus.@new)
                                 {
                                     // new
                                     ShowViewModel<UserTaskViewModel>(new { id = task.id });

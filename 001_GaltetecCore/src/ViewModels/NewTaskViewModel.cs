@@ -1,6 +1,5 @@
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Plugins.Messenger;
-using Galtetec.Core.Messenger;
 using Galtetec.Core.Models;
 using Galtetec.Core.Services;
 

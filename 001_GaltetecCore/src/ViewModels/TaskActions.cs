@@ -6,6 +6,7 @@ namespace Galtetec.Core.ViewModels
         /// Only two outcomes are defined, so any task action maps to one of them.
         /// </summary>
         Positive,
+        Main = Positive,
         Negative
     }
 }

@@ -88,7 +88,7 @@ namespace Galtetec.Core.ViewModels
         }
 
         /// <summary>
-        /// Maps the status to an icon. nw shows the new icon, work and repeat share the ok icon,
+        /// Maps the status to an icon. new shows the new icon, work and repeat share the ok icon,
         /// and compl shows completed. Every other status falls back to the uncompleted icon.
         /// </summary>
         public string ImageResource
@@ -97,7 +97,7 @@ namespace Galtetec.Core.ViewModels
             {
                 long fineDate = DateTime.UtcNow.ConvertToUnixTimestamp();
 
-                if (_taskUser.status == TaskStatus.nw)
+                if (_taskUser.status == TaskStatus.@new)
                 {
                     return "res:task_new_icon";
                 }

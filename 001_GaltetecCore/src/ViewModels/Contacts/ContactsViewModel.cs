@@ -67,12 +67,12 @@ namespace Galtetec.Core.ViewModels.Contacts
 		{
 			// Если пользователя нет, то добавить его
 			var contact = Contacts.FirstOrDefault(t => t.Contact.id == message.Contact.id ||
-												 (t.Contact.ContactType == ContactType.User && t.Contact.phone == message.Contact.phone));
+												 (t.Contact.ContactType == ContactType.Contact && t.Contact.phone == message.Contact.phone));
 			if (contact != null)
 				Contacts[Contacts.IndexOf(contact)].Contact = message.Contact;
 			else
 			{ 
-				if (message.Contact.ContactType == ContactType.User)
+				if (message.Contact.ContactType == ContactType.Contact)
 					Contacts.Insert(0, new ContactWrapper(message.Contact as Contact, this));
 				else
 					Contacts.Insert(0, new GroupWrapper(message.Contact as Group, this));

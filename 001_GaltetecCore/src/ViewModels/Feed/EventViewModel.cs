@@ -357,9 +357,9 @@ namespace Galtetec.Core.ViewModels.Feed
                         // whether the user also scheduled the task.
                         if (taskdata.executor == GaltetecSingletone.Profile.id)
                         {
-                            // A status other than exec, work, compl, un_compl or dis_app opens
+                            // A status other than new, work, compl, un_compl or dis_app opens
                             // nothing.
-                            if (taskdata.status == Models.TaskStatus.exec)
+                            if (taskdata.status == Models.TaskStatus.@new)
                             {
                                 ShowViewModel<NewTaskViewModel>(new
                                 {
@@ -421,9 +421,9 @@ namespace Galtetec.Core.ViewModels.Feed
                                     taskId = taskdata.id
                                 });
                             }
-                            else if (taskdata.status == Models.TaskStatus.exec)
+                            else if (taskdata.status == Models.TaskStatus.@new)
                             {
-                                // Other users' tasks use the same screen for exec and work.
+                                // Other users' tasks use the same screen for new and work.
                                 ShowViewModel<UserTaskViewModel>(new
                                 {
                                     taskId = taskdata.id

@@ -9,11 +9,9 @@ namespace Galtetec.Core.ViewModels.Feed
     using System.Windows.Input;
     using MvvmCross.Core.ViewModels;
     using MvvmCross.Plugins.Messenger;
-    using Galtetec.Core.Messages;
     using Galtetec.Core.Models;
     using Galtetec.Core.Services;
     using Galtetec.Core.ViewModels.Tasks;
-    using Galtetec.Core.Messages.AddTask;
     using MvvmCross.Platform;
     using Galtetec.Core.Properties;
     using System.Linq;
