@@ -40,6 +40,8 @@ namespace MvvmCross.Core.ViewModels
 			RaisePropertyChanged(((MemberExpression)(body?.Operand ?? property.Body)).Member.Name);
 		}
 
+		public void RaiseAllPropertiesChanged() => RaisePropertyChanged(string.Empty);
+
 		public void RaisePropertyChanged(string whichProperty) => RaisePropertyChanged(new PropertyChangedEventArgs(whichProperty));
 
 		public virtual void RaisePropertyChanged(PropertyChangedEventArgs changedArgs) => PropertyChanged?.Invoke(this, changedArgs);
