@@ -48,7 +48,7 @@ namespace Galtetec.Core
 	        {
                 if (Profile != null && !string.IsNullOrWhiteSpace(Profile.profile.avatar))
                 {
-                    return "https://tasks.example/api" + Profile.profile.avatar;
+                    return Services.GaltetecService.ApiUrl + Profile.profile.avatar;
                 }
 	            return null;
 	        }

@@ -79,7 +79,7 @@ namespace Galtetec.Core.Models
                 // falls back to the bundled image.
                 if (!String.IsNullOrWhiteSpace(this.Avatar)) 
                 {
-                    return "https://service.example/api" + this.Avatar;
+                    return Services.GaltetecService.ApiUrl + this.Avatar;
                 }
                 return "res:avatar.png";
             }

@@ -1,3 +1,4 @@
+using System;
 using Newtonsoft.Json;
 using SQLite.Net.Attributes;
 using SQLiteNetExtensions.Attributes;
@@ -6,13 +7,13 @@ namespace Galtetec.Core.Models
 {
     /// <summary>
     /// One member of a group task with that member's own status; id is the user's id, so the row
-    /// key is separate.
+    /// has its own key, a dash-free GUID like the other stored models.
     /// </summary>
     public class TaskUser
     {
-        [PrimaryKey, AutoIncrement]
+        [PrimaryKey]
         [JsonIgnore]
-        public int rowId { get; set; }
+        public string rowId { get; set; }
 
         [ForeignKey(typeof(TaskEventData))]
         [JsonIgnore]
@@ -26,5 +27,10 @@ namespace Galtetec.Core.Models
 
         [JsonIgnore]
         public string UserName { get; set; }
+
+        public TaskUser()
+        {
+            this.rowId = Guid.NewGuid().ToString().Replace("-", "");
+        }
     }
 }

@@ -18,8 +18,8 @@ namespace Galtetec.Core.Services
     /// </summary>
     public class GaltetecService : IGaltetecService
     {
-        public const string ApiUrl = "https://tasks-service.example/api";
-        public const string StaticUrl = "https://tasks-service.example/api";
+        public static string ApiUrl = "https://tasks-service.example/api";
+        public static string StaticUrl = "https://tasks-service.example/api";
 
         public async Task<RegistrationModel> Register(string phoneNumber, string lang)
         {

@@ -356,7 +356,7 @@ namespace Galtetec.Core.ViewModels
             {
                 if (!string.IsNullOrWhiteSpace(GaltetecSingletone.Profile.profile.avatar))
                 {
-                    return "https://tasks.example/api" + GaltetecSingletone.Profile.profile.avatar;
+                    return GaltetecService.ApiUrl + GaltetecSingletone.Profile.profile.avatar;
                 }
                 return "res:avatar.png";
             }
@@ -744,7 +744,7 @@ namespace Galtetec.Core.ViewModels
             fileObj.date = GaltetecUtils.ConvertToUnixTimestamp(DateTime.UtcNow);
             fileObj.name = System.IO.Path.GetFileName(path);
             fileObj.href =
-                String.Format("https://tasks.example/media/files/{0}/{1}", fileObj.id,
+                String.Format(GaltetecService.ApiUrl + "/media/files/{0}/{1}", fileObj.id,
                 fileObj.name);
             fileObj.ready = true;
             fileObj.task_id = TaskEventData.id;
@@ -1083,7 +1083,7 @@ namespace Galtetec.Core.ViewModels
             if (IsGroupTask)
             {
                 // Only group tasks can gain members, so the picker lists users but not groups.
-                ShowViewModel<ExecutorsViewModel>(new { showGroups = false, showUsers = true, addUser = true });
+                ShowViewModel<ExecutorsViewModel>(new { showGroups = false, showPeople = true, addUser = true });
             }
         }
 

@@ -157,7 +157,7 @@ namespace Galtetec.Core.ViewModels
                 // A stored avatar is a server-relative path joined to the API base; without one
                 // the bundled placeholder is used.
                 if (!String.IsNullOrWhiteSpace(Executor.Avatar))
-                    return "https://app.example/api" + Executor.Avatar;
+                    return GaltetecService.ApiUrl + Executor.Avatar;
                 return "res:avatar.png";
             }
             set

@@ -115,7 +115,7 @@ namespace Galtetec.Core.ViewModels
 	        get
 	        {
 	            if (!string.IsNullOrWhiteSpace(_avatarUrl))
-	                return "https://app.example/api" + _avatarUrl;
+	                return GaltetecService.ApiUrl + _avatarUrl;
 	            return null;
 	        }
 

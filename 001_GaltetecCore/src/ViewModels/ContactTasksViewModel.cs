@@ -105,7 +105,7 @@ namespace Galtetec.Core.ViewModels
         private void DoAddUserTaskCommand()
         {
             // Passes the current contact or group so the new task is addressed to them.
-            ShowViewModel<AddTaskViewModel>(new {userId = UserId, isGroup = IsGroup, name = UserName});
+            ShowViewModel<AddTaskViewModel>(new {userId = UserId, isGroupTask = IsGroup, name = UserName});
         }
     }
 }

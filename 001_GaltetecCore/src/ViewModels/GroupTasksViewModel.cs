@@ -73,19 +73,19 @@ namespace Galtetec.Core.ViewModels
                     }
                 else if (SelectedItem.TaskEventData.status == TaskStatus.@new)
                 {
-                    ShowViewModel<UserTaskViewModel>(new { id = SelectedItem.TaskEventData.id });
+                    ShowViewModel<UserTaskViewModel>(new { taskId = SelectedItem.TaskEventData.id });
                 }
                 else if (SelectedItem.TaskEventData.status == TaskStatus.work)
                 {
-                    ShowViewModel<UserTaskViewModel>(new { id = SelectedItem.TaskEventData.id });
+                    ShowViewModel<UserTaskViewModel>(new { taskId = SelectedItem.TaskEventData.id });
                 }
                 else if (SelectedItem.TaskEventData.status == TaskStatus.compl || SelectedItem.TaskEventData.status == TaskStatus.un_compl)
                 {
-                    ShowViewModel<CompleteUserTaskViewModel>(new { id = SelectedItem.TaskEventData.id });
+                    ShowViewModel<CompleteUserTaskViewModel>(new { taskId = SelectedItem.TaskEventData.id });
                 }
                 else if (SelectedItem.TaskEventData.status == TaskStatus.dis_app)
                 {
-                    ShowViewModel<RejectTaskViewModel>(new { id = SelectedItem.TaskEventData.id });
+                    ShowViewModel<RejectTaskViewModel>(new { taskId = SelectedItem.TaskEventData.id });
                 }
             }
         }
@@ -100,19 +100,19 @@ namespace Galtetec.Core.ViewModels
             {
                 if (task.status == TaskStatus.@new)
                 {
-                    ShowViewModel<UserTaskViewModel>(new { id = task.id });
+                    ShowViewModel<UserTaskViewModel>(new { taskId = task.id });
                 }
                 else if (task.status == TaskStatus.work)
                 {
-                    ShowViewModel<UserTaskViewModel>(new { id = task.id });
+                    ShowViewModel<UserTaskViewModel>(new { taskId = task.id });
                 }
                 else if (task.status == TaskStatus.compl || task.status == TaskStatus.un_compl)
                 {
-                    ShowViewModel<CompleteUserTaskViewModel>(new { id = task.id });
+                    ShowViewModel<CompleteUserTaskViewModel>(new { taskId = task.id });
                 }
                 else if (task.status == TaskStatus.dis_app)
                 {
-                    ShowViewModel<RejectTaskViewModel>(new { id = task.id });
+                    ShowViewModel<RejectTaskViewModel>(new { taskId = task.id });
                 }
             }
         }

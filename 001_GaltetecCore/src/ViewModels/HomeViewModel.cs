@@ -99,7 +99,7 @@ namespace Galtetec.Core.ViewModels
 
         public async Task NavigateToTask(string id)
         {
-            ShowViewModel<NewTaskViewModel>(new { id = id });
+            ShowViewModel<NewTaskViewModel>(new { taskId = id });
         }
 
         public async Task NavigateTo(string type, string id, string addinfo)
@@ -143,32 +143,32 @@ namespace Galtetec.Core.ViewModels
                                 if (task.status == Models.TaskStatus.@new)
                                 {
                                     // new
-                                    ShowViewModel<NewTaskViewModel>(new { id = task.id });
+                                    ShowViewModel<NewTaskViewModel>(new { taskId = task.id });
                                 }else if (task.status == Models.TaskStatus.work)
                                 {
                                     if(task.scheduler == task.executor)
                                     {
-                                        ShowViewModel<MyWorkTaskViewModel>(new { id = task.id });
+                                        ShowViewModel<MyWorkTaskViewModel>(new { taskId = task.id });
                                     }
                                     else
                                     {
-                                        ShowViewModel<WorkTaskViewModel>(new { id = task.id });
+                                        ShowViewModel<WorkTaskViewModel>(new { taskId = task.id });
                                     }
                                 }
                                 else if (task.status == Models.TaskStatus.compl || task.status == Models.TaskStatus.un_compl)
                                 {
                                     if (task.scheduler == task.executor)
                                     {
-                                        ShowViewModel<CompleteMyTaskViewModel>(new { id = task.id });
+                                        ShowViewModel<CompleteMyTaskViewModel>(new { taskId = task.id });
                                     }
                                     else
                                     {
-                                        ShowViewModel<CompleteTaskViewModel>(new { id = task.id });
+                                        ShowViewModel<CompleteTaskViewModel>(new { taskId = task.id });
                                     }
                                 }
                                 else if (task.status == Models.TaskStatus.dis_app)
                                 {
-                                    ShowViewModel<RejectTaskViewModel>(new { id = task.id });
+                                    ShowViewModel<RejectTaskViewModel>(new { taskId = task.id });
                                 }
                             }
                             else
@@ -176,23 +176,23 @@ namespace Galtetec.Core.ViewModels
                                 // Group tasks open the group screen whatever their status.
                                 if (!string.IsNullOrEmpty(task.friend_group_id))
                                 {
-                                    ShowViewModel<GroupTaskViewModel>(new { id = task.id });
+                                    ShowViewModel<GroupTaskViewModel>(new { taskId = task.id });
                                 }else if (task.status == Models.TaskStatus.@new)
                                 {
                                     // new
-                                    ShowViewModel<UserTaskViewModel>(new { id = task.id });
+                                    ShowViewModel<UserTaskViewModel>(new { taskId = task.id });
                                 }
                                 else if (task.status == Models.TaskStatus.work)
                                 {
-                                    ShowViewModel<UserTaskViewModel>(new { id = task.id });
+                                    ShowViewModel<UserTaskViewModel>(new { taskId = task.id });
                                 }
                                 else if (task.status == Models.TaskStatus.compl || task.status == Models.TaskStatus.un_compl)
                                 {
-                                    ShowViewModel<CompleteUserTaskViewModel>(new { id = task.id });
+                                    ShowViewModel<CompleteUserTaskViewModel>(new { taskId = task.id });
                                 }
                                 else if (task.status == Models.TaskStatus.dis_app)
                                 {
-                                    ShowViewModel<RejectTaskViewModel>(new { id = task.id });
+                                    ShowViewModel<RejectTaskViewModel>(new { taskId = task.id });
                                 }
                             }
                         }

@@ -25,10 +25,10 @@ namespace Galtetec.Core.ViewModels
         /// Marks are cleared only after loading, because clearing needs the loaded task and its
         /// executor and scheduler.
         /// </summary>
-        public async Task Init(String id)
+        public async Task Init(String taskId)
         {
 			
-            _id = id;
+            _id = taskId;
             await LoadData();
             await MarkAsRead();
         }
@@ -892,7 +892,7 @@ namespace Galtetec.Core.ViewModels
         private IMvxCommand _showCommentsCommand;
         private void DoShowCommentsCommand()
         {
-            ShowViewModel<TaskCommentsViewModel>();
+            ShowViewModel<TaskCommentsViewModel>(new { id = _id });
         }
 
         /// <summary>

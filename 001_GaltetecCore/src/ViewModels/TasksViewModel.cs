@@ -376,7 +376,7 @@ namespace Galtetec.Core.ViewModels
             {
                 // Groups return an empty string, and a blank path returns null, so the view can
                 // fall back to DefaultAvatar. A relative path is appended to the API base address.
-                return IsGroup ? "" : string.IsNullOrWhiteSpace(_avatarUrl) ? null : "https://tasks.example/api" + _avatarUrl;
+                return IsGroup ? "" : string.IsNullOrWhiteSpace(_avatarUrl) ? null : GaltetecService.ApiUrl + _avatarUrl;
             }
             set
             {

@@ -60,7 +60,7 @@ namespace Galtetec.Core.ViewModels.Contacts
 			{
 				if (!string.IsNullOrWhiteSpace(_contact.Avatar))
 				{
-					return "https://app-server.example/api" + _contact.Avatar;
+					return Services.GaltetecService.ApiUrl + _contact.Avatar;
 				}
 				else
 				{

@@ -365,14 +365,14 @@ namespace Galtetec.Core.ViewModels.Contacts
 				ShowViewModel<SelectUsersViewModel>(new { groupId = contact.id });
 			else
 			{
-				// Contacts are opened by id but passed under the name "phone". A request value
+				// Contacts are opened by id. A request value
 				// other than the three shown opens nothing.
 				if (contact.request == RequestType.None)
-					ShowViewModel<ContactProfileViewModel>(new { phone = contact.id });
+					ShowViewModel<ContactProfileViewModel>(new { userId = contact.id });
 				else if (contact.request == RequestType.Incoming)
-					ShowViewModel<ContactProfileIncomingViewModel>(new { phone = contact.id });
+					ShowViewModel<ContactProfileIncomingViewModel>(new { userId = contact.id });
 				else if (contact.request == RequestType.Outgoing)
-					ShowViewModel<ContactProfileOutgoingViewModel>(new { phone = contact.id });
+					ShowViewModel<ContactProfileOutgoingViewModel>(new { userId = contact.id });
 			}
 		}
 
@@ -407,15 +407,15 @@ namespace Galtetec.Core.ViewModels.Contacts
 			IsEdited = false;
 
 			if (contact.ContactType == ContactType.Group)
-				ShowViewModel<ContactTasksViewModel>(new { uid = contact.id, isGroup = true });
+				ShowViewModel<ContactTasksViewModel>(new { userId = contact.id, isGroup = true });
 			else
 			{
 				if (contact.request == RequestType.None)
-					ShowViewModel<ContactTasksViewModel>(new { phone = contact.id });
+					ShowViewModel<ContactTasksViewModel>(new { userId = contact.id });
 				else if (contact.request == RequestType.Incoming)
-					ShowViewModel<ContactProfileIncomingViewModel>(new { phone = contact.id });
+					ShowViewModel<ContactProfileIncomingViewModel>(new { userId = contact.id });
 				else if (contact.request == RequestType.Outgoing)
-					ShowViewModel<ContactProfileOutgoingViewModel>(new { phone = contact.id });
+					ShowViewModel<ContactProfileOutgoingViewModel>(new { userId = contact.id });
 			}
 		}
 

@@ -96,7 +96,7 @@ namespace Galtetec.Core.ViewModels.Feed
                 // The detail line is built from EventType, not the raw event type, so geolocation
                 // file events are labelled as geolocation.
                 var converter = new Converters.EventTypeToStringValueConverter();
-                var eventType = converter.Convert(EventType, typeof (string), null, System.Globalization.CultureInfo.CurrentCulture);
+                var eventType = converter.Convert(EventType, typeof (string), Title, System.Globalization.CultureInfo.CurrentCulture);
 
         	    // The date uses the current culture's short format, so the same event reads
         	    // differently on devices with different regional settings.
