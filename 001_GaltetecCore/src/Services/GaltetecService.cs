@@ -5,8 +5,6 @@ using System.Text;
 using Newtonsoft.Json;
 using System.Threading.Tasks;
 using Galtetec.Core.Models;
-using Galtetec.Core.Settings;
-using Galtetec.Core.Utils;
 using Newtonsoft.Json.Linq;
 using MvvmCross.Platform;
 using SQLite.Net.Async;
@@ -20,8 +18,8 @@ namespace Galtetec.Core.Services
     /// </summary>
     public class GaltetecService : IGaltetecService
     {
-        public const string ApiUrl = "https://tasks-service.example/api";
-        public const string StaticUrl = "https://tasks-service.example/api";
+        public static string ApiUrl = "https://tasks-service.example/api";
+        public static string StaticUrl = "https://tasks-service.example/api";
 
         public async Task<RegistrationModel> Register(string phoneNumber, string lang)
         {

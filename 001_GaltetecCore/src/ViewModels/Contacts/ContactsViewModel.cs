@@ -67,12 +67,12 @@ namespace Galtetec.Core.ViewModels.Contacts
 		{
 			// Если пользователя нет, то добавить его
 			var contact = Contacts.FirstOrDefault(t => t.Contact.id == message.Contact.id ||
-												 (t.Contact.ContactType == ContactType.User && t.Contact.phone == message.Contact.phone));
+												 (t.Contact.ContactType == ContactType.Contact && t.Contact.phone == message.Contact.phone));
 			if (contact != null)
 				Contacts[Contacts.IndexOf(contact)].Contact = message.Contact;
 			else
 			{ 
-				if (message.Contact.ContactType == ContactType.User)
+				if (message.Contact.ContactType == ContactType.Contact)
 					Contacts.Insert(0, new ContactWrapper(message.Contact as Contact, this));
 				else
 					Contacts.Insert(0, new GroupWrapper(message.Contact as Group, this));
@@ -365,14 +365,14 @@ namespace Galtetec.Core.ViewModels.Contacts
 				ShowViewModel<SelectUsersViewModel>(new { groupId = contact.id });
 			else
 			{
-				// Contacts are opened by id but passed under the name "phone". A request value
+				// Contacts are opened by id. A request value
 				// other than the three shown opens nothing.
 				if (contact.request == RequestType.None)
-					ShowViewModel<ContactProfileViewModel>(new { phone = contact.id });
+					ShowViewModel<ContactProfileViewModel>(new { userId = contact.id });
 				else if (contact.request == RequestType.Incoming)
-					ShowViewModel<ContactProfileIncomingViewModel>(new { phone = contact.id });
+					ShowViewModel<ContactProfileIncomingViewModel>(new { userId = contact.id });
 				else if (contact.request == RequestType.Outgoing)
-					ShowViewModel<ContactProfileOutgoingViewModel>(new { phone = contact.id });
+					ShowViewModel<ContactProfileOutgoingViewModel>(new { userId = contact.id });
 			}
 		}
 
@@ -407,15 +407,15 @@ namespace Galtetec.Core.ViewModels.Contacts
 			IsEdited = false;
 
 			if (contact.ContactType == ContactType.Group)
-				ShowViewModel<ContactTasksViewModel>(new { uid = contact.id, isGroup = true });
+				ShowViewModel<ContactTasksViewModel>(new { userId = contact.id, isGroup = true });
 			else
 			{
 				if (contact.request == RequestType.None)
-					ShowViewModel<ContactTasksViewModel>(new { phone = contact.id });
+					ShowViewModel<ContactTasksViewModel>(new { userId = contact.id });
 				else if (contact.request == RequestType.Incoming)
-					ShowViewModel<ContactProfileIncomingViewModel>(new { phone = contact.id });
+					ShowViewModel<ContactProfileIncomingViewModel>(new { userId = contact.id });
 				else if (contact.request == RequestType.Outgoing)
-					ShowViewModel<ContactProfileOutgoingViewModel>(new { phone = contact.id });
+					ShowViewModel<ContactProfileOutgoingViewModel>(new { userId = contact.id });
 			}
 		}
 
