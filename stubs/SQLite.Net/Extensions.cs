@@ -76,12 +76,16 @@ namespace SQLiteNetExtensions.Extensions
 				if (p.GetCustomAttribute<OneToManyAttribute>() != null)
 				{
 					var childType = p.PropertyType.GetGenericArguments()[0];
+					var child = conn.GetMapping(childType);
 					var fk = ForeignKey(childType, type);
-					conn.Execute($"delete from \"{conn.GetMapping(childType).TableName}\" where \"{Column(conn, fk)}\" = ?", pk);
+					conn.Execute($"delete from \"{child.TableName}\" where \"{Column(conn, fk)}\" = ?", pk);
 					foreach (var c in children)
 					{
 						fk.SetValue(c, pk);
-						conn.InsertOrReplace(c);
+						if (child.PK.IsAutoInc)
+							conn.Insert(c);
+						else
+							conn.InsertOrReplace(c);
 					}
 				}
 				else if (p.GetCustomAttribute<ManyToManyAttribute>() is ManyToManyAttribute m)
