@@ -20,8 +20,8 @@ namespace Galtetec.Core.Models
             var jObject = JObject.Load(reader);
             TaskEventData taskEvent = new TaskEventData();
 
-            // The archive, time and notifications sub-objects must be present in the JSON, or the
-            // copies below throw.
+            // Archive, time and notifications sub-objects absent from the JSON keep the
+            // constructor's empty defaults.
             serializer.Populate(jObject.CreateReader(), taskEvent);
             taskEvent.archive_executor = taskEvent.archive.executor;
             taskEvent.archive_scheduler = taskEvent.archive.scheduler;

@@ -80,6 +80,9 @@ namespace Galtetec.Core.Models
             files = new List<FileObj>();
             subclauses = new List<SubClausesObj>();
             users = new List<TaskUser>();
+            time = new Time();
+            notifications = new Notifications();
+            archive = new Archive();
         }
 
         /// <summary>
