@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Net.Http;
 using Galtetec.Core;
 using Galtetec.Core.Exceptions;
+using Galtetec.Core.Helpers;
 using Galtetec.Core.Models;
 using Galtetec.Core.Services;
 using Galtetec.Core.ViewModels;
@@ -10,6 +11,7 @@ using MvvmCross.Platform;
 using Newtonsoft.Json;
 using SQLite.Net;
 using SQLite.Net.Async;
+using TaskStatus = Galtetec.Core.Models.TaskStatus;
 
 namespace Galtetec.Host
 {
@@ -97,9 +99,31 @@ namespace Galtetec.Host
 	{
 		private readonly TextWriter _output;
 		public HostAlarmService(TextWriter output) { _output = output; }
-		public void SetReportAlarm(DateTime wakeUpAtTime) => _output.WriteLine($"alarm: daily report at {wakeUpAtTime:u}, every 24 h");
+		public void SetReportAlarm(DateTime wakeUpAtTime) => _output.WriteLine($"alarm: daily report at {wakeUpAtTime:yyyy-MM-dd HH:mm}, every 24 h");
 		public void CancelReportAlarm() => _output.WriteLine("alarm: daily report cancelled");
-		public void SetAlarms(ISyncService syncService) => _output.WriteLine("alarm: task alarms set");
+
+		// As DroidAlarmService: the earliest 10 open one-off tasks of mine that start later and the 5 nearest recurring
+		// ones (next start as TaskWrapper works it out) get a reminder TaskReminderTime minutes ahead and, if chosen, one at the start.
+		public async void SetAlarms(ISyncService syncService)
+		{
+			_output.WriteLine("alarm: task alarms cancelled");
+			var conn = await Mvx.Resolve<IDatabaseService>().GetConnection();
+			var open = (await conn.Table<TaskEventData>().ToListAsync()).Where(t => t.executor == GaltetecSingletone.Profile.id
+				&& (t.status == TaskStatus.work || t.status == TaskStatus.@new || t.status == TaskStatus.repeat)).ToList();
+			var now = DateTime.Now;
+			var alarms = open.Where(t => string.IsNullOrEmpty(t.recurrence)).Select(t => (Task: t, Start: t.time_begin.UnixTimeStampToDateTime()))
+				.Where(a => a.Start > now).OrderBy(a => a.Start).Take(10)
+				.Concat(open.Where(t => !string.IsNullOrEmpty(t.recurrence)).Select(t => (Task: t, Start: new TaskWrapper(t, null, null).BeginDateTime))
+					.OrderBy(a => a.Start).Take(5));
+			foreach (var alarm in alarms)
+			{
+				var reminder = alarm.Start.AddMinutes(-GaltetecSingletone.TaskReminderTime);
+				if (reminder > now)
+					_output.WriteLine($"alarm: reminder at {reminder:yyyy-MM-dd HH:mm} for \"{alarm.Task.title}\" ({alarm.Task.id})");
+				if (GaltetecSingletone.TaskReminderWhenTaskStarted)
+					_output.WriteLine($"alarm: start at {alarm.Start:yyyy-MM-dd HH:mm} for \"{alarm.Task.title}\" ({alarm.Task.id})");
+			}
+		}
 	}
 
 	// Stands in for DroidDeviceInfoService: the current culture.
