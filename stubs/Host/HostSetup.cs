@@ -28,7 +28,8 @@ namespace Galtetec.Host
 				File.WriteAllText(deviceIdFile, Guid.NewGuid().ToString("N"));
 			GaltetecSingletone.DeviceId = File.ReadAllText(deviceIdFile);
 
-			// What MvvmCross sets up before the app: the view dispatcher and the messenger plugin.
+			// What MvvmCross sets up before the app: the presenter (registered as Setup.CreateViewPresenter does), the view dispatcher and the messenger plugin.
+			Mvx.RegisterSingleton<IMvxViewPresenter>(presenter);
 			var dispatcher = new MvxViewDispatcher(presenter);
 			Mvx.RegisterSingleton<IMvxViewDispatcher>(dispatcher);
 			Mvx.RegisterSingleton<IMvxMainThreadDispatcher>(dispatcher);
