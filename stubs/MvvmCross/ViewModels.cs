@@ -78,7 +78,6 @@ namespace MvvmCross.Core.ViewModels
 
 		protected virtual void ReloadFromBundle(IMvxBundle state) => CallBundleMethods("ReloadState", state);
 
-		protected static T Resolve<T>() where T : class => Mvx.Resolve<T>();
 
 		// Each public method of that name gets the bundle's values by parameter name (or, for one complex
 		// parameter, an object filled by property name); a returned Task is awaited.
