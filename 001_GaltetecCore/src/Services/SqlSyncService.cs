@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -73,8 +74,9 @@ namespace Galtetec.Core.Services
 
         private JArray ReadQueue()
         {
+            // Text that looks like a date stays text, so each event is sent as it was queued.
             var json = _sharedPreferenceManager.ReadString("events");
-            return string.IsNullOrEmpty(json) ? new JArray() : JArray.Parse(json);
+            return string.IsNullOrEmpty(json) ? new JArray() : JArray.Load(new JsonTextReader(new StringReader(json)) { DateParseHandling = DateParseHandling.None });
         }
 
         public Task AddEvent(PostData data)
