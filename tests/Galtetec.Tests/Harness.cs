@@ -1,0 +1,92 @@
+using Galtetec.Core;
+using Galtetec.Core.Services;
+using Galtetec.Core.ViewModels;
+using Galtetec.Host;
+using GaltetecServer;
+using Xunit;
+
+// The Core's IoC and GaltetecSingletone are process-wide, as on a phone: one device runs at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Galtetec.Tests
+{
+	/// <summary>One replacement server for the run, in-process on 127.0.0.1 with a free port.</summary>
+	public static class Harness
+	{
+		static readonly Lazy<ServerApp> _server = new Lazy<ServerApp>(() => ServerApp.Start());
+		static int _phones;
+
+		public static ServerApp Server => _server.Value;
+
+		/// <summary>A phone number no one in this run has, as digits.</summary>
+		public static string NewPhone() => "7900" + Interlocked.Increment(ref _phones).ToString("D7");
+
+		public static void Until(Func<bool> condition, string what = "condition")
+		{
+			var end = DateTime.UtcNow.AddSeconds(15);
+			while (!condition())
+			{
+				if (DateTime.UtcNow > end)
+					throw new TimeoutException("waited for " + what);
+				Thread.Sleep(20);
+			}
+		}
+	}
+
+	/// <summary>A phone: the host started on one data folder, with its screen and output.</summary>
+	public class Device
+	{
+		public string DataDir { get; private set; }
+		public StringWriter Output { get; } = new StringWriter();
+		public ConsolePresenter Presenter { get; private set; }
+		public string Phone { get; private set; }
+
+		/// <summary>Starts (or restarts) the host on the folder, as the README's start command does.</summary>
+		public static Device Start(string dataDir = null, bool touch = false)
+		{
+			var device = new Device { DataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "galtetec-tests", Guid.NewGuid().ToString("N")) };
+			device.Restart(touch);
+			return device;
+		}
+
+		public Device Restart(bool touch = false)
+		{
+			GaltetecService.ApiUrl = Harness.Server.ApiUrl;
+			// What a fresh process starts with.
+			GaltetecSingletone.Token = null;
+			GaltetecSingletone.Profile = null;
+			GaltetecSingletone.NeedSync = false;
+			Presenter = new ConsolePresenter(TextWriter.Synchronized(Output));
+			HostSetup.Start(DataDir, touch, Presenter, TextWriter.Synchronized(Output));
+			return this;
+		}
+
+		public object Screen => Presenter.Current;
+
+		public T Wait<T>() where T : class
+		{
+			Harness.Until(() => Presenter.Current is T, typeof(T).Name + " (screen is " + Presenter.Current?.GetType().Name + ")\n" + Output);
+			return (T)Presenter.Current;
+		}
+
+		public Device Do(params string[] lines)
+		{
+			foreach (var line in lines)
+				Presenter.Execute(line);
+			return this;
+		}
+
+		/// <summary>A new user signs up from the start screen, reading the code the server printed.</summary>
+		public static Device SignUp(string name)
+		{
+			var device = Start();
+			device.Phone = Harness.NewPhone();
+			var login = device.Do("do StartCommand").Wait<LoginViewModel>();
+			device.Do("set Phone +" + device.Phone, "do ContinueCommand");
+			Harness.Until(() => login.IsStageTwo, "stage two: " + login.ErrorMessage);
+			device.Do("set Key " + Harness.Server.State.LastCode(device.Phone), "set Name " + name, "do ContinueCommand");
+			device.Wait<HomeViewModel>();
+			return device;
+		}
+	}
+}
