@@ -3,7 +3,9 @@ using System.Collections;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Windows.Input;
+using Galtetec.Core;
 using Galtetec.Core.Services;
+using Galtetec.Core.ViewModels;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Core.Views;
 using MvvmCross.Platform;
@@ -29,6 +31,17 @@ namespace Galtetec.Host
 
 		public void Show(IMvxViewModel viewModel, MvxViewModelRequest request)
 		{
+			if (viewModel is HomeViewModel home)
+			{
+				// As HomeView: OnCreate opens My Tasks (here it stays the section under Home), OnStart posts the last activity,
+				// and its network receiver (the broadcast is sticky, so at once) registers push if not yet and syncs.
+				home.SelectedItem = home.MenuItems[1];
+				home.CurrentSection = HomeViewModel.Section.Main;
+				Mvx.Resolve<IGaltetecService>().SetLastActivity(GaltetecSingletone.Token, TimeZoneInfo.Local.Id);
+				if (!GaltetecSingletone.IsPushRegistered)
+					Mvx.Resolve<IPushService>().RegisterPush();
+				Mvx.Resolve<ISyncService>().Sync(false, false).Wait();
+			}
 			lock (_screens) _screens.Add(viewModel);
 			_shown = true;
 			Print();

@@ -1,6 +1,7 @@
 // Stand-ins for Droid's platform services on a plain .NET host; each class names the Droid class it stands in for.
 using System.Globalization;
 using System.Net.Http;
+using System.Text;
 using Galtetec.Core;
 using Galtetec.Core.Exceptions;
 using Galtetec.Core.Helpers;
@@ -78,12 +79,28 @@ namespace Galtetec.Host
 		}
 	}
 
-	// Stands in for DroidReportService (crash reports): prints them.
+	// Stands in for DroidReportService (crash reports): prints each one and, as Reporting.SendCrashReport does, posts it with the
+	// token and a device footer to the server's crash endpoint, blocking; a failure is only printed.
 	public class HostReportService : IReportService
 	{
 		private readonly TextWriter _output;
 		public HostReportService(TextWriter output) { _output = output; }
-		public void SendReport(string message, string version = "") => _output.WriteLine($"report: {message} {version}");
+
+		public void SendReport(string message, string version = "")
+		{
+			_output.WriteLine($"report: {message} {version}");
+			try
+			{
+				var footer = "Debug-info:\n OS Version: " + Environment.OSVersion + "\n Version: " + (string.IsNullOrEmpty(version) ? new HostDeviceInfoService().GetAppVersion() : version);
+				var json = JsonConvert.SerializeObject(new { token = GaltetecSingletone.Token ?? "null", message, footer });
+				using (var client = new HttpClient())
+					client.PostAsync(GaltetecService.ApiUrl + "/crash/", new StringContent(json, Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
+			}
+			catch (Exception e)
+			{
+				_output.WriteLine("report not sent: " + (e.InnerException ?? e).Message);
+			}
+		}
 	}
 
 	// Stands in for DroidLogService: prints.
