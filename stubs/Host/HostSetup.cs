@@ -35,12 +35,16 @@ namespace Galtetec.Host
 			Mvx.RegisterSingleton<IMvxMainThreadDispatcher>(dispatcher);
 			Mvx.RegisterSingleton<IMvxMessenger>(new MvxMessengerHub());
 
+			// The store's path too: App's scan registers DatabaseService lazily until InitializeLastChance replaces it, and work
+			// left running by the previous start in this process may resolve it in between.
+			Mvx.RegisterSingleton<ISQLite>(new HostSqLite(dataDir));
+
 			// CreateApp: its own preference, report and alarm instances.
 			var app = new App(new HostSharedPreferenceManager(dataDir), new HostReportService(output), new HostAlarmService(output));
 			app.Initialize();
 
 			// InitializeLastChance.
-			Mvx.RegisterSingleton<IDatabaseService>(new DatabaseService(new HostSqLite(dataDir)));
+			Mvx.RegisterSingleton<IDatabaseService>(new DatabaseService(Mvx.Resolve<ISQLite>()));
 			Mvx.RegisterSingleton<IGaltetecService>(new GaltetecService());
 			Mvx.RegisterSingleton<ISharedPreferenceManager>(new HostSharedPreferenceManager(dataDir));
 			Mvx.RegisterSingleton<IPushService>(new HostPushService());

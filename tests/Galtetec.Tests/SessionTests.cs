@@ -151,7 +151,9 @@ namespace Galtetec.Tests
 			await HomeViewModel.AddUser(new AddedUser { Phone = a.Phone, Name = "Ann" });
 			Assert.True(GaltetecSingletone.NeedSync);
 			b.Do("do RefreshCommand");
-			Harness.Until(() => !GaltetecSingletone.NeedSync && !home.IsSynchronizing, "refresh");
+			// The sync's message refreshes the contacts screen, which lists the request to Ann as outgoing.
+			Harness.Until(() => !GaltetecSingletone.NeedSync && home.Contacts.GroupedList is var groups && groups.Count == 3
+				&& groups[2].Any(c => c.Contact.phone == a.Phone), "refresh");
 
 			a.Restart().Wait<HomeViewModel>();
 			var contacts = await Mvx.Resolve<ISyncService>().GetContacts();
