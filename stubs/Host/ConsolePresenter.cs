@@ -34,13 +34,13 @@ namespace Galtetec.Host
 			if (viewModel is HomeViewModel home)
 			{
 				// As HomeView: OnCreate opens My Tasks (here it stays the section under Home), OnStart posts the last activity,
-				// and its network receiver (the broadcast is sticky, so at once) registers push if not yet and syncs.
+				// and its network receiver (the broadcast is sticky, so at once) registers push if not yet and syncs; Home shows once that sync is done.
 				home.SelectedItem = home.MenuItems[1];
 				home.CurrentSection = HomeViewModel.Section.Main;
 				Mvx.Resolve<IGaltetecService>().SetLastActivity(GaltetecSingletone.Token, TimeZoneInfo.Local.Id);
 				if (!GaltetecSingletone.IsPushRegistered)
 					Mvx.Resolve<IPushService>().RegisterPush();
-				Mvx.Resolve<ISyncService>().Sync(false, false).Wait();
+				Task.Run(() => Mvx.Resolve<ISyncService>().Sync(false, false)).Wait();
 			}
 			lock (_screens) _screens.Add(viewModel);
 			_shown = true;
