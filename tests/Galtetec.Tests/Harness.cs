@@ -52,9 +52,9 @@ namespace Galtetec.Tests
 		public Device Restart(bool touch = false)
 		{
 			GaltetecService.ApiUrl = Harness.Server.ApiUrl;
-			// What a fresh process starts with.
+			// What a fresh process starts with; the profile stays for the last device's background work,
+			// and App.Initialize replaces it for a stored session.
 			GaltetecSingletone.Token = null;
-			GaltetecSingletone.Profile = null;
 			GaltetecSingletone.NeedSync = false;
 			Presenter = new ConsolePresenter(TextWriter.Synchronized(Output));
 			HostSetup.Start(DataDir, touch, Presenter, TextWriter.Synchronized(Output));

@@ -207,6 +207,7 @@ namespace Galtetec.Tests
 			var dir = Path.Combine(Path.GetTempPath(), "galtetec-tests", Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dir);
 			new HostSharedPreferenceManager(dir).WriteString("token", "t33");
+			GaltetecSingletone.Profile = null;
 			var error = Console.Error;
 			var server = new StringWriter();
 			Console.SetError(TextWriter.Synchronized(server));

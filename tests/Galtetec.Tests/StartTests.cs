@@ -45,6 +45,7 @@ namespace Galtetec.Tests
 		[Fact]
 		public void TokenWithoutProfileIsDroppedAndReported()
 		{
+			GaltetecSingletone.Profile = null;
 			var device = Device.Start(Folder("t1", null));
 			device.Wait<StartViewModel>();
 			Assert.Null(GaltetecSingletone.Token);
