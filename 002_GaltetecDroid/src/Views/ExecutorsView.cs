@@ -36,7 +36,7 @@ namespace Galtetec.Droid.Views
 			base.OnCreate(bundle);
 
 			SetContentView(Resource.Layout.view_executors);
-            this.OverridePendingTransition(Resource.Animation.nothing, Resource.Animation.slide_out_right);
+            this.OverridePendingTransition(Resource.Animation.nothing, Resource.Animation.Slide_Out_Right);
 
 			// The platform action-bar title view is looked up by its resource name; the result is
 			// dereferenced without a null check, so this assumes the theme still provides that
@@ -105,9 +105,9 @@ namespace Galtetec.Droid.Views
 		{
 			MenuInflater.Inflate(Resource.Menu.add_contact, menu);
 
-			IMenuItem item = menu.FindItem(Resource.Id.add_contact);
+			IMenuItem item = menu.FindItem(Resource.Id.action_add_contact);
 			View v = item.ActionView;
-			v.FindViewById<TextView>(Resource.Id.tvAddContact).SetTypeface(Helpers.TypefaceCache.GetTypeface(), TypefaceStyle.Bold);
+			v.FindViewById<TextView>(Resource.Id.textAddContact).SetTypeface(Helpers.TypefaceCache.GetTypeface(), TypefaceStyle.Bold);
 			v.Click += (sender, args) =>
 			{
 				// A new popup is built on every tap, so the menu always reflects the current
