@@ -69,14 +69,14 @@ namespace Galtetec.Droid
                      db.Table<TaskEventData>()
                        .Where(
                             t => (t.executor == GaltetecSingletone.Profile.id) &&
-                                 (t.status == Galtetec.Core.Enums.TaskStatusEnum.TaskStatusCompleted))
+                                 (t.status == Galtetec.Core.Models.TaskStatus.compl))
                        .CountAsync();
                 var todayTasksTotal =
                     await
                     db.Table<TaskEventData>()
                       .Where(
                            t => (t.executor == GaltetecSingletone.Profile.id) &&
-                                (t.status == Galtetec.Core.Enums.TaskStatusEnum.TaskStatusNew))
+                                (t.status == Galtetec.Core.Models.TaskStatus.@new))
                       .CountAsync();
 
                  // The format string receives the total as argument 0 and the completed count as

@@ -95,9 +95,9 @@ logService.Log("SetAlarms()");
                     && t.executor == GaltetecSingletone.Profile.id
                     && t.time_begin > currentTime
                     &&
-                        (t.status == Statuses.OVERDUE
-                        || t.status == Statuses.ON_WAITING
-                        || t.status == Statuses.ON_REVIEW)
+                        (t.status == Core.Models.TaskStatus.work
+                        || t.status == Core.Models.TaskStatus.@new
+                        || t.status == Core.Models.TaskStatus.repeat)
                 ).Take(10).ToListAsync();
 
             foreach (var task in taskAlarms)
@@ -131,9 +131,9 @@ logService.Log("SetAlarm to " + GaltetecUtils.UnixTimeStampToDateTime(task.time_
                     && t.recurrence != ""
                     && t.executor == GaltetecSingletone.Profile.id
                     &&
-                        (t.status == Statuses.OVERDUE
-                        || t.status == Statuses.ON_WAITING
-                        || t.status == Statuses.ON_REVIEW)
+                        (t.status == Core.Models.TaskStatus.work
+                        || t.status == Core.Models.TaskStatus.@new
+                        || t.status == Core.Models.TaskStatus.repeat)
                 ).ToListAsync();
 
             var reccuredTasks = tasksToProlongate.Select(

@@ -46,6 +46,7 @@ using Galtetec.Droid.Services;
 using Galtetec.Droid.Views;
 using Galtetec.Droid.Views.Fragments;
 using Math = System.Math;
+using Result = Android.App.Result;
 using Timer = System.Timers.Timer;
 
 namespace Galtetec.Droid

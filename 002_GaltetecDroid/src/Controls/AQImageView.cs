@@ -7,7 +7,6 @@ using Android.Graphics.Drawables;
 using Android.App;
 using Android.Runtime;
 using Android.OS;
-using Galtetec.Core.Viewmodels;
 
 namespace Galtetec.Droid.Controls
 {

@@ -4,7 +4,6 @@ using System.Net.Http;
 using Android.Content;
 using Android.Graphics;
 using Android.Net;
-using Galtetec.Core.Viewmodels;
 
 namespace Galtetec.Droid.Helpers
 {

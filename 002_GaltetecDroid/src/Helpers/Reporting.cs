@@ -7,7 +7,6 @@ using System.Net;
 using System.Text;
 using Galtetec.Core;
 using Galtetec.Core.Services;
-using Galtetec.Core.Viewmodels;
 
 namespace Galtetec.Droid.Helpers
 {

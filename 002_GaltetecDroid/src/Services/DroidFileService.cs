@@ -203,7 +203,7 @@ namespace Galtetec.Droid.Services
 
                 // A location attachment is a JSON file; it opens the map app at latlong with the
                 // title as the label instead of a file viewer.
-                if (vm.FileType == FileType.Location)
+                if (vm.FileType == FileType.Geolocation)
                 {
                     var reader = new BufferedReader(new FileReader(file));
                     var builder = new StringBuilder();

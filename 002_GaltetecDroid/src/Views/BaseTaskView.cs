@@ -33,6 +33,7 @@ using Galtetec.Core.ViewModels;
 using Galtetec.Core.ViewModels.Tasks;
 using Galtetec.Droid.Helpers;
 using TaskStatus = Galtetec.Core.Models.TaskStatus;
+using Result = Android.App.Result;
 using TextView = Android.Widget.TextView;
 using Uri = Android.Net.Uri;
 

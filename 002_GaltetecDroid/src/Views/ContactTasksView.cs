@@ -6,6 +6,7 @@ using MvvmCross.Binding.Droid.Views;
 using MvvmCross.Binding.Droid.BindingContext;
 using Android.Widget;
 using Android.Graphics;
+using Galtetec.Core;
 using Galtetec.Core.ViewModels;
 using MvvmCross.Platform;
 using Galtetec.Core.Services;

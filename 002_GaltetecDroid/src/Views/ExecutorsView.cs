@@ -11,7 +11,6 @@ using Android.Provider;
 using Android.Graphics;
 using Android.Content;
 using Android.Content.PM;
-using Galtetec.Core.Storage;
 using Android.Views;
 
 namespace Galtetec.Droid.Views

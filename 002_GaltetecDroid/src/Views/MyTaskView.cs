@@ -4,13 +4,15 @@ using Android.Views;
 using Android.App;
 using Android.OS;
 using Android.Content.Res;
-using Galtetec.Core.ViewModels.GalteTec;
+using Galtetec.Core.ViewModels;
+using MvvmCross.Core.Views;
 using System;
 
 namespace Galtetec.Droid.Views
 {
     [Activity(Label = "Galtetec", ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait)]
     [MetaData("android.support.PARENT_ACTIVITY", Value = "galtetec.droid.HomeView")]
+    [MvxViewFor(typeof(GenericTaskViewModel))]
     public class MyTaskView : MvxActivity
     {
         /// <summary>

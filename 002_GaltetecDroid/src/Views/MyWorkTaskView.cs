@@ -5,7 +5,6 @@ using Android.Views;
 using Android.Widget;
 using MvvmCross.Droid.Views;
 using System;
-using Galtetec.Core.Storage;
 using Galtetec.Droid.Helpers;
 
 namespace Galtetec.Droid.Views

@@ -4,7 +4,6 @@ using Android.OS;
 using Android.Support.V4.App;
 using Android.Views;
 using MvvmCross.Droid.Views;
-using Galtetec.Core.ViewModels.GalteTec;
 using Galtetec.Droid.Helpers;
 using MvvmCross.Binding.BindingContext;
 

@@ -17,12 +17,13 @@ namespace Galtetec.Droid.Views
     [Activity(Label = "Galtetec", ScreenOrientation = ScreenOrientation.Portrait)]
     [MetaData("android.support.PARENT_ACTIVITY",
            Value = "galtetec.droid.HomeView")]
+    [MvvmCross.Core.Views.MvxViewFor(typeof(Core.ViewModels.Tasks.EditMyTaskViewModel))]
     public class UserNewTaskView : EditableTaskView
     {
 		protected override void OnViewModelSet()
         {
-            base.OnViewModelSet();
 			SetContentView(Resource.Layout.UserNewTaskView);
+            base.OnViewModelSet();
             // Only the description field is made multi-line here; the name field keeps its layout
             // settings.
             var editTextTitle = (TextView)FindViewById<EditText>(Resource.Id.editTextDescription);

@@ -15,8 +15,7 @@ namespace Galtetec.Droid.Views
     {
 		protected override void OnViewModelSet()
         {
-			// Layout is set before base.OnViewModelSet, unlike UserNewTaskView, so base code can
-			// find these views.
+			// Layout is set before base.OnViewModelSet so base code can find these views.
 			SetContentView(Resource.Layout.UserTaskView);
             base.OnViewModelSet();
 

@@ -25,8 +25,8 @@ namespace Galtetec.Droid.Views.Adapters
             var itemSource = GetRawItem(position);
 	        if (itemSource is IContactWrapper item)
 	        {
-	            if (item.Contact.request == Core.Models.RequestType.Sended || !item.IsRegistered) return 1;
-	            else if (item.Contact.request == Core.Models.RequestType.Recieved) return 2;
+	            if (item.Contact.request == Core.Models.RequestType.Outgoing || !item.IsRegistered) return 1;
+	            else if (item.Contact.request == Core.Models.RequestType.Incoming) return 2;
 	            else return 0;
             }
             return 0;
@@ -43,8 +43,8 @@ namespace Galtetec.Droid.Views.Adapters
             var item = source as IContactWrapper;
             if (item != null)
             {
-                if (item.Contact.request == Core.Models.RequestType.Sended || !item.IsRegistered) templateId = Resource.Layout.ContactsSended_List_Item;
-                else if (item.Contact.request == Core.Models.RequestType.Recieved) templateId = Resource.Layout.ContactsRequest_List_Item;
+                if (item.Contact.request == Core.Models.RequestType.Outgoing || !item.IsRegistered) templateId = Resource.Layout.ContactsSended_List_Item;
+                else if (item.Contact.request == Core.Models.RequestType.Incoming) templateId = Resource.Layout.ContactsRequest_List_Item;
                 else templateId = Resource.Layout.Contacts_List_Item;
             }
 

@@ -55,7 +55,7 @@ namespace Galtetec.Droid.Views.Adapters
 
 		        if (itemSource is EventViewModel item)
 		        {
-		            if (item.EventType == EventType.TaskCreated)
+		            if (item.EventType == EventType.createNewTaskEvent)
 		            {
 		                return 2;
 	                }
@@ -75,10 +75,10 @@ namespace Galtetec.Droid.Views.Adapters
         /// </summary>
         protected override View GetBindableView(View convertView, object source, int templateId)
         {
-            var item = source as Event;
+            var item = source as EventViewModel;
             if (item != null)
             {
-                if (item.eventType == EventType.TaskCreated) templateId = Resource.Layout.TaskCreated_List_Item;
+                if (item.EventType == EventType.createNewTaskEvent) templateId = Resource.Layout.TaskCreated_List_Item;
                 else templateId = Resource.Layout.TaskChanged_List_Item;
             }
             return base.GetBindableView(convertView, source, templateId);

@@ -1,0 +1,32 @@
+using Android.App;
+using Android.Support.V4.Widget;
+using Android.Views;
+
+namespace Galtetec.Droid.Helpers
+{
+    /// <summary>
+    /// Drawer toggle that reports the drawer opening and closing as events.
+    /// </summary>
+    public class MyActionBarDrawerToggle : Android.Support.V4.App.ActionBarDrawerToggle
+    {
+        public event ActionBarDrawerChangedEventHandler DrawerClosed;
+        public event ActionBarDrawerChangedEventHandler DrawerOpened;
+
+        public MyActionBarDrawerToggle(Activity activity, DrawerLayout drawerLayout, int drawerImageRes, int openDrawerContentDescRes, int closeDrawerContentDescRes)
+            : base(activity, drawerLayout, drawerImageRes, openDrawerContentDescRes, closeDrawerContentDescRes)
+        {
+        }
+
+        public override void OnDrawerClosed(View drawerView)
+        {
+            base.OnDrawerClosed(drawerView);
+            DrawerClosed?.Invoke(this, new ActionBarDrawerEventArgs { DrawerView = drawerView });
+        }
+
+        public override void OnDrawerOpened(View drawerView)
+        {
+            base.OnDrawerOpened(drawerView);
+            DrawerOpened?.Invoke(this, new ActionBarDrawerEventArgs { DrawerView = drawerView });
+        }
+    }
+}
