@@ -219,7 +219,7 @@ namespace Galtetec.Droid.Views
 
                                 // A closed task still shows its comments but hides the box for
                                 // adding a new one.
-                                if (vm.TaskEventData.status == TaskStatus.Closed)
+                                if (vm.TaskEventData.status == TaskStatus.compl)
                                 {
                                     linearLayoutNewComment.Visibility = ViewStates.Gone;
                                 }

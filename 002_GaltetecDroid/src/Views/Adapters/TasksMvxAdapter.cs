@@ -45,12 +45,12 @@ namespace Galtetec.Droid.Views.Adapters
 
 		    if (itemSource is TaskWrapper item && (!item.IsLoadArchiveButton && !item.IsHideArchiveButton))
 		    {
-		        if (item.SectionType == Core.ViewModels.SectionType.Scheduled)
+		        if (item.SectionType == Core.ViewModels.SectionType.Periodic)
 		        {
 		            return 0;
-	            } else if (item.SectionType == Core.ViewModels.SectionType.Executing)
+	            } else if (item.SectionType == Core.ViewModels.SectionType.InWork)
 	            {
-	                if (item.TaskEventData.status == Core.Models.TaskStatus.Pending)
+	                if (item.TaskEventData.status == Core.Models.TaskStatus.@new)
 	                {
 	                    if (item.TaskEventData.scheduler == item.TaskEventData.executor)
 	                    {
@@ -58,7 +58,7 @@ namespace Galtetec.Droid.Views.Adapters
 	                    }
 	                    else return 2;
                     }
-	                if (item.TaskEventData.status == Core.Models.TaskStatus.Active)
+	                if (item.TaskEventData.status == Core.Models.TaskStatus.work)
 	                {
 	                    if (item.TaskEventData.scheduler == item.TaskEventData.executor)
 	                    {
@@ -66,7 +66,7 @@ namespace Galtetec.Droid.Views.Adapters
 	                    }
 	                    else return 4;
                     }
-	                if (item.TaskEventData.status == Core.Models.TaskStatus.Confirmation)
+	                if (item.TaskEventData.status == Core.Models.TaskStatus.compl)
 	                {
 	                    return 5;
                     }
@@ -99,19 +99,19 @@ namespace Galtetec.Droid.Views.Adapters
             var item = source as TaskWrapper;
             if (item != null && (!item.IsLoadArchiveButton && !item.IsHideArchiveButton))
             {
-                if (item.SectionType == Core.ViewModels.SectionType.Scheduled)
+                if (item.SectionType == Core.ViewModels.SectionType.Periodic)
                 {
                     templateId = Resource.Layout.ScheduledSection_List_Item;
-                } else if (item.SectionType == Core.ViewModels.SectionType.Executing)
+                } else if (item.SectionType == Core.ViewModels.SectionType.InWork)
                 {                    
-                    if (item.TaskEventData.status == Core.Models.TaskStatus.Pending)
+                    if (item.TaskEventData.status == Core.Models.TaskStatus.@new)
                     {
                         if (item.TaskEventData.scheduler == item.TaskEventData.executor)
                         {                      
                             templateId = Resource.Layout.PendingSection_List_Item;
                         } else templateId = Resource.Layout.PendingSectionAsExecutor_List_Item;
                     }
-                    else if (item.TaskEventData.status == Core.Models.TaskStatus.Active)
+                    else if (item.TaskEventData.status == Core.Models.TaskStatus.work)
                     {                     
                         if (item.TaskEventData.scheduler == item.TaskEventData.executor)
                         {
@@ -119,7 +119,7 @@ namespace Galtetec.Droid.Views.Adapters
                         }
                         else templateId = Resource.Layout.ActiveTaskSectionAsExecutor_List_Item;
                     }
-                    else if (item.TaskEventData.status == Core.Models.TaskStatus.Confirmation)
+                    else if (item.TaskEventData.status == Core.Models.TaskStatus.compl)
                     {
                         templateId = Resource.Layout.ConfirmSection_List_Item;
                     }
@@ -144,7 +144,7 @@ namespace Galtetec.Droid.Views.Adapters
             // Pending rows get an icon by time: a dot before BeginDateTime, a check from begin
             // until EndDateTime, and a timeout mark from then on. For example, with begin 10:00,
             // end 12:00 and now 11:00, the check shows.
-            if (item != null && item.SectionType == Core.ViewModels.SectionType.Pending)
+            if (item != null && item.SectionType == Core.ViewModels.SectionType.InWork)
                 {
                     ImageView imageView = myView.FindViewById<ImageView>(Resource.Id.ivPendingIcon);
                     if (imageView != null)
@@ -163,7 +163,7 @@ namespace Galtetec.Droid.Views.Adapters
                         }
                     }
                 }
-                else if (item != null && item.SectionType == Core.ViewModels.SectionType.Archive)
+                else if (item != null && item.SectionType == Core.ViewModels.SectionType.Completed)
                 {
                     ImageView imageView = myView.FindViewById<ImageView>(Resource.Id.ivPendingIcon);
                     if (imageView != null)

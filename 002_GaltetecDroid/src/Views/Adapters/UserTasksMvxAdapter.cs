@@ -37,20 +37,20 @@ namespace Galtetec.Droid.Views.Adapters
 
 		    if (itemSource is TaskWrapper item && (!item.IsLoadArchiveButton && !item.IsHideArchiveButton))
 		    {
-		        if (item.SectionType == Core.ViewModels.SectionType.Scheduled)
+		        if (item.SectionType == Core.ViewModels.SectionType.Periodic)
 		        {
 		            return 0;
-	            } else if (item.SectionType == Core.ViewModels.SectionType.Executing)
+	            } else if (item.SectionType == Core.ViewModels.SectionType.InWork)
 	            {
-	                if (item.Status == Core.Models.TaskStatus.Pending)
+	                if (item.Status == Core.Models.TaskStatus.@new)
 	                {
 		               return 1;
                     }
-	                if (item.Status == Core.Models.TaskStatus.Active)
+	                if (item.Status == Core.Models.TaskStatus.work)
 	                {
 		                return 2;
                     }
-	                if (item.Status == Core.Models.TaskStatus.Confirmation)
+	                if (item.Status == Core.Models.TaskStatus.compl)
 	                {
 	                    return 3;
                     }
@@ -80,20 +80,20 @@ namespace Galtetec.Droid.Views.Adapters
             var item = source as TaskWrapper;
             if (item != null && (!item.IsLoadArchiveButton && !item.IsHideArchiveButton))
             {
-                if (item.SectionType == Core.ViewModels.SectionType.Scheduled)
+                if (item.SectionType == Core.ViewModels.SectionType.Periodic)
                 {
                     templateId = Resource.Layout.ScheduledSectionUT_List_Item;
-                } else if (item.SectionType == Core.ViewModels.SectionType.Executing)
+                } else if (item.SectionType == Core.ViewModels.SectionType.InWork)
                 {                    
-                    if (item.Status == Core.Models.TaskStatus.Pending)
+                    if (item.Status == Core.Models.TaskStatus.@new)
                     {
 		                templateId = Resource.Layout.PendingSectionUT_List_Item;
                     }
-                    else if (item.Status == Core.Models.TaskStatus.Active)
+                    else if (item.Status == Core.Models.TaskStatus.work)
                     {
 		                templateId = Resource.Layout.ActiveSectionUT_List_Item;
                     }
-                    else if (item.Status == Core.Models.TaskStatus.Confirmation)
+                    else if (item.Status == Core.Models.TaskStatus.compl)
                     {
                         templateId = Resource.Layout.ConfirmSection_List_Item;
                     }
@@ -112,7 +112,7 @@ namespace Galtetec.Droid.Views.Adapters
             View myView = base.GetBindableView(convertView, source, templateId);
             // Same time-based pending icon: a dot before begin, a check while begin <= now < end,
             // and a timeout mark from end onward.
-            if (item != null && item.SectionType == Core.ViewModels.SectionType.Pending)
+            if (item != null && item.SectionType == Core.ViewModels.SectionType.InWork)
             {
                 ImageView imageView = myView.FindViewById<ImageView>(Resource.Id.ivPendingIcon);
                 if (imageView != null)
@@ -131,7 +131,7 @@ namespace Galtetec.Droid.Views.Adapters
                     }
                 }
             }
-            else if (item != null && item.SectionType == Core.ViewModels.SectionType.Archive)
+            else if (item != null && item.SectionType == Core.ViewModels.SectionType.Completed)
             {
                 ImageView imageView = myView.FindViewById<ImageView>(Resource.Id.ivPendingIcon);
                 if (imageView != null)
