@@ -5,15 +5,16 @@ using Android.Views;
 namespace Galtetec.Droid.Helpers
 {
     /// <summary>
-    /// Drawer toggle that reports the drawer opening and closing as events.
+    /// Drawer toggle that reports the drawer opening and closing as events. The support toggle
+    /// draws its own indicator, so drawerImageRes is not used.
     /// </summary>
-    public class MyActionBarDrawerToggle : Android.Support.V4.App.ActionBarDrawerToggle
+    public class MyActionBarDrawerToggle : Android.Support.V7.App.ActionBarDrawerToggle
     {
         public event ActionBarDrawerChangedEventHandler DrawerClosed;
         public event ActionBarDrawerChangedEventHandler DrawerOpened;
 
         public MyActionBarDrawerToggle(Activity activity, DrawerLayout drawerLayout, int drawerImageRes, int openDrawerContentDescRes, int closeDrawerContentDescRes)
-            : base(activity, drawerLayout, drawerImageRes, openDrawerContentDescRes, closeDrawerContentDescRes)
+            : base(activity, drawerLayout, openDrawerContentDescRes, closeDrawerContentDescRes)
         {
         }
 
