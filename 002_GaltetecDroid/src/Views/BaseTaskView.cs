@@ -33,6 +33,7 @@ using Galtetec.Core.ViewModels;
 using Galtetec.Core.ViewModels.Tasks;
 using Galtetec.Droid.Helpers;
 using TaskStatus = Galtetec.Core.Models.TaskStatus;
+using Result = Android.App.Result;
 using TextView = Android.Widget.TextView;
 using Uri = Android.Net.Uri;
 
@@ -218,7 +219,7 @@ namespace Galtetec.Droid.Views
 
                                 // A closed task still shows its comments but hides the box for
                                 // adding a new one.
-                                if (vm.TaskEventData.status == TaskStatus.Closed)
+                                if (vm.TaskEventData.status == TaskStatus.compl)
                                 {
                                     linearLayoutNewComment.Visibility = ViewStates.Gone;
                                 }
