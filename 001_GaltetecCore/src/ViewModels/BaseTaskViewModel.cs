@@ -988,6 +988,27 @@ namespace Galtetec.Core.ViewModels
             }
         }
 
+        private MvxAsyncCommand _deleteFilesCommand;
+
+        /// <summary>
+        /// Cancel from the menu of a new task: files still uploading are deleted as DoDeleteFileCommand
+        /// does (their upload is cancelled), then the screen closes.
+        /// </summary>
+        public IMvxAsyncCommand DeleteFilesCommand
+        {
+            get
+            {
+                _deleteFilesCommand = _deleteFilesCommand ?? new MvxAsyncCommand(() =>
+                {
+                    foreach (var file in Files.Where(f => f.IsBusy).ToList())
+                        DoDeleteFileCommand(file);
+                    DoCancelCommand();
+                    return Task.CompletedTask;
+                });
+                return _deleteFilesCommand;
+            }
+        }
+
         private MvxCommand _addSubclauseCommand;
 
         public ICommand AddSubclauseCommand

@@ -809,6 +809,7 @@ namespace Galtetec.Core.ViewModels
             Files,
             Telegram,
             Groups,
+            Notifications,
             /// <summary>
             /// None is pinned to 10, so adding new sections before it keeps its value.
             /// </summary>
