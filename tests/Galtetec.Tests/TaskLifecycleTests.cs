@@ -17,6 +17,8 @@ namespace Galtetec.Tests
 
 		static void Sync(Device device) => Mvx.Resolve<ISyncService>().Sync(true).Wait();
 
+		static string Id(Device device) => Harness.Server.State.FindUser(device.Phone).Id;
+
 		static TaskEventData Stored(string id) => Mvx.Resolve<ISyncService>().GetTaskById(id).Result;
 
 		static Device _live;
@@ -143,6 +145,185 @@ namespace Galtetec.Tests
 			Sees(b, a, id, TaskStatus.dis_app);
 			a.Do($"do MyTasks[{Row(List(a, true), id)}].DeleteCommand");
 			Harness.Until(() => Stored(id) == null, "deleted");
+		}
+	
+		// ---- J10 archive and restore ----
+
+		[Fact]
+		public void ArchiveAndRestore()
+		{
+			var (a, b, id) = TaskForB();
+			b.Do($"do MyTasks[{Row(List(b), id)}].ApplyCommand", $"do MyTasks[{Row(List(b), id)}].CompleteCommand");
+			var done = Open<CompleteTaskViewModel>(b, id);
+			Assert.False(done.IsArchive);
+			b.Do("do ArchiveCommand");
+			Harness.Until(() => Stored(id).archive_executor, "archived");
+			Sees(b, a, id, TaskStatus.compl);
+			Assert.False(Stored(id).archive_scheduler);
+
+			var list = List(b);
+			Harness.Until(() => list.MyTasks.Any(t => t.IsLoadArchiveButton), "archive row");
+			Assert.DoesNotContain(list.MyTasks, t => t.TaskEventData.id == id);
+			b.Do($"do MyTasks[{list.MyTasks.ToList().FindIndex(t => t.IsLoadArchiveButton)}].EditCommand");
+			b.Do("pick MyTasks " + Row(list, id), "do EditCommand");
+			var archived = b.Wait<CompleteTaskViewModel>();
+			Harness.Until(() => !archived.IsLoading, "loaded");
+			Assert.True(archived.IsArchive);
+			b.Do("do ExtractFromArchiveCommand");
+			Harness.Until(() => !Stored(id).archive_executor, "restored");
+			Sync(b);
+			Home(b);
+			Assert.False(Stored(id).archive_executor);
+		}
+
+		// ---- J11 comments ----
+
+		[Fact]
+		public void CommentsReachOtherUser()
+		{
+			var (a, b, id) = TaskForB();
+			Open<NewTaskViewModel>(b, id);
+			b.Do("set NewComment   When?  ", "do SendCommentCommand");
+			Sees(b, a, id, TaskStatus.@new);
+			var comment = Assert.Single(Stored(id).comments);
+			Assert.Equal(("When?", Id(b)), (comment.text, comment.userId));
+			Assert.True(Stored(id).notifications_sComment);
+
+			var screen = Open<UserTaskViewModel>(a, id, true);
+			Assert.Equal("When?", Assert.Single(screen.Comments).CommentObj.text);
+			a.Do("set NewComment Today", "do SendCommentCommand");
+			Sync(a);
+			Home(b);
+			Assert.Equal(new[] { "When?", "Today" }, Stored(id).comments.OrderBy(c => c.time).Select(c => c.text));
+		}
+
+		[Fact]
+		public void GroupCommentsToAllAndToOneMember()
+		{
+			var (a, b) = Contacts();
+			HomeViewModel.AddGroup("Team").Wait();
+			var members = a.Wait<SelectUsersViewModel>();
+			Harness.Until(() => members.Contacts?.Count > 0, "members");
+			a.Do("set Contacts[0].Selected true", "back");
+			var contacts = a.Do("pick MenuItems 2").Wait<ContactsViewModel>();
+			Harness.Until(() => contacts.Contacts.Any(c => c.Contact.ContactType == ContactType.Group), "group");
+			a.Do($"do Contacts[{contacts.Contacts.ToList().FindIndex(c => c.Contact.ContactType == ContactType.Group)}].OpenCommand").Wait<ContactTasksViewModel>();
+			var add = a.Do("do AddUserTaskCommand").Wait<AddTaskViewModel>();
+			Harness.Until(() => add.TaskUsers?.Count == 1, "group members");
+			var id = add.TaskEventData.id;
+			a.Do("set Title Team work", "do OkCommand");
+			Harness.Until(() => Stored(id) != null, "group task stored");
+			var list = a.Wait<ContactTasksViewModel>();
+			a.Do("pick MyTasks " + Row(list, id), "do EditCommand");
+			var screen = a.Wait<GroupTaskViewModel>();
+			Harness.Until(() => !screen.IsLoading, "loaded");
+			Assert.True(screen.IsGroupTask);
+			a.Do("set NewComment To all", "do SendCommentCommand", "do TaskUsers[0].ReplyCommand", "To Bob only");
+			Harness.Until(() => screen.Comments.Count == 2, "two comments");
+			Sync(a);
+			Home(b);
+			var comments = Stored(id).comments.ToDictionary(c => c.text);
+			Assert.True(comments["To all"].group_comment);
+			Assert.Equal((false, Id(b)), (comments["To Bob only"].group_comment, comments["To Bob only"].recipient));
+		}
+
+		// ---- J12, J13, J14, J15 files ----
+
+		static string LocalFile(string name, int size)
+		{
+			var path = Path.Combine(Path.GetTempPath(), "galtetec-tests", Guid.NewGuid().ToString("N"), name);
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			File.WriteAllBytes(path, Enumerable.Range(0, size).Select(i => (byte)i).ToArray());
+			return path;
+		}
+
+		/// <summary>B attaches a local file to the task on its screen.</summary>
+		static (Device A, Device B, string TaskId, FileObj File) Attached(int size = 100)
+		{
+			var (a, b, id) = TaskForB();
+			var screen = Open<NewTaskViewModel>(b, id);
+			b.Do("do DoAddFileCommand " + LocalFile("plan.txt", size));
+			Harness.Until(() => Stored(id).files.Count == 1, "file stored");
+			return (a, b, id, Assert.Single(screen.Files).FileObj);
+		}
+
+		[Fact]
+		public void AttachFileUploadsAndReachesOtherUser()
+		{
+			var (a, b, id, file) = Attached();
+			Assert.Equal(Enumerable.Range(0, 100).Select(i => (byte)i), Harness.Server.State.File(file.id).Data);
+			Sync(b);
+			Home(a);
+			Assert.Equal(("plan.txt", 100), (Assert.Single(Stored(id).files).name, Stored(id).files[0].size));
+		}
+
+		[Fact]
+		public void OpenAttachedFileDownloadsIt()
+		{
+			var (a, b, id, file) = Attached();
+			Sync(b);
+			var screen = Open<UserTaskViewModel>(Home(a), id, true);
+			a.Do("do Files[0].OpenCommand");
+			var local = Path.Combine(a.DataDir, "files", file.id + "_plan.txt");
+			Harness.Until(() => a.Output.ToString().Contains("open file: " + local), "opened");
+			Assert.Equal(Harness.Server.State.File(file.id).Data, File.ReadAllBytes(local));
+		}
+
+		[Fact]
+		public void DeleteAttachedFile()
+		{
+			var (a, b, id, file) = Attached();
+			b.Do("do Files[0].DeleteFileCommand");
+			Harness.Until(() => Stored(id).files.Count == 0, "file deleted");
+			Sees(b, a, id, TaskStatus.@new);
+			Assert.Empty(Stored(id).files);
+			Assert.Null(Harness.Server.State.File(file.id).Data);
+		}
+
+		[Fact]
+		public void FilesOverviewShowsStorageUsed()
+		{
+			var (a, b, id, file) = Attached((int)(GaltetecServer.ServerState.MaxFileSize / 50));
+			var files = Home(b).Do("pick MenuItems 4").Wait<Galtetec.Core.ViewModels.Files.FilesViewModel>();
+			Harness.Until(() => files.Files?.Count == 1, "file listed");
+			Assert.Equal(("plan.txt", "Paint the fence"), (files.Files[0].Title, files.Files[0].TaskName));
+			Assert.Equal(2, files.StorageUsedPercents);
+
+			// With premium (given by the server only) the size is shown instead.
+			Harness.Server.State.SetPremium(b.Phone, DateTimeOffset.UtcNow.AddDays(30).ToUnixTimeSeconds());
+			files = Home(b).Do("pick MenuItems 4").Wait<Galtetec.Core.ViewModels.Files.FilesViewModel>();
+			Harness.Until(() => files.Files?.Count == 1, "file listed");
+			Assert.Equal("Used: 2 MB of 100 MB", files.StorageUsed);
+		}
+
+		// ---- J16 reminders and the daily report ----
+
+		[Fact]
+		public void RemindersAndDailyReportSetAlarms()
+		{
+			var (a, b, id) = TaskForB();
+			b.Do("pick MenuItems 0").Wait<ProfileViewModel>();
+			b.Do("set TaskReminderWhenTaskStarted true");
+			Harness.Until(() => b.Output.ToString().Contains($"for \"Paint the fence\" ({id})"), "task alarm");
+			b.Do("set DailyLocalNotifications true");
+			Harness.Until(() => b.Output.ToString().Contains("alarm: daily report at"), "daily report");
+			b.Do("set DailyLocalNotifications false");
+			Harness.Until(() => b.Output.ToString().Contains("alarm: daily report cancelled"), "report cancelled");
+		}
+
+		// ---- J17 unread markers and counters ----
+
+		[Fact]
+		public void UnreadMarkersAndCounters()
+		{
+			var (a, b, id) = TaskForB();
+			var list = List(b);
+			var row = Row(list, id);
+			Assert.True(list.MyTasks[row].Highlighted);
+			Open<NewTaskViewModel>(b, id);
+			Harness.Until(() => !Stored(id).notifications_eTask, "read");
+			Home(b);
+			Assert.False(Stored(id).notifications_eTask);
 		}
 	}
 }

@@ -141,7 +141,7 @@ namespace Galtetec.Core.ViewModels.Files
 					return string.Format(Strings.StorageUsed, StorageUsedPercents);
 				}
 
-				return string.Format(Strings.StorageUsedMb, _totalSize.ToFileSize());
+				return string.Format(Strings.StorageUsedMb, Math.Round(_totalSize / 1048576.0, 1), GaltetecSingletone.Profile.maxFileSize / 1048576);
 			}
 		}
 
