@@ -325,5 +325,117 @@ namespace Galtetec.Tests
 			Home(b);
 			Assert.False(Stored(id).notifications_eTask);
 		}
+	
+		[Fact]
+		public void TaskOpensFromFeed()
+		{
+			var (a, b, id) = TaskForB();
+			var feed = b.Do("pick MenuItems 3", "do LoadEvents").Wait<Galtetec.Core.ViewModels.Feed.FeedViewModel>();
+			Harness.Until(() => feed.Events?.Any(e => e.EventType == EventType.createNewTaskEvent) == true, "feed event");
+			b.Do($"do Events[{feed.Events.ToList().FindIndex(e => e.EventType == EventType.createNewTaskEvent)}].NavigateToEventCommand");
+			var screen = b.Wait<NewTaskViewModel>();
+			Harness.Until(() => !screen.IsLoading, "loaded");
+			Assert.Equal(id, screen.TaskEventData.id);
+		}
+
+		// ---- rules: file limits ----
+
+		static string SparseFile(string name, long size)
+		{
+			var path = LocalFile(name, 0);
+			using (var stream = File.OpenWrite(path))
+				stream.SetLength(size);
+			return path;
+		}
+
+		[Fact]
+		public void AttachRefusedOverFileAndStorageLimits()
+		{
+			var (a, b, id) = TaskForB();
+			var screen = Open<NewTaskViewModel>(b, id);
+			b.Do("do DoAddFileCommand " + SparseFile("huge.bin", 78643201));
+			Assert.Contains(Galtetec.Core.Properties.Strings.AttachSizeErrorMessage, b.Output.ToString());
+			b.Do("do DoAddFileCommand " + SparseFile("one.bin", 55 << 20), "do DoAddFileCommand " + SparseFile("two.bin", 55 << 20));
+			Assert.Contains(Galtetec.Core.Properties.Strings.NotEnoughStorage, b.Output.ToString());
+			Assert.Equal(new[] { "one.bin" }, screen.Files.Select(f => f.Title));
+			Harness.Until(() => Stored(id).files.Count == 1, "one file stored");
+		}
+
+		// ---- rules: which screen and which actions a role and status allow ----
+
+		static TaskEventData Local(string scheduler, string executor, TaskStatus status)
+		{
+			var task = new TaskEventData { id = Guid.NewGuid().ToString("N"), title = status + " task", scheduler = scheduler, executor = executor, status = status };
+			Mvx.Resolve<ISyncService>().UpdateOrInsertTask(task, false).Wait();
+			return task;
+		}
+
+		[Fact]
+		public void ScreenFollowsStatusAndRole()
+		{
+			var me = Device.SignUp("Ann");
+			var my = GaltetecSingletone.Profile.id;
+			var cases = new (TaskEventData Task, Type Mine, Type Contacts)[]
+			{
+				(Local("other", my, TaskStatus.@new), typeof(NewTaskViewModel), typeof(UserTaskViewModel)),
+				(Local(my, my, TaskStatus.work), typeof(MyWorkTaskViewModel), typeof(UserTaskViewModel)),
+				(Local("other", my, TaskStatus.work), typeof(WorkTaskViewModel), typeof(UserTaskViewModel)),
+				(Local(my, my, TaskStatus.compl), typeof(CompleteMyTaskViewModel), typeof(CompleteUserTaskViewModel)),
+				(Local("other", my, TaskStatus.un_compl), typeof(CompleteTaskViewModel), typeof(CompleteUserTaskViewModel)),
+				(Local("other", my, TaskStatus.dis_app), typeof(RejectTaskViewModel), typeof(RejectTaskViewModel)),
+			};
+			var list = me.Do("pick MenuItems 1").Wait<TasksViewModel>();
+			Harness.Until(() => list.MyTasks.Count(t => t.TaskEventData.id != null) == cases.Length, "tasks listed");
+			foreach (var (task, mine, contacts) in cases)
+			{
+				foreach (var (from, expected) in new[] { (list, mine), (new ContactTasksViewModel(Mvx.Resolve<ISyncService>(), Mvx.Resolve<MvvmCross.Plugins.Messenger.IMvxMessenger>()), contacts) })
+				{
+					from.DoEditCommand(task);
+					var screen = (TaskViewModel)me.Screen;
+					Assert.IsType(expected, screen);
+					Harness.Until(() => !screen.IsLoading, "loaded");
+					Assert.Equal(task.id, screen.TaskEventData.id);
+					me.Do("back");
+				}
+			}
+		}
+
+		[Fact]
+		public void ActionsFollowRoleAndStatus()
+		{
+			Device.SignUp("Ann");
+			var my = GaltetecSingletone.Profile.id;
+			var preferences = Mvx.Resolve<ISharedPreferenceManager>();
+			// (scheduler, executor, status, action) -> the event sent and the status kept, or null when the task is gone; no event when nothing is allowed.
+			var cases = new (string Scheduler, string Executor, TaskStatus Status, TaskActions Action, EventType? Event, TaskStatus? After)[]
+			{
+				("other", my, TaskStatus.@new, TaskActions.Positive, EventType.acceptTaskEvent, TaskStatus.work),
+				("other", my, TaskStatus.@new, TaskActions.Negative, EventType.rejectTaskEvent, null),
+				("other", my, TaskStatus.work, TaskActions.Positive, EventType.completeTaskEvent, TaskStatus.compl),
+				("other", my, TaskStatus.work, TaskActions.Negative, EventType.incompleteTaskEvent, TaskStatus.un_compl),
+				(my, my, TaskStatus.work, TaskActions.Negative, EventType.deleteTaskEvent, null),
+				("other", my, TaskStatus.compl, TaskActions.Positive, EventType.resendTaskEvent, TaskStatus.work),
+				("other", my, TaskStatus.compl, TaskActions.Negative, null, TaskStatus.compl),
+				("other", my, TaskStatus.dis_app, TaskActions.Positive, null, TaskStatus.dis_app),
+				(my, "other", TaskStatus.@new, TaskActions.Positive, null, TaskStatus.@new),
+				(my, "other", TaskStatus.work, TaskActions.Positive, null, TaskStatus.work),
+				(my, "other", TaskStatus.work, TaskActions.Negative, EventType.deleteTaskEvent, null),
+				(my, "other", TaskStatus.un_compl, TaskActions.Positive, EventType.resendTaskEvent, TaskStatus.work),
+				(my, "other", TaskStatus.dis_app, TaskActions.Positive, EventType.repeatTaskEvent, TaskStatus.@new),
+				(my, "other", TaskStatus.dis_app, TaskActions.Negative, EventType.deleteTaskEvent, null),
+			};
+			foreach (var c in cases)
+			{
+				var task = Local(c.Scheduler, c.Executor, c.Status);
+				preferences.WriteString("events", "[]");
+				// As the notification's action buttons do.
+				var vm = new GenericTaskViewModel(Mvx.Resolve<ISyncService>());
+				vm.Init(task.id).Wait();
+				vm.DoAction(c.Action).Wait();
+				var sent = Newtonsoft.Json.Linq.JArray.Parse(preferences.ReadString("events")).Select(e => e["event"]["eventType"].ToObject<EventType>()).ToList();
+				Assert.True(c.Event == null ? sent.Count == 0 : sent.SequenceEqual(new[] { c.Event.Value }), $"{c}: sent {string.Join(",", sent)}");
+				Harness.Until(() => Stored(task.id)?.status == c.After, $"{c}: status");
+			}
+		}
 	}
 }
