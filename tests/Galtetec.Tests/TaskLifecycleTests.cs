@@ -191,6 +191,8 @@ namespace Galtetec.Tests
 
 			var screen = Open<UserTaskViewModel>(a, id, true);
 			Assert.Equal("When?", Assert.Single(screen.Comments).CommentObj.text);
+			a.Do("do MarkCommentsAsRead");
+			Harness.Until(() => !Stored(id).notifications_sComment, "comments read");
 			a.Do("set NewComment Today", "do SendCommentCommand");
 			Sync(a);
 			Home(b);
@@ -317,15 +319,24 @@ namespace Galtetec.Tests
 		public void UnreadMarkersAndCounters()
 		{
 			var (a, b, id) = TaskForB();
+			var home = (HomeViewModel)b.Screen;
 			var list = List(b);
 			var row = Row(list, id);
 			Assert.True(list.MyTasks[row].Highlighted);
+			// The drawer counts unread tasks only from senders who are not approved contacts.
+			Assert.Equal(0, home.MyTasksNotificationsCounter);
+			var contacts = b.Do("back", "pick MenuItems 2").Wait<ContactsViewModel>();
+			Harness.Until(() => contacts.Contacts.Any(c => c.Contact.request == RequestType.None), "contact Ann");
+			b.Do($"do Contacts[{contacts.Contacts.ToList().FindIndex(c => c.Contact.request == RequestType.None)}].DeleteCommand");
+			home = (HomeViewModel)Home(b).Screen;
+			Harness.Until(() => home.MyTasksNotificationsCounter == 1 && home.NotificationsCounter == 1, "counted");
+
 			Open<NewTaskViewModel>(b, id);
-			Harness.Until(() => !Stored(id).notifications_eTask, "read");
+			Harness.Until(() => !Stored(id).notifications_eTask && home.MyTasksNotificationsCounter == 0, "read");
 			Home(b);
 			Assert.False(Stored(id).notifications_eTask);
 		}
-	
+
 		[Fact]
 		public void TaskOpensFromFeed()
 		{
