@@ -111,19 +111,26 @@ namespace Galtetec.Tests
 		public void LifecycleFromTaskScreens()
 		{
 			var (a, b, id) = TaskForB();
-			Open<NewTaskViewModel>(b, id).RejectCommand.Execute(null);
+			Open<NewTaskViewModel>(b, id);
+			b.Do("do RejectCommand");
 			Sees(b, a, id, TaskStatus.dis_app);
-			Open<RejectTaskViewModel>(a, id, true).RepeatCommand.Execute(null);
+			Open<RejectTaskViewModel>(a, id, true);
+			a.Do("do RepeatCommand");
 			Sees(a, b, id, TaskStatus.@new);
-			Open<NewTaskViewModel>(b, id).AcceptCommand.Execute(null);
+			Open<NewTaskViewModel>(b, id);
+			b.Do("do AcceptCommand");
 			Sees(b, a, id, TaskStatus.work);
-			Open<WorkTaskViewModel>(b, id).CompleteCommand.Execute(null);
+			Open<WorkTaskViewModel>(b, id);
+			b.Do("do CompleteCommand");
 			Sees(b, a, id, TaskStatus.compl);
-			Open<CompleteUserTaskViewModel>(a, id, true).ResendCommand.Execute(null);
+			Open<CompleteUserTaskViewModel>(a, id, true);
+			a.Do("do ResendCommand");
 			Sees(a, b, id, TaskStatus.work);
-			Open<WorkTaskViewModel>(b, id).UncompleteCommand.Execute(null);
+			Open<WorkTaskViewModel>(b, id);
+			b.Do("do UncompleteCommand");
 			Sees(b, a, id, TaskStatus.un_compl);
-			Open<CompleteUserTaskViewModel>(a, id, true).DeleteCommand.Execute(null);
+			Open<CompleteUserTaskViewModel>(a, id, true);
+			a.Do("do DeleteCommand");
 			Sees(a, b, id, null);
 		}
 
