@@ -1,0 +1,147 @@
+using System.Net;
+using System.Net.Sockets;
+using Galtetec.Core;
+using Galtetec.Core.Models;
+using Galtetec.Core.Services;
+using Galtetec.Core.ViewModels;
+using Galtetec.Core.ViewModels.Contacts;
+using Galtetec.Core.ViewModels.Tasks;
+using MvvmCross.Platform;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Galtetec.Tests
+{
+	/// <summary>SqlSyncService against the in-process server: the queue, the exchange and the offline path.</summary>
+	public class SyncTests
+	{
+		static ISyncService Store => Mvx.Resolve<ISyncService>();
+
+		static JArray Queue => JArray.Parse(Mvx.Resolve<ISharedPreferenceManager>().ReadString("events") ?? "[]");
+
+		/// <summary>The full refresh the screens' pull runs.</summary>
+		static void Sync() => Store.Sync(true, false).GetAwaiter().GetResult();
+
+		static ContactsViewModel OpenContacts(Device device)
+		{
+			var home = device.Wait<HomeViewModel>();
+			device.Do("pick MenuItems " + home.MenuItems.FindIndex(m => m.Section == HomeViewModel.Section.Contacts) + " SelectMenuItemCommand");
+			return device.Wait<ContactsViewModel>();
+		}
+
+		/// <summary>A asks B by phone from Home, B approves the request on the Contacts screen.</summary>
+		static void Befriend(Device a, Device b)
+		{
+			a.Restart().Wait<HomeViewModel>();
+			HomeViewModel.AddUser(new AddedUser { Phone = "+" + b.Phone, Name = "Friend" }).GetAwaiter().GetResult();
+			Sync();
+			b.Restart();
+			Sync();
+			var contacts = OpenContacts(b);
+			Harness.Until(() => contacts.Contacts.Any(c => c.Contact.request == RequestType.Incoming), "incoming request\n" + b.Output);
+			b.Do("do Contacts[" + contacts.Contacts.ToList().FindIndex(c => c.Contact.request == RequestType.Incoming) + "].CompleteCommand");
+			Harness.Until(() => Store.GetContacts().Result.All(c => c.request == RequestType.None), "approved\n" + b.Output);
+			// Each Sync on a fresh start: a screen left open would still refresh while the next device starts.
+			b.Restart();
+			Sync();
+			a.Restart();
+			Sync();
+		}
+
+		/// <summary>Saves a new task from the add-task screen that is open, and waits until it is queued and stored.</summary>
+		static string SaveTask(Device device, string title)
+		{
+			var add = device.Wait<AddTaskViewModel>();
+			var count = Queue.Count;
+			device.Do("set Title " + title, "do OkCommand");
+			Harness.Until(() => Queue.Count > count && Store.GetTaskById(add.TaskEventData.id).Result != null, "task saved\n" + device.Output);
+			return add.TaskEventData.id;
+		}
+
+		[Fact]
+		public async Task TaskReachesOtherUserAndLeavesQueueEmpty()
+		{
+			var a = Device.SignUp("Ann");
+			var b = Device.SignUp("Bob");
+			Befriend(a, b);
+			var bId = (await Store.GetContacts()).Single(c => c.phone == b.Phone).id;
+
+			var contacts = OpenContacts(a);
+			Harness.Until(() => contacts.Contacts.Any(c => c.Contact.id == bId), "contact listed\n" + a.Output);
+			a.Do("do Contacts[" + contacts.Contacts.ToList().FindIndex(c => c.Contact.id == bId) + "].OpenCommand");
+			a.Wait<ContactTasksViewModel>();
+			var id = SaveTask(a.Do("do AddUserTaskCommand"), "Buy milk");
+			a.Restart();
+			Sync();
+			Assert.Empty(Queue);
+
+			b.Restart().Wait<HomeViewModel>();
+			Sync();
+			var task = await Store.GetTaskById(id);
+			Assert.Equal("Buy milk", task.title);
+			Assert.Equal(bId, task.executor);
+			Assert.Equal(Core.Models.TaskStatus.@new, task.status);
+		}
+
+		/// <summary>Runs the action with the API pointed at a closed port, as with no network; the url is restored after.</summary>
+		static T Offline<T>(Func<T> action)
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			var url = GaltetecService.ApiUrl;
+			GaltetecService.ApiUrl = "http://127.0.0.1:" + port + "/api";
+			try
+			{
+				return action();
+			}
+			finally
+			{
+				GaltetecService.ApiUrl = url;
+			}
+		}
+
+		[Fact]
+		public void OfflineAddEventKeepsEventAcrossRestart()
+		{
+			var a = Device.SignUp("Ann");
+			var id = Offline(() => SaveTask(a.Do("do AddTaskCommand"), "Offline"));
+			a.Restart().Wait<HomeViewModel>();
+			Assert.Equal(id, (string)Queue.Single()["event"]["eventData"]["id"]);
+		}
+
+		[Fact]
+		public void OfflineSyncFailsAndLeavesNeedSync()
+		{
+			var a = Device.SignUp("Ann");
+			SyncService finished = null;
+			EventHandler<SyncService> handler = (s, e) => finished = e;
+			SqlSyncService.SyncFinished += handler;
+			try
+			{
+				Offline(() => { SaveTask(a.Do("do AddTaskCommand"), "Offline"); Sync(); return 0; });
+			}
+			finally
+			{
+				SqlSyncService.SyncFinished -= handler;
+			}
+			Assert.False(finished.Success);
+			Assert.True(GaltetecSingletone.NeedSync);
+			Assert.Single(Queue);
+		}
+
+		[Fact]
+		public void NextSyncAfterServerIsBackSendsQueuedEvent()
+		{
+			var a = Device.SignUp("Ann");
+			var id = Offline(() => { var task = SaveTask(a.Do("do AddTaskCommand"), "Offline"); Sync(); return task; });
+			Sync();
+			Assert.Empty(Queue);
+			Assert.False(GaltetecSingletone.NeedSync);
+
+			var server = Harness.Server.State;
+			Assert.Contains(server.TasksOf(server.FindUser(a.Phone)), t => (string)t["id"] == id);
+		}
+	}
+}
