@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Net;
 using System.Net.Sockets;
 using Galtetec.Core;
@@ -6,6 +7,8 @@ using Galtetec.Core.Services;
 using Galtetec.Core.ViewModels;
 using Galtetec.Core.ViewModels.Contacts;
 using Galtetec.Core.ViewModels.Tasks;
+using Galtetec.Host;
+using MvvmCross.Core.Views;
 using MvvmCross.Platform;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -19,8 +22,23 @@ namespace Galtetec.Tests
 
 		static JArray Queue => JArray.Parse(Mvx.Resolve<ISharedPreferenceManager>().ReadString("events") ?? "[]");
 
-		/// <summary>The full refresh the screens' pull runs.</summary>
-		static void Sync() => Store.Sync(true, false).GetAwaiter().GetResult();
+		/// <summary>
+		/// The full refresh the screens' pull runs, from Home. Home's lists reload on its message after it returns: a
+		/// successful sync waits for them, or they would still run while the next device starts.
+		/// </summary>
+		static void Sync()
+		{
+			var home = (HomeViewModel)((ConsolePresenter)Mvx.Resolve<IMvxViewPresenter>()).Current;
+			var loaded = new HashSet<object>();
+			PropertyChangedEventHandler onLoaded = (s, e) => { if (e.PropertyName == "IsLoading") lock (loaded) loaded.Add(s); };
+			home.Contacts.PropertyChanged += onLoaded;
+			home.MyTasks.PropertyChanged += onLoaded;
+			Store.Sync(true, false).GetAwaiter().GetResult();
+			if (GaltetecSingletone.NeedSync)
+				return;
+			Harness.Until(() => { lock (loaded) return loaded.Count == 2; }, "Home's lists reloaded");
+			Thread.Sleep(50);
+		}
 
 		static ContactsViewModel OpenContacts(Device device)
 		{
@@ -55,6 +73,8 @@ namespace Galtetec.Tests
 			var count = Queue.Count;
 			device.Do("set Title " + title, "do OkCommand");
 			Harness.Until(() => Queue.Count > count && Store.GetTaskById(add.TaskEventData.id).Result != null, "task saved\n" + device.Output);
+			// The lists' handlers of the saved task's message finish on the saving thread, before a restart may clear the profile.
+			Thread.Sleep(100);
 			return add.TaskEventData.id;
 		}
 
