@@ -40,6 +40,9 @@ namespace Galtetec.Tests
 			Thread.Sleep(50);
 		}
 
+		/// <summary>The screens' handlers of a stored change's message finish on the storing thread; a restart clears the profile they read.</summary>
+		static void Settle() => Thread.Sleep(100);
+
 		static ContactsViewModel OpenContacts(Device device)
 		{
 			var home = device.Wait<HomeViewModel>();
@@ -59,6 +62,7 @@ namespace Galtetec.Tests
 			Harness.Until(() => contacts.Contacts.Any(c => c.Contact.request == RequestType.Incoming), "incoming request\n" + b.Output);
 			b.Do("do Contacts[" + contacts.Contacts.ToList().FindIndex(c => c.Contact.request == RequestType.Incoming) + "].CompleteCommand");
 			Harness.Until(() => Store.GetContacts().Result.All(c => c.request == RequestType.None), "approved\n" + b.Output);
+			Settle();
 			// Each Sync on a fresh start: a screen left open would still refresh while the next device starts.
 			b.Restart();
 			Sync();
@@ -73,8 +77,7 @@ namespace Galtetec.Tests
 			var count = Queue.Count;
 			device.Do("set Title " + title, "do OkCommand");
 			Harness.Until(() => Queue.Count > count && Store.GetTaskById(add.TaskEventData.id).Result != null, "task saved\n" + device.Output);
-			// The lists' handlers of the saved task's message finish on the saving thread, before a restart may clear the profile.
-			Thread.Sleep(100);
+			Settle();
 			return add.TaskEventData.id;
 		}
 
