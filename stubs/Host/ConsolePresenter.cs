@@ -11,7 +11,7 @@ using MvvmCross.Platform;
 namespace Galtetec.Host
 {
 	/// <summary>
-	/// Lines: set &lt;Property&gt; &lt;value&gt;, do &lt;Command&gt; [value], pick &lt;ListProperty&gt; &lt;index&gt; [Command], back, show, quit.
+	/// Lines: set &lt;Property&gt; &lt;value&gt;, do &lt;Command&gt; [value], pick &lt;ListProperty&gt; &lt;index&gt; [Command or Property], back, show, quit.
 	/// A name may be a path into the screen, such as Contacts[0].OpenCommand. While a dialog waits, the next line answers it.
 	/// </summary>
 	public class ConsolePresenter : IMvxViewPresenter
@@ -65,7 +65,8 @@ namespace Galtetec.Host
 					case "set":
 						var owner = Owner(screen, ref name);
 						var property = owner.GetType().GetProperty(name);
-						property.SetValue(owner, MvxBundle.Parse(value, property.PropertyType));
+						// Bytes (an image the chooser picked) are read from the file named.
+						property.SetValue(owner, property.PropertyType == typeof(byte[]) ? File.ReadAllBytes(value) : MvxBundle.Parse(value, property.PropertyType));
 						break;
 					case "do":
 						owner = Owner(screen, ref name);
@@ -80,7 +81,8 @@ namespace Galtetec.Host
 						var takers = screen.GetType().GetProperties().Where(p => typeof(ICommand).IsAssignableFrom(p.PropertyType))
 							.Select(p => (p.Name, Command: p.GetValue(screen) as ICommand))
 							.Where(c => args.Length > 1 ? c.Name == args[1] : ItemType(c.Command)?.IsInstanceOfType(item) == true).ToList();
-						var selected = screen.GetType().GetProperty("SelectedItem");
+						// Or a picker's property named instead of a command, such as TasksSortOrder.
+						var selected = screen.GetType().GetProperty(args.Length > 1 ? args[1] : "SelectedItem");
 						if (takers.Count == 1)
 							Run(takers[0].Command, item);
 						else if (takers.Count == 0 && selected != null)
@@ -116,11 +118,14 @@ namespace Galtetec.Host
 		}
 
 		// A public method of the screen, such as DoAddFileCommand(path): the value goes to its first parameter.
+		// Else a dialog of the screen's view (HostViews), handed the screen and the value.
 		private void Call(object owner, string name, string value)
 		{
-			var method = owner.GetType().GetMethods().FirstOrDefault(m => m.Name == name) ?? throw new MissingMemberException(owner.GetType().Name, name);
-			var args = method.GetParameters().Select((p, i) => i == 0 && value != null ? MvxBundle.Parse(value, p.ParameterType) : p.HasDefaultValue ? p.DefaultValue : null);
-			var result = method.Invoke(owner, args.ToArray());
+			var method = owner.GetType().GetMethods().FirstOrDefault(m => m.Name == name);
+			var view = method != null ? null : typeof(HostViews).GetMethods().FirstOrDefault(m => m.Name == name && m.GetParameters()[0].ParameterType.IsInstanceOfType(owner))
+				?? throw new MissingMemberException(owner.GetType().Name, name);
+			var args = view != null ? new object[] { owner, value } : method.GetParameters().Select((p, i) => i == 0 && value != null ? MvxBundle.Parse(value, p.ParameterType) : p.HasDefaultValue ? p.DefaultValue : null);
+			var result = (view ?? method).Invoke(view != null ? null : owner, args.ToArray());
 			(result as Task)?.GetAwaiter().GetResult();
 			if ((result as Task<string>)?.Result is string text && text != "")
 				_output.WriteLine(text);
