@@ -1,0 +1,223 @@
+using Galtetec.Core;
+using Galtetec.Core.Models;
+using Galtetec.Core.Properties;
+using Galtetec.Core.Services;
+using Galtetec.Core.ViewModels;
+using Galtetec.Core.ViewModels.Contacts;
+using Galtetec.Core.ViewModels.Tasks;
+using MvvmCross.Platform;
+using Newtonsoft.Json;
+using Xunit;
+
+namespace Galtetec.Tests
+{
+	/// <summary>Contact and group jobs (J18–J25) between users on the replacement server, and the rules they rest on.</summary>
+	public class ContactTests
+	{
+		// ---- helpers ----
+
+		/// <summary>The contacts list's pull to refresh.</summary>
+		internal static void Pull() => Mvx.Resolve<ISyncService>().Sync(true, false).Wait();
+
+		/// <summary>Contacts after a pull: the device's host started again and Contacts picked, or the Contacts shown.</summary>
+		internal static ContactsViewModel Contacts(Device device, bool restart = true)
+		{
+			if (restart)
+			{
+				// Lets the screens of the device that ran before finish their async handlers.
+				Thread.Sleep(200);
+				device.Restart().Wait<HomeViewModel>();
+				device.Do("pick MenuItems 2");
+			}
+			var list = device.Wait<ContactsViewModel>();
+			Pull();
+			Harness.Until(() => list.GroupedList.Count == 3 && !list.IsLoading, "contacts loaded");
+			Thread.Sleep(200);
+			return list;
+		}
+
+		internal static int Row(ContactsViewModel list, string name)
+			=> list.Contacts.ToList().FindIndex(c => c.Name == name);
+
+		internal static string Section(ContactsViewModel list, string name)
+			=> list.GroupedList.First(g => g.Any(c => c.Name == name)).Key;
+
+		/// <summary>A asks B by phone from Contacts' add popup; B approves the incoming request.</summary>
+		internal static (Device A, Device B) Pair()
+		{
+			var a = Device.SignUp("Ann");
+			var b = Device.SignUp("Bob");
+			Contacts(a);
+			a.Do($"do AddContact +{b.Phone} Bobby");
+			Pull();
+			var list = Contacts(b);
+			Harness.Until(() => Row(list, "Ann") >= 0, "request from Ann");
+			b.Do($"do Contacts[{Row(list, "Ann")}].CompleteCommand");
+			Pull();
+			return (a, b);
+		}
+
+		/// <summary>The user's groups as the server keeps them.</summary>
+		static System.Text.Json.Nodes.JsonArray ServerGroups(Device device)
+			=> (System.Text.Json.Nodes.JsonArray)Harness.Server.State.AllData(Harness.Server.State.FindUser(device.Phone))["groups"];
+
+		// ---- one test a job ----
+
+		[Fact]
+		public void J18_ContactsListHasIncomingContactsAndOutgoingWithTaskCounts()
+		{
+			var (a, b) = Pair();
+			var c = Device.SignUp("Cid");
+			Contacts(c);
+			c.Do($"do AddContact +{a.Phone} Ann");
+			Pull();
+
+			var list = Contacts(a);
+			a.Do("do AddContact +" + Harness.NewPhone() + " Nobody");
+			a.Do($"do Contacts[{Row(list, "Bobby")}].OpenCommand").Wait<ContactTasksViewModel>();
+			var add = a.Do("do AddUserTaskCommand").Wait<AddTaskViewModel>();
+			a.Do("set Title Paint the fence", "do OkCommand");
+			Harness.Until(() => a.Screen is ContactTasksViewModel, "back on Bob's tasks");
+			a.Do("back");
+			list = Contacts(a, false);
+
+			Assert.Equal(new[] { Strings.Incoming, Strings.Contacts, Strings.Outgoing }, list.GroupedList.Select(g => g.Key));
+			Assert.Equal(Strings.Incoming, Section(list, "Cid"));
+			Assert.Equal(Strings.Contacts, Section(list, "Bobby"));
+			Assert.Equal(Strings.Outgoing, Section(list, "Nobody"));
+			Assert.Equal(1, list.Contacts[Row(list, "Bobby")].NewTasksCount);
+		}
+
+		[Fact]
+		public void J19_AddContactByPhone()
+		{
+			var a = Device.SignUp("Ann");
+			var b = Device.SignUp("Bob");
+			var nobody = Harness.NewPhone();
+			Contacts(a);
+			a.Do($"do AddContact +{b.Phone} Bobby", $"do AddContact +{nobody} Nobody");
+			var list = Contacts(a, false);
+			Assert.Equal(Strings.Outgoing, Section(list, "Bobby"));
+			Assert.Equal(Strings.Outgoing, Section(list, "Nobody"));
+			Assert.False(list.Contacts[Row(list, "Nobody")].IsRegistered);
+
+			// A number already among the contacts adds nothing and queues nothing.
+			a.Do($"do AddContact +{b.Phone} Again");
+			Assert.False(GaltetecSingletone.NeedSync);
+			Assert.Equal(2, Mvx.Resolve<ISyncService>().GetContacts().Result.Count);
+
+			list = Contacts(b);
+			Assert.Equal(Strings.Incoming, Section(list, "Ann"));
+		}
+
+		[Fact]
+		public void J20_ApprovedRequestMakesBothContacts()
+		{
+			var (a, b) = Pair();
+			Assert.Equal(Strings.Contacts, Section(Contacts(b, false), "Ann"));
+			Assert.Equal(Strings.Contacts, Section(Contacts(a), "Bobby"));
+		}
+
+		[Fact]
+		public void J21_RemovedContactLeavesBothLists()
+		{
+			var (a, b) = Pair();
+			var list = Contacts(a);
+			a.Do($"do Contacts[{Row(list, "Bobby")}].DeleteCommand");
+			Harness.Until(() => Row(list, "Bobby") < 0, "row removed");
+			Pull();
+			Assert.Empty(Mvx.Resolve<ISyncService>().GetContacts().Result);
+			list = Contacts(b);
+			Assert.Equal(-1, Row(list, "Ann"));
+			Assert.Empty(Mvx.Resolve<ISyncService>().GetContacts().Result);
+		}
+
+		[Fact]
+		public void J22_RenamedContactOnlyForMe()
+		{
+			var (a, b) = Pair();
+			var list = Contacts(a);
+			var profile = a.Do($"do Contacts[{Row(list, "Bobby")}].EditCommand").Wait<ContactProfileViewModel>();
+			Harness.Until(() => profile.UserName == "Bobby", "profile loaded");
+			a.Do("set UserName Bob the builder", "do RenameCommand", "back");
+			list = Contacts(a);
+			Assert.True(Row(list, "Bob the builder") >= 0);
+
+			Contacts(b);
+			Assert.Equal("Bob", GaltetecSingletone.Profile.profile.name);
+			Assert.Equal("Bob", Harness.Server.State.FindUser(b.Phone).Profile["name"].ToString());
+		}
+
+		[Fact]
+		public void J23_ContactProfileAndItsIncomingAndOutgoingForms()
+		{
+			var a = Device.SignUp("Ann");
+			var b = Device.SignUp("Bob");
+			var nobody = Harness.NewPhone();
+			Contacts(a);
+			a.Do($"do AddContact +{b.Phone} Bobby", $"do AddContact +{nobody} Nobody");
+			Pull();
+
+			var list = Contacts(b);
+			var incoming = b.Do($"do Contacts[{Row(list, "Ann")}].OpenCommand").Wait<ContactProfileIncomingViewModel>();
+			Harness.Until(() => incoming.UserName == "Ann", "incoming profile");
+			Assert.Equal("+" + a.Phone, incoming.Phone);
+			Assert.Equal("-", incoming.Description);
+			b.Do("do ApproveCommand");
+			Assert.Same(list, b.Wait<ContactsViewModel>());
+			Pull();
+
+			list = Contacts(a);
+			var outgoing = a.Do($"do Contacts[{Row(list, "Nobody")}].OpenCommand").Wait<ContactProfileOutgoingViewModel>();
+			Harness.Until(() => outgoing.Phone == "+" + nobody, "outgoing profile");
+			a.Do("back");
+			var profile = a.Do($"do Contacts[{Row(list, "Bobby")}].EditCommand").Wait<ContactProfileViewModel>();
+			Harness.Until(() => profile.UserName == "Bobby", "contact profile");
+			Assert.Equal("+" + b.Phone, profile.Phone);
+		}
+
+		[Fact]
+		public void J24_TasksWithOneContactAndOneGroup()
+		{
+			var (a, b) = Pair();
+			var list = Contacts(a);
+			var tasks = a.Do($"do Contacts[{Row(list, "Bobby")}].OpenCommand").Wait<ContactTasksViewModel>();
+			Harness.Until(() => tasks.LastActivity != "", "last seen");
+			Assert.Equal("Bobby", tasks.UserName);
+			Assert.StartsWith(Strings.LastSeenToday, tasks.LastActivity);
+			a.Do("do AddUserTaskCommand").Wait<AddTaskViewModel>();
+			a.Do("set Title Paint the fence", "do OkCommand");
+			Harness.Until(() => tasks.MyTasks.Any(t => t.TaskEventData.title == "Paint the fence"), "task in Bob's list");
+			a.Do("back");
+
+			var members = a.Do("do AddGroup Team").Wait<SelectUsersViewModel>();
+			Harness.Until(() => members.Contacts.Count == 1, "members to pick");
+			a.Do("set Contacts[0].Selected true", "do Close");
+			list = Contacts(a, false);
+			var group = a.Do($"do Contacts[{Row(list, "Team")}].OpenCommand").Wait<ContactTasksViewModel>();
+			Harness.Until(() => group.UserName == "Team", "group tasks");
+			Assert.True(group.IsGroup);
+			Assert.Equal("Bobby", group.LastActivity);
+		}
+
+		[Fact]
+		public void J25_GroupCreatedRenamedChangedAndDeleted()
+		{
+			var (a, b) = Pair();
+			var list = Contacts(a);
+			var members = a.Do("do AddGroup Team").Wait<SelectUsersViewModel>();
+			Harness.Until(() => members.Contacts.Count == 1, "members to pick");
+			a.Do("set Contacts[0].Selected true", "set Title Crew", "set Contacts[0].Selected false", "set Contacts[0].Selected true", "do Close");
+			list = Contacts(a, false);
+			Assert.Equal(Strings.Contacts, Section(list, "Crew"));
+			var group = ServerGroups(a).Single();
+			Assert.Equal("Crew", group["title"].ToString());
+			Assert.Equal(Harness.Server.State.FindUser(b.Phone).Id, group["users"][0].ToString());
+
+			a.Do($"do Contacts[{Row(list, "Crew")}].DeleteCommand");
+			Harness.Until(() => Row(list, "Crew") < 0, "group row removed");
+			Pull();
+			Assert.Empty(ServerGroups(a));
+		}
+	}
+}
