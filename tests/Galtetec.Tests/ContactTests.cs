@@ -16,23 +16,30 @@ namespace Galtetec.Tests
 	{
 		// ---- helpers ----
 
-		/// <summary>The contacts list's pull to refresh.</summary>
-		internal static void Pull() => Mvx.Resolve<ISyncService>().Sync(true, false).Wait();
+		/// <summary>The contacts list's pull to refresh; then lets the screens reload (async void handlers).</summary>
+		internal static void Pull()
+		{
+			Mvx.Resolve<ISyncService>().Sync(true, false).Wait();
+			Thread.Sleep(200);
+		}
+
+		/// <summary>The device's host started again, on Home.</summary>
+		internal static Device Home(Device device)
+		{
+			// Lets the screens of the device that ran before finish their async handlers (a restart drops the profile).
+			Thread.Sleep(200);
+			device.Restart().Wait<HomeViewModel>();
+			return device;
+		}
 
 		/// <summary>Contacts after a pull: the device's host started again and Contacts picked, or the Contacts shown.</summary>
 		internal static ContactsViewModel Contacts(Device device, bool restart = true)
 		{
 			if (restart)
-			{
-				// Lets the screens of the device that ran before finish their async handlers.
-				Thread.Sleep(200);
-				device.Restart().Wait<HomeViewModel>();
-				device.Do("pick MenuItems 2");
-			}
+				Home(device).Do("pick MenuItems 2");
 			var list = device.Wait<ContactsViewModel>();
 			Pull();
 			Harness.Until(() => list.GroupedList.Count == 3 && !list.IsLoading, "contacts loaded");
-			Thread.Sleep(200);
 			return list;
 		}
 
@@ -218,6 +225,59 @@ namespace Galtetec.Tests
 			Harness.Until(() => Row(list, "Crew") < 0, "group row removed");
 			Pull();
 			Assert.Empty(ServerGroups(a));
+		}
+
+		// ---- the rules the jobs rest on ----
+
+		[Fact]
+		public void PhoneCheckOfTheAddDialogRefusesAllButPlusAndTenToFifteenDigits()
+		{
+			var a = Device.SignUp("Ann");
+			Contacts(a);
+			var ten = Harness.NewPhone().Substring(1);
+			var fifteen = Harness.NewPhone() + "0000";
+			foreach (var refused in new[] { Harness.NewPhone(), "+" + ten.Substring(1), "+" + fifteen + "1", "+7900-123-45-67", "" })
+			{
+				a.Output.GetStringBuilder().Clear();
+				a.Do($"do AddContact {refused} Nobody");
+				Assert.Contains("error: OK stays disabled", a.Output.ToString());
+			}
+			a.Do($"do AddContact ++{ten} Ten", $"do AddContact +{fifteen} Fifteen");
+			// My own number passes the check but AddUser ignores it.
+			a.Do($"do AddContact +{a.Phone} Me");
+			Assert.Equal(new[] { ten, fifteen }, Mvx.Resolve<ISyncService>().GetContacts().Result.Select(c => c.phone).OrderBy(p => p.Length));
+		}
+
+		[Fact]
+		public void ContactConverterReadsTheNestedProfileAndWritesItBack()
+		{
+			var contact = JsonConvert.DeserializeObject<Contact>(@"{""id"":""u2"",""request"":""Incoming"",""phone"":""79001112233"",""activityTime"":""1700000000"",
+				""last_activity"":1700000001.5,""isRegistered"":true,""profile"":{""name"":""Bob"",""avatar"":""/media/avatars/b.jpg"",""email"":""bob@example.org"",""description"":""Builder""}}");
+			Assert.Equal(("u2", RequestType.Incoming, "79001112233", "1700000000", 1700000001.5, true),
+				(contact.id, contact.request, contact.phone, contact.activityTime, contact.last_activity, contact.isRegistered));
+			Assert.Equal(("Bob", "/media/avatars/b.jpg", "bob@example.org", "Builder"), (contact.Name, contact.Avatar, contact.Email, contact.Description));
+
+			contact.Name = "Bobby";
+			var written = Newtonsoft.Json.Linq.JObject.Parse(JsonConvert.SerializeObject(contact));
+			Assert.Equal("Bobby", (string)written["profile"]["name"]);
+			Assert.Equal("Builder", (string)written["profile"]["description"]);
+			Assert.Equal("Bobby", JsonConvert.DeserializeObject<Contact>(written.ToString()).Name);
+		}
+
+		[Fact]
+		public void LastSeenSaysTodayYesterdayOrTheDate()
+		{
+			var (a, b) = Pair();
+			var bob = Harness.Server.State.FindUser(b.Phone);
+			var list = Contacts(a);
+			foreach (var (seen, words) in new[] { (DateTime.Now.AddMinutes(-1), Strings.LastSeenToday), (DateTime.Today.AddDays(-1).AddHours(10), Strings.LastSeenYesterday), (new DateTime(2020, 2, 3, 10, 5, 0), Strings.LastSeen) })
+			{
+				bob.LastActivity = new DateTimeOffset(seen).ToUnixTimeSeconds();
+				var tasks = a.Do($"do Contacts[{Row(list, "Bobby")}].OpenCommand").Wait<ContactTasksViewModel>();
+				var expected = words + " " + seen.ToString(words == Strings.LastSeen ? "g" : "t");
+				Harness.Until(() => tasks.LastActivity == expected, expected + ", not " + tasks.LastActivity);
+				a.Do("back");
+			}
 		}
 	}
 }
