@@ -124,7 +124,7 @@ namespace Galtetec.Host
 			var method = owner.GetType().GetMethods().FirstOrDefault(m => m.Name == name);
 			var view = method != null ? null : typeof(HostViews).GetMethods().FirstOrDefault(m => m.Name == name && m.GetParameters()[0].ParameterType.IsInstanceOfType(owner))
 				?? throw new MissingMemberException(owner.GetType().Name, name);
-			var args = view != null ? new object[] { owner, value } : method.GetParameters().Select((p, i) => i == 0 && value != null ? MvxBundle.Parse(value, p.ParameterType) : p.HasDefaultValue ? p.DefaultValue : null);
+			var args = view != null ? new object[] { owner, value }.Take(view.GetParameters().Length) : method.GetParameters().Select((p, i) => i == 0 && value != null ? MvxBundle.Parse(value, p.ParameterType) : p.HasDefaultValue ? p.DefaultValue : null);
 			var result = (view ?? method).Invoke(view != null ? null : owner, args.ToArray());
 			(result as Task)?.GetAwaiter().GetResult();
 			if ((result as Task<string>)?.Result is string text && text != "")

@@ -1,6 +1,8 @@
 // Stands in for the Droid views' own dialogs that call the Core with no command in between: the "add" popups of HomeView
-// (over the contacts list) and ExecutorsView. The presenter offers each as `do <Name> <text>` on the screen it takes.
+// (over the contacts list) and ExecutorsView, and the contacts list's pull to refresh. The presenter offers each as `do <Name> <text>` on the screen it takes.
 using System.Text.RegularExpressions;
+using MvvmCross.Platform;
+using Galtetec.Core.Services;
 using Galtetec.Core.ViewModels;
 using Galtetec.Core.ViewModels.Contacts;
 
@@ -11,6 +13,9 @@ namespace Galtetec.Host
 		// HomeView.ValidatePhone: the add-contact dialogs enable OK only for it.
 		public static bool ValidatePhone(string phone)
 			=> !string.IsNullOrWhiteSpace(phone) && Regex.IsMatch(phone, @"^\++\d{10,15}$");
+
+		// ContactsView's pull to refresh.
+		public static Task Refresh(ContactsViewModel screen) => Mvx.Resolve<ISyncService>().Sync(true, false);
 
 		// "Add contact manually": the phone, then the name (not checked).
 		public static Task AddContact(ContactsViewModel screen, string phoneAndName) => AddUser(phoneAndName);
