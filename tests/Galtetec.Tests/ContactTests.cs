@@ -38,7 +38,8 @@ namespace Galtetec.Tests
 			if (restart)
 				Home(device).Do("pick MenuItems 2");
 			var list = device.Wait<ContactsViewModel>();
-			Pull();
+			device.Do("do Refresh");
+			Thread.Sleep(200);
 			Harness.Until(() => list.GroupedList.Count == 3 && !list.IsLoading, "contacts loaded");
 			return list;
 		}
@@ -225,6 +226,38 @@ namespace Galtetec.Tests
 			Harness.Until(() => Row(list, "Crew") < 0, "group row removed");
 			Pull();
 			Assert.Empty(ServerGroups(a));
+		}
+
+		[Fact]
+		public void GroupMadeAndPickedInExecutorsKeepsItsMembersAndCannotBeDeletedWithTasks()
+		{
+			var (a, b) = Pair();
+			Home(a);
+			var task = a.Do("do AddTaskCommand").Wait<AddTaskViewModel>();
+			a.Do("do OpenExecutorsListCommand").Wait<ExecutorsViewModel>();
+			var members = a.Do("do AddGroup Team").Wait<SelectUsersViewModel>();
+			Harness.Until(() => members.Contacts.Count == 1, "members to pick");
+			a.Do("set Contacts[0].Selected true", "do Close");
+			Assert.Same(task, a.Wait<AddTaskViewModel>());
+			Harness.Until(() => task.TaskUsers.Count == 1, "group as executor");
+			Assert.True(task.IsGroupTask);
+
+			// A member picked again is refused.
+			var executors = a.Do("do AddUserCommand").Wait<ExecutorsViewModel>();
+			Harness.Until(() => executors.Contacts.Count == 1, "people to pick");
+			a.Output.GetStringBuilder().Clear();
+			a.Do("pick Contacts 0");
+			Harness.Until(() => a.Output.ToString().Contains(Strings.UserAlreadyExists), "UserAlreadyExists");
+			Assert.Single(task.TaskUsers);
+			a.Do("set Title Paint the fence", "do OkCommand");
+			Harness.Until(() => a.Screen is HomeViewModel, "task saved");
+
+			var list = Contacts(a.Do("pick MenuItems 2"), false);
+			a.Do($"do Contacts[{Row(list, "Team")}].DeleteCommand");
+			Harness.Until(() => a.Output.ToString().Contains(Strings.UnableToDeleteGroup), "UnableToDeleteGroup");
+			Pull();
+			Assert.True(Row(list, "Team") >= 0);
+			Assert.Single(ServerGroups(a));
 		}
 
 		// ---- the rules the jobs rest on ----
