@@ -196,7 +196,9 @@ namespace Galtetec.Tests
 			a.Do("do AddUserTaskCommand").Wait<AddTaskViewModel>();
 			a.Do("set Title Paint the fence", "do OkCommand");
 			Harness.Until(() => tasks.MyTasks.Any(t => t.TaskEventData.title == "Paint the fence"), "task in Bob's list");
-			a.Do("back");
+			var profile = a.Do("do OpenProfileCommand").Wait<ContactProfileViewModel>();
+			Harness.Until(() => profile.UserName == "Bobby", "Bob's profile");
+			a.Do("back", "back");
 
 			var members = a.Do("do AddGroup Team").Wait<SelectUsersViewModel>();
 			Harness.Until(() => members.Contacts.Count == 1, "members to pick");
@@ -206,6 +208,8 @@ namespace Galtetec.Tests
 			Harness.Until(() => group.UserName == "Team", "group tasks");
 			Assert.True(group.IsGroup);
 			Assert.Equal("Bobby", group.LastActivity);
+			members = a.Do("do OpenProfileCommand").Wait<SelectUsersViewModel>();
+			Harness.Until(() => members.Group?.title == "Team" && members.Contacts.Single().Selected, "the group's members");
 		}
 
 		[Fact]
@@ -303,7 +307,7 @@ namespace Galtetec.Tests
 			var (a, b) = Pair();
 			var bob = Harness.Server.State.FindUser(b.Phone);
 			var list = Contacts(a);
-			foreach (var (seen, words) in new[] { (DateTime.Now.AddMinutes(-1), Strings.LastSeenToday), (DateTime.Today.AddDays(-1).AddHours(10), Strings.LastSeenYesterday), (new DateTime(2020, 2, 3, 10, 5, 0), Strings.LastSeen) })
+			foreach (var (seen, words) in new[] { (DateTime.Now, Strings.LastSeenToday), (DateTime.Today.AddDays(-1).AddHours(10), Strings.LastSeenYesterday), (new DateTime(2020, 2, 3, 10, 5, 0), Strings.LastSeen) })
 			{
 				bob.LastActivity = new DateTimeOffset(seen).ToUnixTimeSeconds();
 				var tasks = a.Do($"do Contacts[{Row(list, "Bobby")}].OpenCommand").Wait<ContactTasksViewModel>();
