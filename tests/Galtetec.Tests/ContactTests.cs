@@ -83,7 +83,7 @@ namespace Galtetec.Tests
 			var list = Contacts(a);
 			a.Do("do AddContact +" + Harness.NewPhone() + " Nobody");
 			a.Do($"do Contacts[{Row(list, "Bobby")}].OpenCommand").Wait<ContactTasksViewModel>();
-			var add = a.Do("do AddUserTaskCommand").Wait<AddTaskViewModel>();
+			a.Do("do AddUserTaskCommand").Wait<AddTaskViewModel>();
 			a.Do("set Title Paint the fence", "do OkCommand");
 			Harness.Until(() => a.Screen is ContactTasksViewModel, "back on Bob's tasks");
 			a.Do("back");
