@@ -473,6 +473,7 @@ namespace GaltetecServer
 							if (!Members(t).Contains(member))
 								users.Add(new JsonObject { ["id"] = member, ["status"] = "new", ["activityTime"] = data["activityTime"]?.DeepClone() ?? JsonValue.Create(Now()) });
 							t.Hidden.Remove(member);
+							_deleted.RemoveAll(x => x.User == member && x.TaskId == S(t.Data["id"]));
 							Flags(t, member)["eTask"] = true;
 							if (member != a.Id && _users.ContainsKey(member))
 								extra.Add(("createGroupTask", new() { [member] = View(t, member) }));
