@@ -1047,10 +1047,10 @@ namespace Galtetec.Core.ViewModels
         {
             if (CanChangeExecutor)
             {
-                // Screens that create a task open the list in add mode with groups shown.
+                // Screens that create a task open the list with groups shown, in add mode for a group task.
                 if (this is AddTaskViewModel || this is AddUserTaskViewModel)
                 {
-                    ShowViewModel<ExecutorsViewModel>(new { showGroups = true, addUser = true });
+                    ShowViewModel<ExecutorsViewModel>(new { showGroups = true, addUser = IsGroupTask });
                 }
                 else
                 {
