@@ -1,9 +1,11 @@
 using Galtetec.Core;
 using Galtetec.Core.Helpers;
 using Galtetec.Core.Properties;
+using Galtetec.Core.Services;
 using Galtetec.Core.ViewModels;
 using Galtetec.Core.ViewModels.Contacts;
 using Galtetec.Core.ViewModels.Tasks;
+using MvvmCross.Platform;
 using Xunit;
 using Xunit.Abstractions;
 using TaskStatus = Galtetec.Core.Models.TaskStatus;
@@ -105,11 +107,13 @@ namespace Galtetec.Tests
 			return screen;
 		}
 
+		/// <summary>The add-task screen filled in and applied; it waits for the save, which runs on after the screen closes.</summary>
 		static void Add(Device device, params string[] lines)
 		{
-			device.Wait<AddTaskViewModel>();
+			var add = device.Wait<AddTaskViewModel>();
 			device.Do(lines);
 			device.Do("do OkCommand");
+			Harness.Until(() => Mvx.Resolve<ISyncService>().GetTaskById(add.TaskEventData.id).Result != null, "saved");
 		}
 
 		/// <summary>A group of Ann's made as HomeView's add-group dialog does, with the members ticked on the screen it opens.</summary>
@@ -124,10 +128,9 @@ namespace Galtetec.Tests
 			device.Do("back");
 		}
 
-		static string Alert(Device device, string text)
+		static void Alert(Device device, string text)
 		{
 			Harness.Until(() => device.Output.ToString().Contains(": " + text + "\n"), text);
-			return text;
 		}
 
 		[Fact]
@@ -215,7 +218,7 @@ namespace Galtetec.Tests
 				Group(ann, "Nobody");
 				ann.Do("do AddTaskCommand");
 				PickExecutor(ann, "Nobody");
-				Add(ann, "set Title Lost");
+				ann.Do("set Title Lost", "do OkCommand");
 				Alert(ann, Strings.UnableToSaveTask);
 				ann.Do("back");
 
