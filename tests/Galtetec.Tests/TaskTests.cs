@@ -179,13 +179,14 @@ namespace Galtetec.Tests
 				bob.Do($"pick MyTasks {tasks.MyTasks.Count - 1}", "do EditCommand");
 				Harness.Until(() => tasks.MyTasks.All(t => t.Title != "Done") && tasks.MyTasks.Last().IsLoadArchiveButton, "archive hidden");
 
+				Sync(bob.Do("back"), false);
+				Assert.False(MyTasks(bob, 3).MyTasks[0].Highlighted);
+
 				// The other sort key from the profile screen: newest start first.
 				var profile = Screen<ProfileViewModel>(bob.Do("back"), 0);
 				profile.TasksSortOrder = profile.TasksSortOrderValues.Single(v => v.Value == "-time.begin");
-				Sync(bob.Do("back"), false);
-				tasks = MyTasks(bob, 3);
+				tasks = MyTasks(bob.Do("back"), 3);
 				Assert.Equal(new[] { "From Ann", "Later", "Sooner" }, tasks.MyTasks.Where(t => t.TaskEventData.id != null).Select(t => t.Title));
-				Assert.False(tasks.MyTasks[0].Highlighted);
 			});
 		}
 
