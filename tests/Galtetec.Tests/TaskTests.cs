@@ -309,7 +309,7 @@ namespace Galtetec.Tests
 				Add(ann, "set Title Draft");
 				Harness.Until(() => list.MyTasks.Count == 1, "task listed");
 				var begin = DateTime.Today.AddDays(2).AddHours(8);
-				var task = Open<UserTaskViewModel>(ann, list, "Draft");
+				Open<UserTaskViewModel>(ann, list, "Draft");
 				ann.Do("set Title  Final ", "set Description Bring the keys", $"set BeginDate {begin:s}", $"set EndDate {begin.AddHours(3):s}", "do OkCommand");
 				Harness.Until(() => list.MyTasks.Any(t => t.Title == "Final"), "edit listed");
 				Sync(ann.Do("back", "back"), false);
