@@ -13,7 +13,12 @@ namespace Galtetec.Tests
 	/// <summary>One replacement server for the run, in-process on 127.0.0.1 with a free port.</summary>
 	public static class Harness
 	{
-		static readonly Lazy<ServerApp> _server = new Lazy<ServerApp>(() => ServerApp.Start());
+		static readonly Lazy<ServerApp> _server = new Lazy<ServerApp>(() =>
+		{
+			var server = ServerApp.Start();
+			GaltetecService.ApiUrl = server.ApiUrl;
+			return server;
+		});
 		static int _phones;
 
 		public static ServerApp Server => _server.Value;
@@ -51,7 +56,8 @@ namespace Galtetec.Tests
 
 		public Device Restart(bool touch = false)
 		{
-			GaltetecService.ApiUrl = Harness.Server.ApiUrl;
+			// Started once, pointing the app at it; a test may point it elsewhere for a while.
+			Assert.NotNull(Harness.Server);
 			// What a fresh process starts with; the profile stays for the last device's background work,
 			// and App.Initialize replaces it for a stored session.
 			GaltetecSingletone.Token = null;

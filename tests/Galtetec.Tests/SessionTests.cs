@@ -84,6 +84,7 @@ namespace Galtetec.Tests
 				Harness.Until(() => login.ErrorMessage == Strings.ConnectionError, "ConnectionError: " + login.ErrorMessage);
 				Assert.False(login.IsStageTwo);
 
+				GaltetecService.ApiUrl = Harness.Server.ApiUrl;
 				var (atCodeDevice, atCode, phone) = AtCode();
 				GaltetecService.ApiUrl = down;
 				atCodeDevice.Do("set Key " + Code(phone), "set Name Ann", "do ContinueCommand");

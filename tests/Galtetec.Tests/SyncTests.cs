@@ -130,8 +130,9 @@ namespace Galtetec.Tests
 		{
 			var a = Device.SignUp("Ann");
 			var id = Offline(() => SaveTask(a.Do("do AddTaskCommand"), "Offline"));
-			a.Restart().Wait<HomeViewModel>();
-			Assert.Equal(id, (string)Queue.Single()["event"]["eventData"]["id"]);
+			// Still offline: the restart's own first sync would send it.
+			var queued = Offline(() => { a.Restart().Wait<HomeViewModel>(); return Queue.Single(); });
+			Assert.Equal(id, (string)queued["event"]["eventData"]["id"]);
 		}
 
 		[Fact]
