@@ -241,7 +241,10 @@ namespace Galtetec.Tests
 			a.Do("do OpenExecutorsListCommand").Wait<ExecutorsViewModel>();
 			var members = a.Do("do AddGroup Team").Wait<SelectUsersViewModel>();
 			Harness.Until(() => members.Contacts.Count == 1, "members to pick");
-			a.Do("set Contacts[0].Selected true", "do Close");
+			a.Do("set Contacts[0].Selected true");
+			// The tick is stored in the background; a person closes after it.
+			Harness.Until(() => Mvx.Resolve<ISyncService>().GetGroups().Result.Single(g => g.title == "Team").contacts.Count == 1, "member stored");
+			a.Do("do Close");
 			Assert.Same(task, a.Wait<AddTaskViewModel>());
 			Harness.Until(() => task.TaskUsers.Count == 1, "group as executor");
 			Assert.True(task.IsGroupTask);
