@@ -26,8 +26,6 @@ namespace Galtetec.Tests
 		/// <summary>The device's host started again, on Home.</summary>
 		internal static Device Home(Device device)
 		{
-			// Lets the screens of the device that ran before finish their async handlers (a restart drops the profile).
-			Thread.Sleep(200);
 			device.Restart().Wait<HomeViewModel>();
 			return device;
 		}

@@ -40,9 +40,6 @@ namespace Galtetec.Tests
 			Thread.Sleep(50);
 		}
 
-		/// <summary>The screens' handlers of a stored change's message finish on the storing thread; a restart clears the profile they read.</summary>
-		static void Settle() => Thread.Sleep(100);
-
 		static ContactsViewModel OpenContacts(Device device)
 		{
 			var home = device.Wait<HomeViewModel>();
@@ -62,7 +59,6 @@ namespace Galtetec.Tests
 			Harness.Until(() => contacts.Contacts.Any(c => c.Contact.request == RequestType.Incoming), "incoming request\n" + b.Output);
 			b.Do("do Contacts[" + contacts.Contacts.ToList().FindIndex(c => c.Contact.request == RequestType.Incoming) + "].CompleteCommand");
 			Harness.Until(() => Store.GetContacts().Result.All(c => c.request == RequestType.None), "approved\n" + b.Output);
-			Settle();
 			// Each Sync on a fresh start: a screen left open would still refresh while the next device starts.
 			b.Restart();
 			Sync();
@@ -77,7 +73,6 @@ namespace Galtetec.Tests
 			var count = Queue.Count;
 			device.Do("set Title " + title, "do OkCommand");
 			Harness.Until(() => Queue.Count > count && Store.GetTaskById(add.TaskEventData.id).Result != null, "task saved\n" + device.Output);
-			Settle();
 			return add.TaskEventData.id;
 		}
 

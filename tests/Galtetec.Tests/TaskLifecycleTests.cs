@@ -25,8 +25,6 @@ namespace Galtetec.Tests
 
 		static Device Home(Device device)
 		{
-			// Lets the screens of the device that ran before finish reloading after its sync (async void handlers).
-			Thread.Sleep(200);
 			device.Restart().Wait<HomeViewModel>();
 			Sync(device);
 			return _live = device;

@@ -45,11 +45,7 @@ namespace Galtetec.Tests
 		static HomeViewModel Sync(Device device, bool restart = true)
 		{
 			if (restart)
-			{
-				// The screens' own refreshes after the last sync run on: let them end before the host restarts.
-				Thread.Sleep(300);
 				device.Restart();
-			}
 			var home = device.Wait<HomeViewModel>();
 			device.Do("do RefreshCommand");
 			Harness.Until(() => !home.IsSynchronizing, "sync");
