@@ -35,8 +35,8 @@ namespace Galtetec.Droid.Views.Adapters
         /// <summary>
         /// Types: 0 is scheduled. Pending is 1 or 2 and active is 3 or 4, where the lower number
         /// means the scheduler is also the executor. 5 is confirmation, and 6 or 7 is any other
-        /// section split by the same role check. 8 is load-archive and 9 is hide-archive. An
-        /// executing task with another status, or a non-TaskWrapper item, gives 0. Every value must
+        /// status split by the same role check, in every section but the periodic one. 8 is
+        /// load-archive and 9 is hide-archive. A non-TaskWrapper item gives 0. Every value must
         /// stay below ViewTypeCount.
         /// </summary>
         public override int GetItemViewType(int position)
@@ -48,7 +48,7 @@ namespace Galtetec.Droid.Views.Adapters
 		        if (item.SectionType == Core.ViewModels.SectionType.Periodic)
 		        {
 		            return 0;
-	            } else if (item.SectionType == Core.ViewModels.SectionType.InWork)
+	            } else
 	            {
 	                if (item.TaskEventData.status == Core.Models.TaskStatus.@new)
 	                {
@@ -70,8 +70,6 @@ namespace Galtetec.Droid.Views.Adapters
 	                {
 	                    return 5;
                     }
-                } else
-	        { 
 	            if (item.TaskEventData.scheduler == item.TaskEventData.executor)
 	            {
 	                return 6;
@@ -91,8 +89,7 @@ namespace Galtetec.Droid.Views.Adapters
         public override int ViewTypeCount => 10;
 
         /// <summary>
-        /// Layout choice follows GetItemViewType case for case. An executing task with another
-        /// status keeps the templateId passed in.
+        /// Layout choice follows GetItemViewType case for case.
         /// </summary>
         protected override View GetBindableView(View convertView, object source, int templateId)
         {
@@ -102,7 +99,7 @@ namespace Galtetec.Droid.Views.Adapters
                 if (item.SectionType == Core.ViewModels.SectionType.Periodic)
                 {
                     templateId = Resource.Layout.ScheduledSection_List_Item;
-                } else if (item.SectionType == Core.ViewModels.SectionType.InWork)
+                } else
                 {                    
                     if (item.TaskEventData.status == Core.Models.TaskStatus.@new)
                     {
@@ -123,13 +120,14 @@ namespace Galtetec.Droid.Views.Adapters
                     {
                         templateId = Resource.Layout.ConfirmSection_List_Item;
                     }
-                } else
+                    else
                 {
                     if (item.TaskEventData.scheduler == item.TaskEventData.executor)
                     {
                         templateId = Resource.Layout.TaskSectionAsScheduler_List_Item;
                     }
                     else templateId = Resource.Layout.TaskSectionAsExecutor_List_Item;
+                }
                 }
             } else if (item!= null && item.IsLoadArchiveButton)
             {

@@ -27,9 +27,9 @@ namespace Galtetec.Droid.Views.Adapters
         public UserTasksMvxAdapter(Context context) : base(context) { }
         public UserTasksMvxAdapter (Context context, IMvxAndroidBindingContext bindingContext) : base(context, bindingContext) { }
         /// <summary>
-        /// Types: 0 is scheduled. 1 is pending, 2 is active and 3 is confirmation. 4 is any other
-        /// section, 5 is load-archive and 6 is hide-archive. An executing task with another status,
-        /// or a non-TaskWrapper item, gives 0. Every value must stay below ViewTypeCount of 7.
+        /// Types: 0 is scheduled. Outside it, 1 is pending, 2 is active, 3 is confirmation and 4 is
+        /// any other status. 5 is load-archive and 6 is hide-archive. A non-TaskWrapper item gives
+        /// 0. Every value must stay below ViewTypeCount of 7.
         /// </summary>
         public override int GetItemViewType(int position)
         {
@@ -40,7 +40,7 @@ namespace Galtetec.Droid.Views.Adapters
 		        if (item.SectionType == Core.ViewModels.SectionType.Periodic)
 		        {
 		            return 0;
-	            } else if (item.SectionType == Core.ViewModels.SectionType.InWork)
+	            } else
 	            {
 	                if (item.Status == Core.Models.TaskStatus.@new)
 	                {
@@ -54,8 +54,6 @@ namespace Galtetec.Droid.Views.Adapters
 	                {
 	                    return 3;
                     }
-                } else
-	        { 
 	            return 4;
 	        }
             } else if (itemSource is TaskWrapper && ((TaskWrapper)itemSource).IsLoadArchiveButton)
@@ -83,7 +81,7 @@ namespace Galtetec.Droid.Views.Adapters
                 if (item.SectionType == Core.ViewModels.SectionType.Periodic)
                 {
                     templateId = Resource.Layout.ScheduledSectionUT_List_Item;
-                } else if (item.SectionType == Core.ViewModels.SectionType.InWork)
+                } else
                 {                    
                     if (item.Status == Core.Models.TaskStatus.@new)
                     {
@@ -97,9 +95,10 @@ namespace Galtetec.Droid.Views.Adapters
                     {
                         templateId = Resource.Layout.ConfirmSection_List_Item;
                     }
-                } else
+                    else
                 {
                     templateId = Resource.Layout.TaskSectionAsSchedulerUT_List_Item;
+                }
                 }
             } else if (item!= null && item.IsLoadArchiveButton)
             {
