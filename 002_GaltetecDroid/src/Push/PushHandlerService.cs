@@ -4,12 +4,15 @@ using Android.App;
 using Android.Content;
 using Android.Media;
 using Android.Support.V4.App;
+using MvvmCross.Core.ViewModels;
 using MvvmCross.Droid.Platform;
+using MvvmCross.Droid.Views;
 using MvvmCross.Platform;
 using PushSharp.Client;
 using PushSharp.Client.MonoForAndroid;
 using Galtetec.Core;
 using Galtetec.Core.Services;
+using Galtetec.Core.ViewModels;
 using Galtetec.Droid.Helpers;
 using Galtetec.Droid.Services;
 using TaskStatus = Galtetec.Core.Models.TaskStatus;
@@ -79,7 +82,11 @@ namespace Galtetec.Droid.Push
         {
             var notifId = ++_notificationCounter;
 
-            var intent = new Intent(context, typeof(HomeView));
+            // A fresh HomeView gets the values through HomeViewModel.Init; a running one reads the
+            // extras in OnNewIntent.
+            var request = MvxViewModelRequest<HomeViewModel>.GetDefaultRequest();
+            request.ParameterValues = new Dictionary<string, string> { { "self", self }, { "eventType", eventType }, { "id", id }, { "addinfo", addinfo } };
+            var intent = Mvx.Resolve<IMvxAndroidViewModelRequestTranslator>().GetIntentFor(request);
             intent.AddFlags(ActivityFlags.SingleTop);
             intent.PutExtra("eventType", eventType);
             intent.PutExtra("id", id);
@@ -130,9 +137,7 @@ namespace Galtetec.Droid.Push
 
         public static void RemoveAllNotifications(Context context)
         {
-            var manager = NotificationManagerCompat.From(context);
-            foreach (var notificationId in _notificationIds)
-                manager.Cancel(notificationId);
+            NotificationManagerCompat.From(context).CancelAll();
             _notificationIds.Clear();
         }
     }
