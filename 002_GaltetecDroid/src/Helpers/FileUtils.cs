@@ -8,8 +8,8 @@ namespace Galtetec.Droid.Helpers
     public static class FileUtils
     {
         /// <summary>
-        /// File-system path behind a file or content Uri (including the external-storage and media
-        /// document providers), or null when the provider exposes none.
+        /// File-system path behind a file or content Uri (including the external-storage, downloads
+        /// and media document providers), or null when the provider exposes none.
         /// </summary>
         public static string GetPath(Context context, Android.Net.Uri uri)
         {
@@ -21,6 +21,13 @@ namespace Galtetec.Droid.Helpers
                 var split = DocumentsContract.GetDocumentId(uri).Split(':');
                 if (uri.Authority == "com.android.externalstorage.documents")
                     return split[0] == "primary" ? Android.OS.Environment.ExternalStorageDirectory + "/" + split[1] : null;
+                if (uri.Authority == "com.android.providers.downloads.documents")
+                {
+                    if (split[0] == "raw")
+                        return split[1];
+                    if (long.TryParse(split[0], out var downloadId))
+                        return Query(context, ContentUris.WithAppendedId(Android.Net.Uri.Parse("content://downloads/public_downloads"), downloadId), null, null);
+                }
                 if (uri.Authority == "com.android.providers.media.documents")
                 {
                     var content = split[0] == "image" ? MediaStore.Images.Media.ExternalContentUri
