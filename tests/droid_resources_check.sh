@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
-# Checks 002_GaltetecDroid/Resources with aapt as Xamarin.Android would build them, and that every
-# Resource.<Kind>.<Name> the Droid code uses has an entry in the generated R.java.
+# Checks 002_GaltetecDroid/Resources with aapt as Xamarin.Android would build them, that every
+# Resource.<Kind>.<Name> the Droid code uses has an entry in the generated R.java, and that every
+# asset the code opens is there.
 set -euo pipefail
 cd "$(dirname "$0")/../002_GaltetecDroid"
 FW=${FRAMEWORK_RES:-/usr/share/android-framework-res/framework-res.apk}
@@ -27,7 +28,11 @@ grep -rhoE '(^|[^.[:alnum:]_])Resource\.[A-Z][a-z]+\.[A-Za-z_][A-Za-z0-9_]*' --i
 	grep -qxF "$k.$n" "$tmp/have" || echo "Resource.$kind.$name"
 done > "$tmp/missing"
 
+# Every asset path the code opens (Typeface.CreateFromAsset, Assets.Open…) is a file under Assets/.
+grep -rhoE '(CreateFromAsset|Assets\.Open[A-Za-z]*)\([^")]*"[^"]+"' --include='*.cs' src | sed -E 's/.*"([^"]+)"$/\1/' | sort -u |
+	while read -r a; do [ -f "Assets/$a" ] || echo "Assets/$a"; done >> "$tmp/missing"
+
 if [ -s "$tmp/missing" ]; then
-	echo "Missing Android resources:"; cat "$tmp/missing"; exit 1
+	echo "Missing Android resources or assets:"; cat "$tmp/missing"; exit 1
 fi
 echo "Android resources: all $(grep -rhoE '(^|[^.[:alnum:]_])Resource\.[A-Z][a-z]+\.[A-Za-z0-9_]+' --include='*.cs' src | sed -E 's/^.*Resource\.//' | sort -u | wc -l) names found"
