@@ -190,7 +190,7 @@ namespace Galtetec.Tests
 			var tasks = a.Do($"do Contacts[{Row(list, "Bobby")}].OpenCommand").Wait<ContactTasksViewModel>();
 			Harness.Until(() => tasks.LastActivity != "", "last seen");
 			Assert.Equal("Bobby", tasks.UserName);
-			Assert.StartsWith(Strings.LastSeenToday, tasks.LastActivity);
+			Assert.StartsWith(string.Format(Strings.LastSeenToday, ""), tasks.LastActivity);
 			a.Do("do AddUserTaskCommand").Wait<AddTaskViewModel>();
 			a.Do("set Title Paint the fence", "do OkCommand");
 			Harness.Until(() => tasks.MyTasks.Any(t => t.TaskEventData.title == "Paint the fence"), "task in Bob's list");
@@ -312,7 +312,7 @@ namespace Galtetec.Tests
 			{
 				bob.LastActivity = new DateTimeOffset(seen).ToUnixTimeSeconds();
 				var tasks = a.Do($"do Contacts[{Row(list, "Bobby")}].OpenCommand").Wait<ContactTasksViewModel>();
-				var expected = words + " " + seen.ToString(words == Strings.LastSeen ? "g" : "t");
+				var expected = string.Format(words, seen.ToString(words == Strings.LastSeen ? "g" : "t"));
 				Harness.Until(() => tasks.LastActivity == expected, expected + ", not " + tasks.LastActivity);
 				a.Do("back");
 			}

@@ -37,6 +37,7 @@ namespace Galtetec.Tests
 
 			var (b, login, _) = AtCode(a.Phone);
 			Assert.True(login.IsLogin);
+			Assert.Equal(string.Format(Strings.AccessCodeSentWithNumber, a.Phone), login.ErrorMessage);
 			Assert.False(login.IsRegistration);
 			b.Do("set Key " + Code(a.Phone), "do ContinueCommand").Wait<HomeViewModel>();
 			Assert.Equal(Harness.Server.State.FindUser(a.Phone).Id, GaltetecSingletone.Profile.id);

@@ -264,10 +264,10 @@ namespace Galtetec.Core.ViewModels
                 var alertDialogService = Mvx.Resolve<IAlertDialogService>();
                 if (alertDialogService != null)
                 {
-                    alertDialogService.ShowAlert(Strings.OpenFileErrorTitle, Strings.OpenFileErrorMessage);
+                    alertDialogService.ShowAlert(Strings.OpenFileErrorTitle, string.Format(Strings.OpenFileErrorMessage, FileName));
                 }
 
-                return Strings.OpenFileErrorMessage;
+                return string.Format(Strings.OpenFileErrorMessage, FileName);
 
             }
             catch (Exception)

@@ -312,7 +312,7 @@ namespace Galtetec.Core.ViewModels
                         IsLogin = true;
 
                     // On success, ErrorMessage carries the "code sent" notice, not an error.
-                    ErrorMessage = String.Format(Strings.AccessCodeSentWithNumber, phone);
+                    ErrorMessage = String.Format(Strings.AccessCodeSentWithNumber, phone.TrimStart('+'));
                     return;
                 }
                 catch (Exception)

@@ -137,7 +137,7 @@ namespace Galtetec.Core.ViewModels
                         return;
                     }
                     // The user is removed only when the Yes choice is picked.
-                    dialogService.ShowYesNoDialog("Galtetec", Strings.RemoveUserAreYouSure,
+                    dialogService.ShowYesNoDialog("Galtetec", string.Format(Strings.RemoveUserAreYouSure, _userName),
                         () => { _parentTask.DeleteUser(this); });
                 });
             }
@@ -183,7 +183,7 @@ namespace Galtetec.Core.ViewModels
         public async Task DoReplyCommand()
         {
             // The entered text is sent as a comment addressed to this user's id.
-            Mvx.Resolve<IAlertDialogService>().ShowEditTextDialog(Strings.CommentToUser, text =>
+            Mvx.Resolve<IAlertDialogService>().ShowEditTextDialog(string.Format(Strings.CommentToUser, _userName), text =>
             {
                 (_parentTask as TaskViewModel).SendComment(text, TaskUser.id);
             });

@@ -44,15 +44,15 @@ namespace Galtetec.Core.ViewModels
         {
             if (seen.Date == DateTime.Today)
             {
-                _lastActivity = $"{Strings.LastSeenToday} {seen.ToString("t")}";
+                _lastActivity = string.Format(Strings.LastSeenToday, seen.ToString("t"));
             }
             else if (seen.Date == DateTime.Today.AddDays(-1))
             {
-                _lastActivity = $"{Strings.LastSeenYesterday} {seen.ToString("t")}";
+                _lastActivity = string.Format(Strings.LastSeenYesterday, seen.ToString("t"));
             }
             else
             {
-                _lastActivity = $"{Strings.LastSeen} {seen.ToString("g")}";
+                _lastActivity = string.Format(Strings.LastSeen, seen.ToString("g"));
             }
 
             RaisePropertyChanged(() => LastActivity);

@@ -441,7 +441,7 @@ namespace Galtetec.Core.ViewModels.Contacts
 			// A group that still has tasks cannot be deleted. The user gets an alert and nothing
 			// is sent or removed.
 			if (taskCount > 0)
-				Mvx.Resolve<IAlertDialogService>().ShowAlert(Strings.AppName, Strings.UnableToDeleteGroup);
+				Mvx.Resolve<IAlertDialogService>().ShowAlert(Strings.AppName, string.Format(Strings.UnableToDeleteGroup, group.title));
 			else
 			{
 				var removeEventData = new GroupEventData() { title = group.title, id = group.id };

@@ -24,7 +24,7 @@ namespace Galtetec.Core.ViewModels.Touch
 		{
 			Id = id;
 			Phone = phone;
-			ErrorMessage = string.Format(Galtetec.Core.Properties.Strings.AccessCodeSentWithNumber, Phone);
+			ErrorMessage = string.Format(Galtetec.Core.Properties.Strings.AccessCodeSentWithNumber, Phone.TrimStart('+'));
 		}
 		private string _key = "";
 		private string _name = "";
