@@ -259,7 +259,7 @@ namespace Galtetec.Tests
 
 			var list = Contacts(a.Do("pick MenuItems 2"), false);
 			a.Do($"do Contacts[{Row(list, "Team")}].DeleteCommand");
-			Harness.Until(() => a.Output.ToString().Contains(Strings.UnableToDeleteGroup), "UnableToDeleteGroup");
+			Harness.Until(() => a.Output.ToString().Contains(string.Format(Strings.UnableToDeleteGroup, "Team")), "UnableToDeleteGroup");
 			Pull();
 			Assert.True(Row(list, "Team") >= 0);
 			Assert.Single(ServerGroups(a));
