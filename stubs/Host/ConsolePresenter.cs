@@ -18,6 +18,8 @@ namespace Galtetec.Host
 	/// </summary>
 	public class ConsolePresenter : IMvxViewPresenter
 	{
+		// Controls that a view hides or disables while a bool of the screen is false, as the layouts bind them.
+		private static readonly Dictionary<string, string> _enabledBy = new Dictionary<string, string> { ["RepeatTask"] = "IsTaskRepeatVisible", ["ContinueCommand"] = "CanExecuteContinue" };
 		private readonly List<IMvxViewModel> _screens = new List<IMvxViewModel>();
 		private readonly TextWriter _output;
 		private bool _shown;
@@ -77,12 +79,16 @@ namespace Galtetec.Host
 						return true;
 					case "set":
 						var owner = Owner(screen, ref name);
+						if (Disabled(owner, name))
+							break;
 						var property = owner.GetType().GetProperty(name);
 						// Bytes (an image the chooser picked) are read from the file named.
 						property.SetValue(owner, property.PropertyType == typeof(byte[]) ? File.ReadAllBytes(value) : MvxBundle.Parse(value, property.PropertyType));
 						break;
 					case "do":
 						owner = Owner(screen, ref name);
+						if (Disabled(owner, name))
+							break;
 						if ((owner.GetType().GetProperty(name) ?? owner.GetType().GetProperty(name + "Command"))?.GetValue(owner) is ICommand command)
 							Run(command, value);
 						else
@@ -90,6 +96,8 @@ namespace Galtetec.Host
 						break;
 					case "pick":
 						var args = value.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+						if (args.Length > 1 && Disabled(screen, args[1]))
+							break;
 						var item = Get(screen, $"{name}[{args[0]}]");
 						var takers = screen.GetType().GetProperties().Where(p => typeof(ICommand).IsAssignableFrom(p.PropertyType))
 							.Select(p => (p.Name, Command: p.GetValue(screen) as ICommand))
@@ -117,6 +125,14 @@ namespace Galtetec.Host
 			if (!_shown)
 				Print();
 			return true;
+		}
+
+		private bool Disabled(object owner, string name)
+		{
+			var disabled = (_enabledBy.TryGetValue(name, out var flag) || _enabledBy.TryGetValue(name + "Command", out flag)) && owner.GetType().GetProperty(flag)?.GetValue(owner) is false;
+			if (disabled)
+				_output.WriteLine("(cannot execute now)");
+			return disabled;
 		}
 
 		private void Run(ICommand command, object value)

@@ -119,8 +119,9 @@ namespace Galtetec.Host
 		public void SetReportAlarm(DateTime wakeUpAtTime) => _output.WriteLine($"alarm: daily report at {wakeUpAtTime:yyyy-MM-dd HH:mm}, every 24 h");
 		public void CancelReportAlarm() => _output.WriteLine("alarm: daily report cancelled");
 
-		// As DroidAlarmService: the earliest 10 open one-off tasks of mine that start later and the 5 nearest recurring
-		// ones (next start as TaskWrapper works it out) get a reminder TaskReminderTime minutes ahead and, if chosen, one at the start.
+		// As DroidAlarmService: the earliest 10 open one-off tasks of mine that start later get a reminder TaskReminderTime minutes
+		// ahead (if that is still to come) and, if chosen, one at the start; the 5 nearest recurring ones get a reminder before their
+		// next start after now plus that lead and, if chosen, the 5 nearest next starts after now get one at the start.
 		public async void SetAlarms(ISyncService syncService)
 		{
 			_output.WriteLine("alarm: task alarms cancelled");
@@ -128,17 +129,43 @@ namespace Galtetec.Host
 			var open = (await conn.Table<TaskEventData>().ToListAsync()).Where(t => t.executor == GaltetecSingletone.Profile.id
 				&& (t.status == TaskStatus.work || t.status == TaskStatus.@new || t.status == TaskStatus.repeat)).ToList();
 			var now = DateTime.Now;
-			var alarms = open.Where(t => string.IsNullOrEmpty(t.recurrence)).Select(t => (Task: t, Start: t.time_begin.UnixTimeStampToDateTime()))
-				.Where(a => a.Start > now).OrderBy(a => a.Start).Take(10)
-				.Concat(open.Where(t => !string.IsNullOrEmpty(t.recurrence)).Select(t => (Task: t, Start: new TaskWrapper(t, null, null).BeginDateTime))
-					.OrderBy(a => a.Start).Take(5));
-			foreach (var alarm in alarms)
+			var lead = GaltetecSingletone.TaskReminderTime;
+			foreach (var (task, start) in open.Where(t => string.IsNullOrEmpty(t.recurrence)).Select(t => (t, Next(t, now))).Where(a => a.Item2 > now).OrderBy(a => a.Item2).Take(10))
 			{
-				var reminder = alarm.Start.AddMinutes(-GaltetecSingletone.TaskReminderTime);
-				if (reminder > now)
-					_output.WriteLine($"alarm: reminder at {reminder:yyyy-MM-dd HH:mm} for \"{alarm.Task.title}\" ({alarm.Task.id})");
+				if (start > now.AddMinutes(lead))
+					Print("reminder", start.AddMinutes(-lead), task);
 				if (GaltetecSingletone.TaskReminderWhenTaskStarted)
-					_output.WriteLine($"alarm: start at {alarm.Start:yyyy-MM-dd HH:mm} for \"{alarm.Task.title}\" ({alarm.Task.id})");
+					Print("start", start, task);
+			}
+			var recurring = open.Where(t => !string.IsNullOrEmpty(t.recurrence)).ToList();
+			foreach (var (task, start) in recurring.Select(t => (t, Next(t, now.AddMinutes(lead)))).OrderBy(a => a.Item2).Take(5))
+				Print("reminder", start.AddMinutes(-lead), task);
+			if (GaltetecSingletone.TaskReminderWhenTaskStarted)
+				foreach (var (task, start) in recurring.Select(t => (t, Next(t, now))).OrderBy(a => a.Item2).Take(5))
+					Print("start", start, task);
+		}
+
+		private void Print(string what, DateTime at, TaskEventData task) => _output.WriteLine($"alarm: {what} at {at:yyyy-MM-dd HH:mm} for \"{task.title}\" ({task.id})");
+
+		// DroidAlarmService's next start of a task after `from`: a later stored start, or a one-off's, stays. Where the month
+		// lacks the day, Android's DateTime would throw; here it falls on the month's last day.
+		private static DateTime Next(TaskEventData task, DateTime from)
+		{
+			var at = task.time_begin.UnixTimeStampToDateTime();
+			var day = from.Date + at.TimeOfDay < from ? from.Date.AddDays(1) : from.Date;
+			var months = (from.Year - at.Year) * 12 + from.Month - at.Month;
+			switch (at > from ? "" : task.recurrence)
+			{
+				case "RRULE:FREQ=DAILY":
+					return day + at.TimeOfDay;
+				case "RRULE:FREQ=WEEKLY":
+					return GaltetecUtils.GetNextWeekday(day, at.DayOfWeek) + at.TimeOfDay;
+				case "RRULE:FREQ=MONTHLY":
+					return at.AddMonths(months) < from ? at.AddMonths(months + 1) : at.AddMonths(months);
+				case "RRULE:FREQ=YEARLY":
+					return at.AddYears(from.Year - at.Year) < from ? at.AddYears(from.Year - at.Year + 1) : at.AddYears(from.Year - at.Year);
+				default:
+					return at;
 			}
 		}
 	}
@@ -222,7 +249,7 @@ namespace Galtetec.Host
 	}
 
 	// Stands in for DroidFileService: uploads a local file to the server's postFileA endpoint with the same limits;
-	// opening a file downloads it into the data folder's files/ and prints its path.
+	// opening a file downloads it into the data folder's files/ and prints its path (a geolocation: the map address).
 	public class HostFileService : IFileService
 	{
 		private const int MaxFileSize = 78643200;
@@ -260,7 +287,9 @@ namespace Galtetec.Host
 						}
 					}
 				}
-				_output.WriteLine("open file: " + filePath);
+				// A geolocation opens the map at its place, as DroidFileService does.
+				var place = vm.FileType == FileType.Geolocation ? JsonConvert.DeserializeObject<Geolocation>(File.ReadAllText(filePath)) : null;
+				_output.WriteLine(place != null ? $"open map: geo:{place.latlong}?q={place.latlong}({place.title})" : "open file: " + filePath);
 			}
 			catch (TaskCanceledException)
 			{

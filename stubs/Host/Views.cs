@@ -1,7 +1,12 @@
 // Stands in for the Droid views' own dialogs that call the Core with no command in between: the "add" popups of HomeView
-// (over the contacts list) and ExecutorsView, and the contacts list's pull to refresh. The presenter offers each as `do <Name> <text>` on the screen it takes.
+// (over the contacts list) and ExecutorsView, the contacts and task lists' pull to refresh, and the task screens' place picker. The presenter offers each as `do <Name> <text>` on the screen it takes.
+using System.Globalization;
+using System.Text;
 using System.Text.RegularExpressions;
 using MvvmCross.Platform;
+using Newtonsoft.Json;
+using Galtetec.Core;
+using Galtetec.Core.Models;
 using Galtetec.Core.Services;
 using Galtetec.Core.ViewModels;
 using Galtetec.Core.ViewModels.Contacts;
@@ -14,8 +19,26 @@ namespace Galtetec.Host
 		public static bool ValidatePhone(string phone)
 			=> !string.IsNullOrWhiteSpace(phone) && Regex.IsMatch(phone, @"^\++\d{10,15}$");
 
-		// ContactsView's pull to refresh.
-		public static Task Refresh(ContactsViewModel screen) => Mvx.Resolve<ISyncService>().Sync(true, false);
+		// ContactsView's and TasksView's pull to refresh: a sync, then the SyncErrorPushMessage toast while NeedSync is still set.
+		public static Task<string> Refresh(ContactsViewModel screen) => Refresh();
+		public static Task<string> Refresh(TasksViewModel screen) => Refresh();
+
+		private static async Task<string> Refresh()
+		{
+			await Mvx.Resolve<ISyncService>().Sync(true, false);
+			return GaltetecSingletone.NeedSync ? "toast: Synchronisation failed. Check the connection." : "";
+		}
+
+		// BaseTaskView's place picker, then its name dialog: "<lat>,<lng> <title>"; the title is cut to 128 characters.
+		public static async Task AddGeolocation(BaseTaskViewModel screen, string latLngAndTitle)
+		{
+			var words = (latLngAndTitle ?? "").Split(' ', 2);
+			var title = words.Length > 1 && !string.IsNullOrWhiteSpace(words[1]) ? words[1] : throw new ArgumentException("OK stays disabled: no title");
+			title = title.Length > 128 ? title.Substring(0, 128) : title;
+			var latlong = string.Join(",", words[0].Split(',').Select(n => double.Parse(n, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture)));
+			var json = JsonConvert.SerializeObject(new Geolocation { title = title, latlong = latlong });
+			await screen.DoAddFileCommand(title, Encoding.UTF8.GetBytes(json), "geo");
+		}
 
 		// "Add contact manually": the phone, then the name (not checked).
 		public static Task AddContact(ContactsViewModel screen, string phoneAndName) => AddUser(phoneAndName);
