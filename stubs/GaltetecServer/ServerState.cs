@@ -79,6 +79,7 @@ namespace GaltetecServer
 			return d;
 		}
 
+		static bool True(JsonNode n) => n is JsonValue v && v.TryGetValue<bool>(out var b) && b;
 		static JsonObject O(JsonNode n) => n?.DeepClone() as JsonObject;
 		static IEnumerable<JsonObject> Items(JsonNode n) => (n as JsonArray)?.OfType<JsonObject>() ?? Enumerable.Empty<JsonObject>();
 
@@ -229,15 +230,26 @@ namespace GaltetecServer
 			return f;
 		}
 
-		/// <summary>The task as user u sees it: u's flags and archive marks, and for a group member executor = u.</summary>
+		/// <summary>
+		/// The task as user u sees it: u's flags and archive marks, and for a group member executor = u, u's own status,
+		/// and only the group comments and u's own direct ones.
+		/// </summary>
 		JsonObject View(TaskRec t, string u)
 		{
 			var v = O(t.Data);
 			foreach (var k in new[] { "comments", "files", "users", "subclauses" })
 				if (v[k] is not JsonArray) v[k] = new JsonArray();
 			if (v["time"] is not JsonObject) v["time"] = new JsonObject { ["activityTime"] = 0, ["begin"] = 0, ["end"] = 0 };
+			var member = Items(v["users"]).FirstOrDefault(x => S(x["id"]) == u);
+			if (IsGroup(t) && u != Sched(t) && member != null)
+			{
+				v["executor"] = u;
+				v["status"] = member["status"]?.DeepClone();
+				var comments = (JsonArray)v["comments"];
+				foreach (var c in Items(comments).Where(c => !True(c["group_comment"]) && S(c["userId"]) != u && S(c["recipient"]) != u).ToList())
+					comments.Remove(c);
+			}
 			v["comments_count"] = ((JsonArray)v["comments"]).Count;
-			if (IsGroup(t) && u != Sched(t) && Members(t).Contains(u)) v["executor"] = u;
 			v["notifications"] = O(Flags(t, u));
 			var exec = S(v["executor"]);
 			v["archive"] = new JsonObject { ["scheduler"] = t.Archived.Contains(Sched(t) ?? ""), ["executor"] = t.Archived.Contains(exec ?? "") };
@@ -398,7 +410,7 @@ namespace GaltetecServer
 						if (!Items(list).Any(c => S(c["id"]) == S(data["id"]))) { var c = O(data); c.Remove("notifications"); list.Add(c); }
 						t.Data["comments_count"] = list.Count;
 						var rec = S(data["recipient"]);
-						var to = parts.Append(Sched(t)).Concat(data["group_comment"] is JsonValue g && g.TryGetValue<bool>(out var gc) && gc ? Members(t) : new[] { string.IsNullOrEmpty(rec) ? S(t.Data["executor"]) : rec });
+						var to = parts.Append(Sched(t)).Concat(True(data["group_comment"]) ? Members(t) : new[] { string.IsNullOrEmpty(rec) ? S(t.Data["executor"]) : rec });
 						foreach (var r in to.Where(r => r != null && r != a.Id && Visible(t, r)))
 						{
 							if (r == Sched(t)) Flags(t, r)["sComment"] = true;

@@ -126,6 +126,18 @@ namespace Galtetec.Tests
 			device.Do("back");
 		}
 
+		/// <summary>Ann's group "Team" of the members and its task "Team dinner", added on the group's task list, which stays shown.</summary>
+		static ContactTasksViewModel TeamDinner(Device ann, params string[] members)
+		{
+			Group(ann, "Team", members);
+			var team = ContactTasks(ann, "Team");
+			var add = ann.Do("do AddUserTaskCommand").Wait<AddTaskViewModel>();
+			Harness.Until(() => add.TaskUsers.Count == members.Length, "the group's members");
+			Add(ann, "set Title Team dinner");
+			Harness.Until(() => team.MyTasks.Count == 1, "group task listed");
+			return team;
+		}
+
 		static void Alert(Device device, string text)
 		{
 			Harness.Until(() => device.Output.ToString().Contains(": " + text + "\n"), text);
@@ -290,6 +302,48 @@ namespace Galtetec.Tests
 				Sync(ann.Do("back", "back", "back"), false);
 				Sync(cat);
 				Assert.Equal("Team job", MyTasks(cat, 1).MyTasks[0].Title);
+			});
+		}
+
+		[Fact]
+		public void GroupTaskAcceptedByAMemberStaysInWorkForHim()
+		{
+			Run(() =>
+			{
+				var p = People("Bob", "Carl");
+				var (ann, bob) = (p[0], p[1]);
+				TeamDinner(ann, "Bob", "Carl");
+				Sync(ann.Do("back", "back"), false);
+
+				Sync(bob);
+				MyTasks(bob, 1);
+				bob.Do("do MyTasks[0].ApplyCommand");
+				Sync(bob.Do("back"), false);
+				Assert.Equal(TaskStatus.work, MyTasks(bob, 1).MyTasks[0].TaskEventData.status);
+			});
+		}
+
+		/// <summary>A member sees the group comments, his own and those to him, not the direct ones between the others.</summary>
+		[Fact]
+		public void DirectRepliesInAGroupTaskStayBetweenTheirTwo()
+		{
+			Run(() =>
+			{
+				var p = People("Bob", "Carl");
+				var (ann, bob, carl) = (p[0], p[1], p[2]);
+				var task = Open<GroupTaskViewModel>(ann, TeamDinner(ann, "Bob", "Carl"), "Team dinner");
+				ann.Do("set NewComment At seven", "do SendCommentCommand", $"do TaskUsers[{task.TaskUsers.ToList().FindIndex(u => u.Title == "Bob")}].ReplyCommand", "Bring wine, Bob");
+				Harness.Until(() => task.Comments.Count == 2, "two comments");
+				Sync(ann.Do("back", "back", "back"), false);
+
+				Sync(bob);
+				var mine = Open<NewTaskViewModel>(bob, MyTasks(bob, 1), "Team dinner");
+				bob.Do($"do Comments[{mine.Comments.ToList().FindIndex(c => c.CommentObj.text == "Bring wine, Bob")}].ReplyCommand", "Red or white?");
+				Harness.Until(() => mine.Comments.Count == 3, "Bob's answer");
+				Sync(bob.Do("back", "back"), false);
+
+				Sync(carl);
+				Assert.Equal(new[] { "At seven" }, Mvx.Resolve<ISyncService>().GetTaskById(task.TaskEventData.id).Result.comments.Select(c => c.text));
 			});
 		}
 
