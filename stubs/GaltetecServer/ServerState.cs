@@ -571,9 +571,9 @@ namespace GaltetecServer
 			if (type == "deleteTaskEvent")
 			{
 				t ??= new TaskRec { Data = O(data) };
-				var to = parts.Concat(Concerned(t)).Where(r => r == a.Id || Visible(t, r)).Distinct().ToList();
-				Fan(views, to, r => View(t, r));
-				var gone = a.Id == Sched(t) ? to : new List<string> { a.Id };
+				// The scheduler's delete removes the task for all who see it; anyone else's hides it for that user alone.
+				var gone = a.Id == Sched(t) ? parts.Concat(Concerned(t)).Where(r => r == a.Id || Visible(t, r)).Distinct().ToList() : new List<string> { a.Id };
+				Fan(views, gone, r => View(t, r));
 				if (a.Id == Sched(t)) _tasks.Remove(id);
 				else t.Hidden.Add(a.Id);
 				foreach (var r in gone) _deleted.Add((r, id, Now()));

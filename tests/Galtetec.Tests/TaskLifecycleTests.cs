@@ -181,6 +181,20 @@ namespace Galtetec.Tests
 			Assert.False(Stored(id).archive_executor);
 		}
 
+		[Fact]
+		public void ExecutorsDeleteLeavesTheSchedulersCopy()
+		{
+			var (a, b, id) = TaskForB();
+			b.Do($"do MyTasks[{Row(List(b), id)}].ApplyCommand", $"do MyTasks[{Row(List(b), id)}].CompleteCommand");
+			Open<CompleteTaskViewModel>(b, id);
+			b.Do("do DeleteCommand");
+			Harness.Until(() => Stored(id) == null, "deleted");
+			Sync(b);
+			// The start's own sync brings no delete.
+			a.Restart().Wait<HomeViewModel>();
+			Assert.Equal(TaskStatus.compl, Stored(id)?.status);
+		}
+
 		// ---- J11 comments ----
 
 		[Fact]
