@@ -468,9 +468,11 @@ namespace GaltetecServer
 						{
 							var g = O(data);
 							if (g["users"] is not JsonArray) g["users"] = new JsonArray();
+							// The group's time is that of the event that made or changed it.
+							g["activityTime"] ??= ((long)(ev["eventCreated"] != null ? D(ev["eventCreated"]) : Now())).ToString(CultureInfo.InvariantCulture);
 							gs[id] = g;
 						}
-						Fan(views, new[] { a.Id }, _ => O(data));
+						Fan(views, new[] { a.Id }, _ => O(gs.GetValueOrDefault(id) ?? data));
 						break;
 					}
 					case "addUserToGroupTask":

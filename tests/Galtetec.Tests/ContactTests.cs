@@ -222,6 +222,7 @@ namespace Galtetec.Tests
 			Assert.Equal(Strings.Contacts, Section(list, "Crew"));
 			var group = ServerGroups(a).Single();
 			Assert.Equal("Crew", group["title"].ToString());
+			Assert.NotNull(group["activityTime"]);
 			Assert.Equal(Harness.Server.State.FindUser(b.Phone).Id, group["users"][0].ToString());
 
 			a.Do($"do Contacts[{Row(list, "Crew")}].DeleteCommand");
