@@ -69,11 +69,6 @@ namespace GaltetecServer
 				var id = s.NewNumber(number, out var isReg);
 				return Json(new JsonObject { ["status"] = "ok", ["result"] = new JsonObject { ["_id"] = id, ["isReg"] = isReg } });
 			});
-			api.MapGet("/number/", (HttpContext c) =>
-			{
-				var id = s.NewNumber(Q(c, "number"), out var isReg);
-				return Json(new JsonObject { ["status"] = "ok", ["result"] = new JsonObject { ["_id"] = id, ["isReg"] = isReg } });
-			});
 			api.MapGet("/verify/", (HttpContext c) =>
 			{
 				var profile = s.Verify(Q(c, "_id"), Q(c, "code"), Q(c, "regName"));
@@ -91,10 +86,6 @@ namespace GaltetecServer
 				double.TryParse((Q(c, "fromDate") ?? "0").Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out var from);
 				return Ok(s.GetData(u, from));
 			});
-			Get("/getUsers/", (c, u) => Ok(s.Contacts(u)));
-			Get("/getLastEvents/", (c, u) => Ok(s.Contacts(u)));
-			Get("/getMyTasks/", (c, u) => Ok(new JsonArray(s.TasksOf(u).ToArray<JsonNode>())));
-			Get("/getContactTasks/", (c, u) => Ok(new JsonArray(s.ContactTasks(u, Q(c, "userId")).ToArray<JsonNode>())));
 			Get("/getFeedEvents/", (c, u) =>
 			{
 				int.TryParse(Q(c, "count"), out var count);
@@ -182,17 +173,14 @@ namespace GaltetecServer
 				return Ok();
 			});
 
-			// Files and avatars, under /api (the client's StaticUrl) and at the root.
-			foreach (var root in new[] { "/api", "" })
+			// Files and avatars, under the client's ApiUrl.
+			api.MapGet("/media/files/{id}/{name}", (string id, string name) =>
 			{
-				app.MapGet(root + "/media/files/{id}/{name}", (string id, string name) =>
-				{
-					var (f, data) = s.File(id);
-					return data == null ? Results.NotFound() : Results.File(data, "application/octet-stream", f["name"]?.ToString() ?? name);
-				});
-				app.MapGet(root + "/media/avatars/{name}", (string name) =>
-					s.Avatar("/media/avatars/" + name) is byte[] data ? Results.File(data, "image/jpeg") : Results.NotFound());
-			}
+				var (f, data) = s.File(id);
+				return data == null ? Results.NotFound() : Results.File(data, "application/octet-stream", f["name"]?.ToString() ?? name);
+			});
+			api.MapGet("/media/avatars/{name}", (string name) =>
+				s.Avatar("/media/avatars/" + name) is byte[] data ? Results.File(data, "image/jpeg") : Results.NotFound());
 		}
 	}
 }

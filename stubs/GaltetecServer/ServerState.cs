@@ -256,15 +256,11 @@ namespace GaltetecServer
 			return v;
 		}
 
-		public List<JsonObject> TasksOf(User u) => Tasks(u, null);
-
-		List<JsonObject> Tasks(User u, Func<TaskRec, bool> filter)
+		public List<JsonObject> TasksOf(User u)
 		{
 			lock (_lock)
-				return _tasks.Values.Where(t => Visible(t, u.Id) && (filter == null || filter(t))).Select(t => View(t, u.Id)).ToList();
+				return _tasks.Values.Where(t => Visible(t, u.Id)).Select(t => View(t, u.Id)).ToList();
 		}
-
-		public List<JsonObject> ContactTasks(User u, string other) => Tasks(u, t => Visible(t, other ?? ""));
 
 		JsonArray Groups(User u) => new JsonArray((_groups.GetValueOrDefault(u.Id)?.Values ?? Enumerable.Empty<JsonObject>()).Select(g => (JsonNode)O(g)).ToArray());
 
