@@ -207,7 +207,7 @@ namespace Galtetec.Tests
 			Assert.True(group.IsGroup);
 			Assert.Equal("Bobby", group.LastActivity);
 			members = a.Do("do OpenProfileCommand").Wait<SelectUsersViewModel>();
-			Harness.Until(() => members.Group?.title == "Team" && members.Contacts.Single().Selected, "the group's members");
+			Harness.Until(() => members.Group?.title == "Team" && members.Contacts.SingleOrDefault()?.Selected == true, "the group's members");
 		}
 
 		[Fact]
