@@ -207,7 +207,7 @@ namespace Galtetec.Tests
 			Assert.True(group.IsGroup);
 			Assert.Equal("Bobby", group.LastActivity);
 			members = a.Do("do OpenProfileCommand").Wait<SelectUsersViewModel>();
-			Harness.Until(() => members.Group?.title == "Team" && members.Contacts.Single().Selected, "the group's members");
+			Harness.Until(() => members.Group?.title == "Team" && members.Contacts.SingleOrDefault()?.Selected == true, "the group's members");
 		}
 
 		[Fact]
@@ -222,6 +222,7 @@ namespace Galtetec.Tests
 			Assert.Equal(Strings.Contacts, Section(list, "Crew"));
 			var group = ServerGroups(a).Single();
 			Assert.Equal("Crew", group["title"].ToString());
+			Assert.NotNull(group["activityTime"]);
 			Assert.Equal(Harness.Server.State.FindUser(b.Phone).Id, group["users"][0].ToString());
 
 			a.Do($"do Contacts[{Row(list, "Crew")}].DeleteCommand");
