@@ -37,19 +37,6 @@ namespace MvvmCross.Platform
 		public static void RegisterSingleton<TInterface>(TInterface instance) where TInterface : class
 			=> Register(typeof(TInterface), () => instance, true);
 
-		public static void RegisterSingleton<TInterface>(Func<TInterface> constructor) where TInterface : class
-			=> Register(typeof(TInterface), Lazy(() => constructor()), true);
-
-		public static void RegisterSingleton(Type type, Func<object> constructor) => Register(type, Lazy(constructor), true);
-
-		public static void LazyConstructAndRegisterSingleton<TInterface, TType>() where TInterface : class where TType : class, TInterface
-			=> Register(typeof(TInterface), Lazy(() => IocConstruct(typeof(TType))), true);
-
-		public static void RegisterType<TInterface, TType>() where TInterface : class where TType : class, TInterface
-			=> Register(typeof(TInterface), () => IocConstruct(typeof(TType)), false);
-
-		public static bool CanResolve<T>() where T : class => CanResolve(typeof(T));
-
 		public static bool CanResolve(Type type) => Find(type) != null;
 
 		public static T Resolve<T>() where T : class => (T)Resolve(typeof(T));
@@ -76,8 +63,6 @@ namespace MvvmCross.Platform
 				throw new MvxException("No singleton registered for {0}", typeof(T).FullName);
 			return (T)entry.Get();
 		}
-
-		public static T IocConstruct<T>() where T : class => (T)IocConstruct(typeof(T));
 
 		// Constructor injection: the public constructor with the most parameters that all resolve (or have defaults).
 		public static object IocConstruct(Type type)

@@ -19,7 +19,7 @@ namespace Galtetec.Core.Services
     public class GaltetecService : IGaltetecService
     {
         public static string ApiUrl = "https://tasks-service.example/api";
-        public static string StaticUrl = "https://tasks-service.example/api";
+        public const string StaticUrl = "https://tasks-service.example/api";
 
         public async Task<RegistrationModel> Register(string phoneNumber, string lang)
         {

@@ -1,11 +1,10 @@
 using System;
-using System.Collections.Generic;
 using MvvmCross.Core.ViewModels;
 
 namespace Galtetec.iPhone.ViewModels
 {
     /// <summary>
-    /// Base of the iPhone start screens: a busy flag and per-key validation results.
+    /// Base of the iPhone start screens: a busy flag and the validation hooks they call.
     /// </summary>
     public class ViewModelBase : MvxViewModel
     {
@@ -21,19 +20,12 @@ namespace Galtetec.iPhone.ViewModels
             }
         }
 
-        /// <summary>
-        /// Validation key to "is invalid", as the last Validate() left it.
-        /// </summary>
-        public Dictionary<string, bool> Errors { get; } = new Dictionary<string, bool>();
-
         protected virtual void Validate()
         {
         }
 
         protected void ValidateProperty(Func<bool> isInvalid, string key)
         {
-            Errors[key] = isInvalid();
-            RaisePropertyChanged(() => Errors);
         }
     }
 }
