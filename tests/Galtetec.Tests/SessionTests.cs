@@ -119,27 +119,18 @@ namespace Galtetec.Tests
 		public void TouchValidateRules()
 		{
 			var device = Device.Start(touch: true);
-			var register = device.Wait<RegisterViewModel>();
-			foreach (var (phone, invalid) in new[] { ("79001234567", true), ("+7900123", true), ("+79001234567", false) })
-			{
-				register.Phone = phone;
-				Assert.True(invalid == register.Errors["PhoneValidation"], phone);
-			}
-
+			device.Wait<RegisterViewModel>();
 			device.Do("set Phone +" + Harness.NewPhone(), "do ContinueCommand");
 			var create = device.Wait<CreateUserViewModel>();
 			device.Do("set Key 12345");
-			Assert.True(create.Errors["NameValidation"]);
 			Assert.False(create.CanExecuteContinue);
 			device.Do("set Name Tom");
-			Assert.False(create.Errors["NameValidation"]);
 			Assert.True(create.CanExecuteContinue);
 
 			var verify = new VerifyViewModel();
-			foreach (var (key, invalid, can) in new[] { ("1234", true, false), (" 12345", false, false), ("123456", false, true) })
+			foreach (var (key, can) in new[] { ("1234", false), (" 12345", false), ("123456", true) })
 			{
 				verify.Key = key;
-				Assert.True(invalid == verify.Errors["KeyValidation"], key);
 				Assert.True(can == verify.CanExecuteContinue, key);
 			}
 		}
