@@ -117,6 +117,18 @@ namespace Galtetec.Tests
 		}
 
 		[Fact]
+		public void RequestStaysOutgoingOnTheAddersOtherDevice()
+		{
+			var a = Device.SignUp("Ann");
+			var c = Device.SignUp("Cid");
+			var other = Device.SignUp("Ann", a.Phone);
+			Contacts(a);
+			a.Do($"do AddContact +{c.Phone} Cid");
+			Home(other);
+			Harness.Until(() => Mvx.Resolve<ISyncService>().GetContacts().Result.Any(x => x.phone == c.Phone && x.request == RequestType.Outgoing), "outgoing request");
+		}
+
+		[Fact]
 		public void J20_ApprovedRequestMakesBothContacts()
 		{
 			var (a, b) = Pair();

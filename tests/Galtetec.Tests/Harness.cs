@@ -84,11 +84,11 @@ namespace Galtetec.Tests
 			return this;
 		}
 
-		/// <summary>A new user signs up from the start screen, reading the code the server printed.</summary>
-		public static Device SignUp(string name)
+		/// <summary>A new user signs up from the start screen, reading the code the server printed; with a phone, that user signs in.</summary>
+		public static Device SignUp(string name, string phone = null)
 		{
 			var device = Start();
-			device.Phone = Harness.NewPhone();
+			device.Phone = phone ?? Harness.NewPhone();
 			var login = device.Do("do StartCommand").Wait<LoginViewModel>();
 			device.Do("set Phone +" + device.Phone, "do ContinueCommand");
 			Harness.Until(() => login.IsStageTwo, "stage two: " + login.ErrorMessage);

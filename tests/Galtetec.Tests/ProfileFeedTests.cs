@@ -61,7 +61,7 @@ namespace Galtetec.Tests
 			Assert.Equal(File.ReadAllBytes(image), Harness.Server.State.Avatar(GaltetecSingletone.Profile.profile.avatar));
 			Pull();
 			a.Do("do SaveProfileCommand");
-			Harness.Until(() => GaltetecSingletone.NeedSync, "profile queued");
+			Harness.Until(() => user.Profile["name"].ToString() == "Anna", "profile sent");
 			Pull();
 
 			var p = user.Profile;

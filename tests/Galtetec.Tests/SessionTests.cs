@@ -150,7 +150,6 @@ namespace Galtetec.Tests
 			var b = Device.SignUp("Bob");
 			var home = (HomeViewModel)b.Screen;
 			await HomeViewModel.AddUser(new AddedUser { Phone = a.Phone, Name = "Ann" });
-			Assert.True(GaltetecSingletone.NeedSync);
 			b.Do("do RefreshCommand");
 			// The sync's message refreshes the contacts screen, which lists the request to Ann as outgoing.
 			Harness.Until(() => !GaltetecSingletone.NeedSync && home.Contacts.GroupedList is var groups && groups.Count == 3

@@ -66,13 +66,12 @@ namespace Galtetec.Tests
 			Sync();
 		}
 
-		/// <summary>Saves a new task from the add-task screen that is open, and waits until it is queued and stored.</summary>
+		/// <summary>Saves a new task from the add-task screen that is open, and waits until it is sent or queued, and stored.</summary>
 		static string SaveTask(Device device, string title)
 		{
 			var add = device.Wait<AddTaskViewModel>();
-			var count = Queue.Count;
 			device.Do("set Title " + title, "do OkCommand");
-			Harness.Until(() => Queue.Count > count && Store.GetTaskById(add.TaskEventData.id).Result != null, "task saved\n" + device.Output);
+			Harness.Until(() => Store.GetTaskById(add.TaskEventData.id).Result != null, "task saved\n" + device.Output);
 			return add.TaskEventData.id;
 		}
 
@@ -88,13 +87,12 @@ namespace Galtetec.Tests
 			Harness.Until(() => contacts.Contacts.Any(c => c.Contact.id == bId), "contact listed\n" + a.Output);
 			a.Do("do Contacts[" + contacts.Contacts.ToList().FindIndex(c => c.Contact.id == bId) + "].OpenCommand");
 			a.Wait<ContactTasksViewModel>();
+			// Sent when it is made: Ann does nothing more, and Bob's start finds it.
 			var id = SaveTask(a.Do("do AddUserTaskCommand"), "Buy milk");
-			a.Restart();
-			Sync();
 			Assert.Empty(Queue);
 
 			b.Restart().Wait<HomeViewModel>();
-			Sync();
+			Harness.Until(() => Store.GetTaskById(id).Result != null, "task on Bob's start\n" + b.Output);
 			var task = await Store.GetTaskById(id);
 			Assert.Equal("Buy milk", task.title);
 			Assert.Equal(bId, task.executor);
@@ -102,7 +100,7 @@ namespace Galtetec.Tests
 		}
 
 		/// <summary>Runs the action with the API pointed at a closed port, as with no network; the url is restored after.</summary>
-		static T Offline<T>(Func<T> action)
+		internal static T Offline<T>(Func<T> action)
 		{
 			var listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();

@@ -447,10 +447,15 @@ namespace Galtetec.Tests
 				// As the notification's action buttons do.
 				var vm = new GenericTaskViewModel(Mvx.Resolve<ISyncService>());
 				vm.Init(task.id).Wait();
-				vm.DoAction(c.Action).Wait();
+				// Offline, so the event stays in the queue to be read; the task is stored after it is queued.
+				SyncTests.Offline(() =>
+				{
+					vm.DoAction(c.Action).Wait();
+					Harness.Until(() => Stored(task.id)?.status == c.After, $"{c}: status");
+					return 0;
+				});
 				var sent = Newtonsoft.Json.Linq.JArray.Parse(preferences.ReadString("events")).Select(e => e["event"]["eventType"].ToObject<EventType>()).ToList();
 				Assert.True(c.Event == null ? sent.Count == 0 : sent.SequenceEqual(new[] { c.Event.Value }), $"{c}: sent {string.Join(",", sent)}");
-				Harness.Until(() => Stored(task.id)?.status == c.After, $"{c}: status");
 			}
 		}
 	}

@@ -186,6 +186,24 @@ namespace Galtetec.Tests
 			});
 		}
 
+		[Fact]
+		public void ReadTaskLeavesItsRowUnmarked()
+		{
+			Run(() =>
+			{
+				var p = People("Bob");
+				var (ann, bob) = (p[0], p[1]);
+				ContactTasks(ann, "Bob");
+				ann.Do("do AddUserTaskCommand");
+				Add(ann, "set Title From Ann");
+				var tasks = MyTasks(bob.Restart(), 1);
+				Assert.True(tasks.MyTasks[0].Highlighted);
+				Open<NewTaskViewModel>(bob, tasks, "From Ann");
+				bob.Do("back");
+				Harness.Until(() => !tasks.MyTasks[0].Highlighted, "read");
+			});
+		}
+
 		/// <summary>An executor picked on the add-task screen, from the people and groups ExecutorsViewModel lists.</summary>
 		static void PickExecutor(Device device, string name)
 		{

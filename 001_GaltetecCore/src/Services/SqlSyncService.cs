@@ -18,10 +18,10 @@ using SQLiteNetExtensionsAsync.Extensions;
 namespace Galtetec.Core.Services
 {
     /// <summary>
-    /// The sync engine over the local SQLite store. User actions are queued as JSON in the
-    /// preference "events" and sent by Sync, which applies the server's new events to the store
-    /// and publishes the messages the screens listen for. The bool of the write members says
-    /// whether the change message is published.
+    /// The sync engine over the local SQLite store. User actions are sent at once, or queued as
+    /// JSON in the preference "events" and sent by Sync, which applies the server's new events to
+    /// the store and publishes the messages the screens listen for. The bool of the write members
+    /// says whether the change message is published.
     /// </summary>
     public class SqlSyncService : ISyncService
     {
@@ -31,6 +31,7 @@ namespace Galtetec.Core.Services
         // Static, as Droid's alarm service builds its own instance beside the registered one.
         private static readonly SemaphoreSlim _syncLock = new SemaphoreSlim(1);
         private static readonly object _queueLock = new object();
+        private static readonly SemaphoreSlim _sendLock = new SemaphoreSlim(1);
 
         private readonly IGaltetecService _galtetecService;
         private readonly ISharedPreferenceManager _sharedPreferenceManager;
@@ -79,17 +80,45 @@ namespace Galtetec.Core.Services
             return string.IsNullOrEmpty(json) ? new JArray() : JArray.Load(new JsonTextReader(new StringReader(json)) { DateParseHandling = DateParseHandling.None });
         }
 
-        public Task AddEvent(PostData data)
+        /// <summary>
+        /// Sends the event at once when nothing waits in the queue; else, or when the send fails,
+        /// queues it for the next Sync, so the events keep their order.
+        /// </summary>
+        public async Task AddEvent(PostData data)
         {
             // Serialised now, so later changes to the caller's objects do not reach the queue.
-            lock (_queueLock)
+            var json = JObject.FromObject(data);
+            // One at a time, so a later event is never sent before an earlier one.
+            await _sendLock.WaitAsync();
+            try
             {
-                var queue = ReadQueue();
-                queue.Add(JObject.FromObject(data));
-                _sharedPreferenceManager.WriteString("events", queue.ToString(Formatting.None));
-                GaltetecSingletone.NeedSync = true;
+                bool waiting;
+                lock (_queueLock)
+                    waiting = ReadQueue().Count > 0;
+                if (!waiting)
+                {
+                    try
+                    {
+                        await _galtetecService.AddEvent(data);
+                        return;
+                    }
+                    catch (Exception)
+                    {
+                        // Queued below for the next Sync.
+                    }
+                }
+                lock (_queueLock)
+                {
+                    var queue = ReadQueue();
+                    queue.Add(json);
+                    _sharedPreferenceManager.WriteString("events", queue.ToString(Formatting.None));
+                    GaltetecSingletone.NeedSync = true;
+                }
             }
-            return Task.CompletedTask;
+            finally
+            {
+                _sendLock.Release();
+            }
         }
 
         /// <summary>
@@ -309,10 +338,14 @@ namespace Galtetec.Core.Services
                     break;
                 }
                 case ContactEvent c when c.eventData.requestFrom != null && c.eventData.requestFrom.id != me:
-                    c.eventData.requestFrom.request = c.eventType == EventType.addContactEvent ? RequestType.Incoming : RequestType.None;
-                    c.eventData.requestFrom.isRegistered = true;
-                    await StoreContact(c.eventData.requestFrom, true);
+                {
+                    // The request goes the author's way; None when both asked (the server's data says so).
+                    var from = c.eventData.requestFrom;
+                    from.request = c.eventType != EventType.addContactEvent || from.request == RequestType.None ? RequestType.None
+                        : c.eventAuthor == me ? RequestType.Outgoing : RequestType.Incoming;
+                    await StoreContact(from, true);
                     break;
+                }
                 case ApproveContactEvent a:
                 {
                     // The approver is the author; on the author's own devices it is userId. The
@@ -451,23 +484,9 @@ namespace Galtetec.Core.Services
             }
         }
 
-        /// <summary>
-        /// Stored tasks lack the nested objects that TaskConverter writes from the flat columns.
-        /// </summary>
-        private static TaskEventData Complete(TaskEventData task)
-        {
-            if (task != null)
-            {
-                task.time = task.time ?? new Time();
-                task.notifications = task.notifications ?? new Notifications();
-                task.archive = task.archive ?? new Archive();
-            }
-            return task;
-        }
-
         public async Task<TaskEventData> GetTaskById(string id)
         {
-            return Complete(await (await Db()).FindWithChildrenAsync<TaskEventData>(id));
+            return await (await Db()).FindWithChildrenAsync<TaskEventData>(id);
         }
 
         /// <summary>
@@ -476,7 +495,7 @@ namespace Galtetec.Core.Services
         public async Task<List<TaskEventData>> GetUserTasks(string id, bool includeArchive)
         {
             var tasks = await (await Db()).GetAllWithChildrenAsync<TaskEventData>(t => t.executor == id || t.friend_group_id == id);
-            return tasks.Where(t => includeArchive || !t.IsArchiveTask(t.scheduler, t.executor)).Select(Complete).ToList();
+            return tasks.Where(t => includeArchive || !t.IsArchiveTask(t.scheduler, t.executor)).ToList();
         }
 
         public async Task<int> GetUserTasksCount(string id)
@@ -491,7 +510,7 @@ namespace Galtetec.Core.Services
         {
             await (await Db()).InsertOrReplaceWithChildrenAsync(task);
             if (notify)
-                Publish(new TasksCollectionChangedMessage(this, Complete(task)));
+                Publish(new TasksCollectionChangedMessage(this, task));
         }
 
         /// <summary>
@@ -501,6 +520,7 @@ namespace Galtetec.Core.Services
         {
             await (await Db()).UpdateAsync(task);
             Publish(new NotificationsChangedMessage(this));
+            Publish(new TasksCollectionChangedMessage(this, task));
         }
 
         public async Task DeleteTask(TaskEventData task, bool notify = true)
