@@ -70,8 +70,11 @@ namespace Galtetec.Tests
 		static string SaveTask(Device device, string title)
 		{
 			var add = device.Wait<AddTaskViewModel>();
+			var count = Queue.Count;
+			var server = Harness.Server.State;
 			device.Do("set Title " + title, "do OkCommand");
-			Harness.Until(() => Store.GetTaskById(add.TaskEventData.id).Result != null, "task saved\n" + device.Output);
+			Harness.Until(() => Store.GetTaskById(add.TaskEventData.id).Result != null
+				&& (Queue.Count > count || server.TasksOf(server.FindUser(device.Phone)).Any(t => (string)t["id"] == add.TaskEventData.id)), "task saved\n" + device.Output);
 			return add.TaskEventData.id;
 		}
 

@@ -447,14 +447,14 @@ namespace Galtetec.Tests
 				// As the notification's action buttons do.
 				var vm = new GenericTaskViewModel(Mvx.Resolve<ISyncService>());
 				vm.Init(task.id).Wait();
-				// Offline, so the event stays in the queue to be read; the task is stored after it is queued.
-				SyncTests.Offline(() =>
+				List<EventType> Queued() => Newtonsoft.Json.Linq.JArray.Parse(preferences.ReadString("events")).Select(e => e["event"]["eventType"].ToObject<EventType>()).ToList();
+				// Offline, so the event is queued when its send fails, and read here.
+				var sent = SyncTests.Offline(() =>
 				{
 					vm.DoAction(c.Action).Wait();
-					Harness.Until(() => Stored(task.id)?.status == c.After, $"{c}: status");
-					return 0;
+					Harness.Until(() => Stored(task.id)?.status == c.After && Queued().Count == (c.Event == null ? 0 : 1), $"{c}: status");
+					return Queued();
 				});
-				var sent = Newtonsoft.Json.Linq.JArray.Parse(preferences.ReadString("events")).Select(e => e["event"]["eventType"].ToObject<EventType>()).ToList();
 				Assert.True(c.Event == null ? sent.Count == 0 : sent.SequenceEqual(new[] { c.Event.Value }), $"{c}: sent {string.Join(",", sent)}");
 			}
 		}

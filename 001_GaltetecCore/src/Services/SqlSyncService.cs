@@ -81,14 +81,21 @@ namespace Galtetec.Core.Services
         }
 
         /// <summary>
-        /// Sends the event at once when nothing waits in the queue; else, or when the send fails,
-        /// queues it for the next Sync, so the events keep their order.
+        /// The send is not awaited, so the caller stores its change at once whatever the network does.
         /// </summary>
-        public async Task AddEvent(PostData data)
+        public Task AddEvent(PostData data)
         {
-            // Serialised now, so later changes to the caller's objects do not reach the queue.
-            var json = JObject.FromObject(data);
-            // One at a time, so a later event is never sent before an earlier one.
+            // Serialised now, so later changes to the caller's objects reach neither the server nor the queue.
+            Send(JObject.FromObject(data));
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Sends the event at once when nothing waits in the queue; else, or when the send fails,
+        /// queues it for the next Sync. One at a time, so the events keep their order.
+        /// </summary>
+        private async void Send(JObject json)
+        {
             await _sendLock.WaitAsync();
             try
             {
@@ -99,7 +106,7 @@ namespace Galtetec.Core.Services
                 {
                     try
                     {
-                        await _galtetecService.AddEvent(data);
+                        await _galtetecService.AddEvent(Posted(json));
                         return;
                     }
                     catch (Exception)
@@ -121,6 +128,11 @@ namespace Galtetec.Core.Services
             }
         }
 
+        private static PostData Posted(JToken j)
+        {
+            return new PostData { token = (string)j["token"], deviceId = (string)j["deviceId"], @event = j["event"].ToObject<QueuedEvent>() };
+        }
+
         /// <summary>
         /// Sends the queue and applies the new events; a full sync also pulls GetData, and
         /// isLoadTags reloads the profile, which carries the tags. SyncFinished is raised on every
@@ -139,7 +151,7 @@ namespace Galtetec.Core.Services
                 var result = await _galtetecService.Sync(new SyncData
                 {
                     token = GaltetecSingletone.Token,
-                    events = sent.Select(j => new PostData { token = (string)j["token"], deviceId = (string)j["deviceId"], @event = j["event"].ToObject<QueuedEvent>() }).ToList(),
+                    events = sent.Select(Posted).ToList(),
                     lastEventId = _sharedPreferenceManager.ReadInt("lastEventId"),
                     timeStamp = DateTime.UtcNow.ConvertToUnixTimestamp().ToString(CultureInfo.InvariantCulture),
                     deviceId = GaltetecSingletone.DeviceId
