@@ -461,10 +461,15 @@ namespace Galtetec.Tests
 				// As the notification's action buttons do.
 				var vm = new GenericTaskViewModel(Mvx.Resolve<ISyncService>());
 				vm.Init(task.id).Wait();
-				vm.DoAction(c.Action).Wait();
-				var sent = Newtonsoft.Json.Linq.JArray.Parse(preferences.ReadString("events")).Select(e => e["event"]["eventType"].ToObject<EventType>()).ToList();
+				List<EventType> Queued() => Newtonsoft.Json.Linq.JArray.Parse(preferences.ReadString("events")).Select(e => e["event"]["eventType"].ToObject<EventType>()).ToList();
+				// Offline, so the event is queued when its send fails, and read here.
+				var sent = SyncTests.Offline(() =>
+				{
+					vm.DoAction(c.Action).Wait();
+					Harness.Until(() => Stored(task.id)?.status == c.After && Queued().Count == (c.Event == null ? 0 : 1), $"{c}: status");
+					return Queued();
+				});
 				Assert.True(c.Event == null ? sent.Count == 0 : sent.SequenceEqual(new[] { c.Event.Value }), $"{c}: sent {string.Join(",", sent)}");
-				Harness.Until(() => Stored(task.id)?.status == c.After, $"{c}: status");
 			}
 		}
 	}
