@@ -142,6 +142,8 @@ namespace Galtetec.Core.Services
         {
             var args = new SyncService();
             await _syncLock.WaitAsync();
+            // An event on its way must reach the server before the pull, or the pull would drop it here.
+            await _sendLock.WaitAsync();
             try
             {
                 OnMainThread(() => SyncStarted?.Invoke(this, EventArgs.Empty));
@@ -191,6 +193,7 @@ namespace Galtetec.Core.Services
             }
             finally
             {
+                _sendLock.Release();
                 _syncLock.Release();
                 OnMainThread(() => SyncFinished?.Invoke(this, args));
             }
