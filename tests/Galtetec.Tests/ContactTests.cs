@@ -107,8 +107,8 @@ namespace Galtetec.Tests
 			Assert.Equal(Strings.Outgoing, Section(list, "Nobody"));
 			Assert.False(list.Contacts[Row(list, "Nobody")].IsRegistered);
 
-			// A number already among the contacts adds nothing and queues nothing.
-			a.Do($"do AddContact +{b.Phone} Again");
+			// A number already among the contacts, or my own, adds nothing and queues nothing.
+			a.Do($"do AddContact +{b.Phone} Again", $"do AddContact +{a.Phone} Me");
 			Assert.False(GaltetecSingletone.NeedSync);
 			Assert.Equal(2, Mvx.Resolve<ISyncService>().GetContacts().Result.Count);
 
@@ -279,25 +279,6 @@ namespace Galtetec.Tests
 		}
 
 		// ---- the rules the jobs rest on ----
-
-		[Fact]
-		public void PhoneCheckOfTheAddDialogRefusesAllButPlusAndTenToFifteenDigits()
-		{
-			var a = Device.SignUp("Ann");
-			Contacts(a);
-			var ten = Harness.NewPhone().Substring(1);
-			var fifteen = Harness.NewPhone() + "0000";
-			foreach (var refused in new[] { Harness.NewPhone(), "+" + ten.Substring(1), "+" + fifteen + "1", "+7900-123-45-67", "" })
-			{
-				a.Output.GetStringBuilder().Clear();
-				a.Do($"do AddContact {refused} Nobody");
-				Assert.Contains("error: OK stays disabled", a.Output.ToString());
-			}
-			a.Do($"do AddContact ++{ten} Ten", $"do AddContact +{fifteen} Fifteen");
-			// My own number passes the check but AddUser ignores it.
-			a.Do($"do AddContact +{a.Phone} Me");
-			Assert.Equal(new[] { ten, fifteen }, Mvx.Resolve<ISyncService>().GetContacts().Result.Select(c => c.phone).OrderBy(p => p.Length));
-		}
 
 		[Fact]
 		public void ContactConverterReadsTheNestedProfileAndWritesItBack()

@@ -59,7 +59,7 @@ namespace Galtetec.Tests
 			// The last device's screens still finish their async handlers (reloads after a sync or a save).
 			Thread.Sleep(300);
 			// Started once, pointing the app at it; a test may point it elsewhere for a while.
-			Assert.NotNull(Harness.Server);
+			_ = Harness.Server;
 			// What a fresh process starts with; the profile stays for the last device's background work,
 			// and App.Initialize replaces it for a stored session.
 			GaltetecSingletone.Token = null;

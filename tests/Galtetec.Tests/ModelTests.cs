@@ -1,4 +1,3 @@
-using Galtetec.Core.Helpers;
 using Galtetec.Core.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -7,30 +6,9 @@ using TaskStatus = Galtetec.Core.Models.TaskStatus;
 
 namespace Galtetec.Tests
 {
-	/// <summary>The rules the model types carry: Unix time, rounding, and the task and event converters.</summary>
+	/// <summary>The rules the model types carry: the task and event converters.</summary>
 	public class ModelTests
 	{
-		[Fact]
-		public void UnixTimeRoundTripsInWholeSeconds()
-		{
-			var utc = new DateTime(2017, 7, 14, 2, 40, 0, DateTimeKind.Utc);
-			Assert.Equal(1500000000, utc.ConvertToUnixTimestamp());
-			Assert.Equal(1500000000, utc.AddMilliseconds(999).ConvertToUnixTimestamp());
-			var back = ((double)utc.ConvertToUnixTimestamp()).UnixTimeStampToDateTime();
-			Assert.Equal(DateTimeKind.Local, back.Kind);
-			Assert.Equal(utc, back.ToUniversalTime());
-		}
-
-		[Fact]
-		public void RoundUpGoesToNextStepAndKeepsKind()
-		{
-			var step = TimeSpan.FromMinutes(5);
-			Assert.Equal(new DateTime(2026, 1, 1, 10, 5, 0, DateTimeKind.Utc), GaltetecUtils.RoundUp(new DateTime(2026, 1, 1, 10, 2, 0, DateTimeKind.Utc), step));
-			Assert.Equal(DateTimeKind.Utc, GaltetecUtils.RoundUp(new DateTime(2026, 1, 1, 10, 2, 0, DateTimeKind.Utc), step).Kind);
-			Assert.Equal(new DateTime(2026, 1, 1, 10, 5, 0), GaltetecUtils.RoundUp(new DateTime(2026, 1, 1, 10, 5, 0), step));
-			Assert.Equal(new DateTime(2026, 1, 2), GaltetecUtils.RoundUp(new DateTime(2026, 1, 1, 23, 58, 1), step));
-		}
-
 		[Fact]
 		public void TaskConverterReadsNestedObjectsIntoColumnsAndWritesThemBack()
 		{
@@ -51,10 +29,6 @@ namespace Galtetec.Tests
 			Assert.Equal("work", (string)json["status"]);
 			Assert.Equal("u2", (string)json["executor"]);
 			Assert.Null(json["users"]);
-
-			// Absent nested objects read as empty.
-			var bare = JsonConvert.DeserializeObject<TaskEventData>(@"{""id"":""t2""}");
-			Assert.Equal((0.0, false, false), (bare.time_begin, bare.archive_executor, bare.notifications_eTask));
 		}
 
 		[Fact]

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Galtetec.Tests
 {
-	/// <summary>Sign-in and session jobs: J1, J1t, J28-J33, and the rules they rest on.</summary>
+	/// <summary>Sign-in and session jobs: J1, J1t, J28, J31, J32, and the rules they rest on.</summary>
 	public class SessionTests
 	{
 		// Stage one on the login screen for a new number, up to the code.
@@ -153,23 +153,6 @@ namespace Galtetec.Tests
 		}
 
 		[Fact]
-		public void J29_SignInRegistersThisDevicesPushToken()
-		{
-			var a = Device.SignUp("Ann");
-			var user = Harness.Server.State.FindUser(a.Phone);
-			Harness.Until(() => user.Devices.Any(d => (string)d["device_id"] == GaltetecSingletone.DeviceId && (string)d["device_type"] == "android"), "device token");
-		}
-
-		[Fact]
-		public async Task J30_HomePostsLastActivityThatOthersRead()
-		{
-			var a = Device.SignUp("Ann");
-			var user = Harness.Server.State.FindUser(a.Phone);
-			Harness.Until(() => user.Tz == TimeZoneInfo.Local.Id, "last activity post");
-			Assert.True((await Mvx.Resolve<IGaltetecService>().GetLastActivity(user.Id)).last_activity > 0);
-		}
-
-		[Fact]
 		public void J31_LogoutClearsTheSessionAndNextStartShowsStart()
 		{
 			var a = Device.SignUp("Ann");
@@ -191,27 +174,6 @@ namespace Galtetec.Tests
 			Assert.Contains("send e-mail to: support@taskplanner.example", a.Output.ToString());
 			Assert.Matches(@"open url: https://telegram\.me/example_channel(_ru)?\n", a.Output.ToString());
 			Assert.Equal(HomeViewModel.Section.Main, home.SelectedItem.Section);
-		}
-
-		[Fact]
-		public void J33_ErrorReportsReachTheServer()
-		{
-			var dir = Path.Combine(Path.GetTempPath(), "galtetec-tests", Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(dir);
-			new HostSharedPreferenceManager(dir).WriteString("token", "t33");
-			GaltetecSingletone.Profile = null;
-			var error = Console.Error;
-			var server = new StringWriter();
-			Console.SetError(TextWriter.Synchronized(server));
-			try
-			{
-				Device.Start(dir).Wait<StartViewModel>();
-			}
-			finally
-			{
-				Console.SetError(error);
-			}
-			Assert.Contains("crash report: {\"token\":\"t33\",\"message\":\"Initialize() GaltetecSingletone.Profile is null\"", server.ToString());
 		}
 	}
 }

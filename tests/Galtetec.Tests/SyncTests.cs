@@ -132,30 +132,13 @@ namespace Galtetec.Tests
 		}
 
 		[Fact]
-		public void OfflineSyncFailsAndLeavesNeedSync()
-		{
-			var a = Device.SignUp("Ann");
-			SyncService finished = null;
-			EventHandler<SyncService> handler = (s, e) => finished = e;
-			SqlSyncService.SyncFinished += handler;
-			try
-			{
-				Offline(() => { SaveTask(a.Do("do AddTaskCommand"), "Offline"); Sync(); return 0; });
-			}
-			finally
-			{
-				SqlSyncService.SyncFinished -= handler;
-			}
-			Assert.False(finished.Success);
-			Assert.True(GaltetecSingletone.NeedSync);
-			Assert.Single(Queue);
-		}
-
-		[Fact]
 		public void NextSyncAfterServerIsBackSendsQueuedEvent()
 		{
 			var a = Device.SignUp("Ann");
 			var id = Offline(() => { var task = SaveTask(a.Do("do AddTaskCommand"), "Offline"); Sync(); return task; });
+			// The failed sync keeps the event and NeedSync.
+			Assert.True(GaltetecSingletone.NeedSync);
+			Assert.Single(Queue);
 			Sync();
 			Assert.Empty(Queue);
 			Assert.False(GaltetecSingletone.NeedSync);

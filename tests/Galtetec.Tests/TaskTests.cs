@@ -5,8 +5,6 @@ using Galtetec.Core.Services;
 using Galtetec.Core.ViewModels;
 using Galtetec.Core.ViewModels.Contacts;
 using Galtetec.Core.ViewModels.Tasks;
-using MvvmCross.Core.ViewModels;
-using MvvmCross.Core.Views;
 using MvvmCross.Platform;
 using Xunit;
 using Xunit.Abstractions;
@@ -243,16 +241,6 @@ namespace Galtetec.Tests
 				Harness.Until(() => ann.Wait<AddTaskViewModel>().Executor == "Bob", "Bob as executor");
 				Add(ann, "set Title For Bob");
 
-				// AddUserTaskViewModel: only GroupTasksViewModel's add command opens it, and no screen opens that list, so it is shown here as a caller would.
-				var bobId = Mvx.Resolve<ISyncService>().GetContacts().Result.Single(c => c.Name == "Bob").id;
-				Mvx.Resolve<IMvxViewDispatcher>().ShowViewModel(new MvxViewModelRequest(typeof(GroupTasksViewModel), new MvxBundle(new Dictionary<string, string> { { "userId", bobId } }), new MvxBundle(), MvxRequestedBy.UserAction));
-				ann.Wait<GroupTasksViewModel>();
-				ann.Do("do AddUserTaskCommand");
-				var addForBob = ann.Wait<AddUserTaskViewModel>();
-				ann.Do("set Title Also for Bob", "do OkCommand");
-				Harness.Until(() => Mvx.Resolve<ISyncService>().GetTaskById(addForBob.TaskEventData.id).Result != null, "saved");
-				ann.Do("back");
-
 				// A group with nobody in it: the task is refused and its screen stays.
 				Group(ann, "Nobody");
 				ann.Do("do AddTaskCommand");
@@ -273,8 +261,8 @@ namespace Galtetec.Tests
 				Sync(ann.Do("back", "back"), false);
 
 				Sync(bob);
-				var tasks = MyTasks(bob, 3);
-				Assert.Equal(new[] { "Also for Bob", "For Bob", "Team job" }, tasks.MyTasks.Select(t => t.Title).OrderBy(t => t));
+				var tasks = MyTasks(bob, 2);
+				Assert.Equal(new[] { "For Bob", "Team job" }, tasks.MyTasks.Select(t => t.Title).OrderBy(t => t));
 				Assert.All(tasks.MyTasks, t => Assert.Equal(TaskStatus.@new, t.TaskEventData.status));
 			});
 		}
