@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Sockets;
 using Galtetec.Core;
 using Galtetec.Core.Services;
 using Galtetec.Core.ViewModels;
@@ -36,6 +38,38 @@ namespace Galtetec.Tests
 				Thread.Sleep(20);
 			}
 		}
+
+		/// <summary>A new data folder; with a token (and a profile), the preferences of a stored session.</summary>
+		public static string Folder(string token = null, string initMe = null)
+		{
+			var dir = Path.Combine(Path.GetTempPath(), "galtetec-tests", Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			var preferences = new HostSharedPreferenceManager(dir);
+			if (token != null)
+				preferences.WriteString("token", token);
+			if (initMe != null)
+				preferences.WriteString("initMe", initMe);
+			return dir;
+		}
+
+		/// <summary>Runs the action with the API pointed at a closed port, as with no network; the url is restored after.</summary>
+		public static T Offline<T>(Func<T> action)
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			var url = GaltetecService.ApiUrl;
+			GaltetecService.ApiUrl = "http://127.0.0.1:" + port + "/api";
+			try
+			{
+				return action();
+			}
+			finally
+			{
+				GaltetecService.ApiUrl = url;
+			}
+		}
 	}
 
 	/// <summary>A phone: the host started on one data folder, with its screen and output.</summary>
@@ -49,7 +83,7 @@ namespace Galtetec.Tests
 		/// <summary>Starts (or restarts) the host on the folder, as the README's start command does.</summary>
 		public static Device Start(string dataDir = null, bool touch = false)
 		{
-			var device = new Device { DataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "galtetec-tests", Guid.NewGuid().ToString("N")) };
+			var device = new Device { DataDir = dataDir ?? Harness.Folder() };
 			device.Restart(touch);
 			return device;
 		}

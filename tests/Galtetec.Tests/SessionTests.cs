@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using Galtetec.Core;
 using Galtetec.Core.Models;
 using Galtetec.Core.Properties;
@@ -72,29 +70,15 @@ namespace Galtetec.Tests
 		[Fact]
 		public void ServerDownGivesConnectionErrorInBothStages()
 		{
-			var closed = new TcpListener(IPAddress.Loopback, 0);
-			closed.Start();
-			var down = "http://127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port + "/api";
-			closed.Stop();
-			try
-			{
-				var device = Device.Start();
-				var login = device.Do("do StartCommand").Wait<LoginViewModel>();
-				GaltetecService.ApiUrl = down;
-				device.Do("set Phone +" + Harness.NewPhone(), "do ContinueCommand");
-				Harness.Until(() => login.ErrorMessage == Strings.ConnectionError, "ConnectionError: " + login.ErrorMessage);
-				Assert.False(login.IsStageTwo);
+			var device = Device.Start();
+			var login = device.Do("do StartCommand").Wait<LoginViewModel>();
+			Harness.Offline(() => device.Do("set Phone +" + Harness.NewPhone(), "do ContinueCommand"));
+			Harness.Until(() => login.ErrorMessage == Strings.ConnectionError, "ConnectionError: " + login.ErrorMessage);
+			Assert.False(login.IsStageTwo);
 
-				GaltetecService.ApiUrl = Harness.Server.ApiUrl;
-				var (atCodeDevice, atCode, phone) = AtCode();
-				GaltetecService.ApiUrl = down;
-				atCodeDevice.Do("set Key " + Code(phone), "set Name Ann", "do ContinueCommand");
-				Harness.Until(() => atCode.ErrorMessage == Strings.ConnectionError, "ConnectionError: " + atCode.ErrorMessage);
-			}
-			finally
-			{
-				GaltetecService.ApiUrl = Harness.Server.ApiUrl;
-			}
+			var (atCodeDevice, atCode, phone) = AtCode();
+			Harness.Offline(() => atCodeDevice.Do("set Key " + Code(phone), "set Name Ann", "do ContinueCommand"));
+			Harness.Until(() => atCode.ErrorMessage == Strings.ConnectionError, "ConnectionError: " + atCode.ErrorMessage);
 		}
 
 		[Fact]

@@ -1,7 +1,6 @@
 using Galtetec.Core;
 using Galtetec.Core.ViewModels;
 using Galtetec.Core.ViewModels.Touch;
-using Galtetec.Host;
 using Xunit;
 
 namespace Galtetec.Tests
@@ -9,35 +8,23 @@ namespace Galtetec.Tests
 	/// <summary>App.Initialize's branches, from the host's start on a data folder.</summary>
 	public class StartTests
 	{
-		static string Folder(string token, string initMe)
-		{
-			var dir = Path.Combine(Path.GetTempPath(), "galtetec-tests", Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(dir);
-			var preferences = new HostSharedPreferenceManager(dir);
-			if (token != null)
-				preferences.WriteString("token", token);
-			if (initMe != null)
-				preferences.WriteString("initMe", initMe);
-			return dir;
-		}
-
 		[Fact]
 		public void NoTokenShowsStartScreen()
 		{
-			Device.Start(Folder(null, null)).Wait<StartViewModel>();
+			Device.Start().Wait<StartViewModel>();
 			Assert.Null(GaltetecSingletone.Token);
 		}
 
 		[Fact]
 		public void TouchWithoutTokenShowsRegisterScreen()
 		{
-			Device.Start(Folder(null, null), touch: true).Wait<RegisterViewModel>();
+			Device.Start(touch: true).Wait<RegisterViewModel>();
 		}
 
 		[Fact]
 		public void TokenWithProfileShowsHome()
 		{
-			Device.Start(Folder("t1", "{\"id\":\"u1\",\"phone\":\"79001234567\",\"profile\":{\"name\":\"Ann\"}}")).Wait<HomeViewModel>();
+			Device.Start(Harness.Folder("t1", "{\"id\":\"u1\",\"phone\":\"79001234567\",\"profile\":{\"name\":\"Ann\"}}")).Wait<HomeViewModel>();
 			Assert.Equal("t1", GaltetecSingletone.Token);
 			Assert.Equal("u1", GaltetecSingletone.Profile.id);
 		}
@@ -46,7 +33,7 @@ namespace Galtetec.Tests
 		public void TokenWithoutProfileIsDroppedAndReported()
 		{
 			GaltetecSingletone.Profile = null;
-			var device = Device.Start(Folder("t1", null));
+			var device = Device.Start(Harness.Folder("t1"));
 			device.Wait<StartViewModel>();
 			Assert.Null(GaltetecSingletone.Token);
 			Assert.Contains("report: Initialize() GaltetecSingletone.Profile is null", device.Output.ToString());

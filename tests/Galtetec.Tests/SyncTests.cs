@@ -1,6 +1,4 @@
 using System.ComponentModel;
-using System.Net;
-using System.Net.Sockets;
 using Galtetec.Core;
 using Galtetec.Core.Models;
 using Galtetec.Core.Services;
@@ -102,32 +100,13 @@ namespace Galtetec.Tests
 			Assert.Equal(Core.Models.TaskStatus.@new, task.status);
 		}
 
-		/// <summary>Runs the action with the API pointed at a closed port, as with no network; the url is restored after.</summary>
-		internal static T Offline<T>(Func<T> action)
-		{
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			var url = GaltetecService.ApiUrl;
-			GaltetecService.ApiUrl = "http://127.0.0.1:" + port + "/api";
-			try
-			{
-				return action();
-			}
-			finally
-			{
-				GaltetecService.ApiUrl = url;
-			}
-		}
-
 		[Fact]
 		public void OfflineAddEventKeepsEventAcrossRestart()
 		{
 			var a = Device.SignUp("Ann");
-			var id = Offline(() => SaveTask(a.Do("do AddTaskCommand"), "Offline"));
+			var id = Harness.Offline(() => SaveTask(a.Do("do AddTaskCommand"), "Offline"));
 			// Still offline: the restart's own first sync would send it.
-			var queued = Offline(() => { a.Restart().Wait<HomeViewModel>(); return Queue.Single(); });
+			var queued = Harness.Offline(() => { a.Restart().Wait<HomeViewModel>(); return Queue.Single(); });
 			Assert.Equal(id, (string)queued["event"]["eventData"]["id"]);
 		}
 
@@ -135,7 +114,7 @@ namespace Galtetec.Tests
 		public void NextSyncAfterServerIsBackSendsQueuedEvent()
 		{
 			var a = Device.SignUp("Ann");
-			var id = Offline(() => { var task = SaveTask(a.Do("do AddTaskCommand"), "Offline"); Sync(); return task; });
+			var id = Harness.Offline(() => { var task = SaveTask(a.Do("do AddTaskCommand"), "Offline"); Sync(); return task; });
 			// The failed sync keeps the event and NeedSync.
 			Assert.True(GaltetecSingletone.NeedSync);
 			Assert.Single(Queue);

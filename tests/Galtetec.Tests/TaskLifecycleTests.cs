@@ -252,8 +252,7 @@ namespace Galtetec.Tests
 
 		static string LocalFile(string name, int size)
 		{
-			var path = Path.Combine(Path.GetTempPath(), "galtetec-tests", Guid.NewGuid().ToString("N"), name);
-			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			var path = Path.Combine(Harness.Folder(), name);
 			File.WriteAllBytes(path, Enumerable.Range(0, size).Select(i => (byte)i).ToArray());
 			return path;
 		}
@@ -463,7 +462,7 @@ namespace Galtetec.Tests
 				vm.Init(task.id).Wait();
 				List<EventType> Queued() => Newtonsoft.Json.Linq.JArray.Parse(preferences.ReadString("events")).Select(e => e["event"]["eventType"].ToObject<EventType>()).ToList();
 				// Offline, so the event is queued when its send fails, and read here.
-				var sent = SyncTests.Offline(() =>
+				var sent = Harness.Offline(() =>
 				{
 					vm.DoAction(c.Action).Wait();
 					Harness.Until(() => Stored(task.id)?.status == c.After && Queued().Count == (c.Event == null ? 0 : 1), $"{c}: status");
