@@ -16,13 +16,6 @@ namespace Galtetec.Tests
 	{
 		// ---- helpers ----
 
-		/// <summary>The contacts list's pull to refresh; then lets the screens reload (async void handlers).</summary>
-		internal static void Pull()
-		{
-			Mvx.Resolve<ISyncService>().Sync(true, false).Wait();
-			Thread.Sleep(200);
-		}
-
 		/// <summary>The device's host started again, on Home.</summary>
 		internal static Device Home(Device device)
 		{
@@ -55,11 +48,11 @@ namespace Galtetec.Tests
 			var b = Device.SignUp("Bob");
 			Contacts(a);
 			a.Do($"do AddContact +{b.Phone} Bobby");
-			Pull();
+			a.Sync();
 			var list = Contacts(b);
 			Harness.Until(() => Row(list, "Ann") >= 0, "request from Ann");
 			b.Do($"do Contacts[{Row(list, "Ann")}].CompleteCommand");
-			Pull();
+			b.Sync();
 			return (a, b);
 		}
 
@@ -76,7 +69,7 @@ namespace Galtetec.Tests
 			var c = Device.SignUp("Cid");
 			Contacts(c);
 			c.Do($"do AddContact +{a.Phone} Ann");
-			Pull();
+			c.Sync();
 
 			var list = Contacts(a);
 			a.Do("do AddContact +" + Harness.NewPhone() + " Nobody");
@@ -143,7 +136,7 @@ namespace Galtetec.Tests
 			var list = Contacts(a);
 			a.Do($"do Contacts[{Row(list, "Bobby")}].DeleteCommand");
 			Harness.Until(() => Row(list, "Bobby") < 0, "row removed");
-			Pull();
+			a.Sync();
 			Assert.Empty(Mvx.Resolve<ISyncService>().GetContacts().Result);
 			list = Contacts(b);
 			Assert.Equal(-1, Row(list, "Ann"));
@@ -174,7 +167,7 @@ namespace Galtetec.Tests
 			var nobody = Harness.NewPhone();
 			Contacts(a);
 			a.Do($"do AddContact +{b.Phone} Bobby", $"do AddContact +{nobody} Nobody");
-			Pull();
+			a.Sync();
 
 			var list = Contacts(b);
 			var incoming = b.Do($"do Contacts[{Row(list, "Ann")}].OpenCommand").Wait<ContactProfileIncomingViewModel>();
@@ -183,7 +176,7 @@ namespace Galtetec.Tests
 			Assert.Equal("-", incoming.Description);
 			b.Do("do ApproveCommand");
 			Assert.Same(list, b.Wait<ContactsViewModel>());
-			Pull();
+			b.Sync();
 
 			list = Contacts(a);
 			var outgoing = a.Do($"do Contacts[{Row(list, "Nobody")}].OpenCommand").Wait<ContactProfileOutgoingViewModel>();
@@ -239,7 +232,7 @@ namespace Galtetec.Tests
 
 			a.Do($"do Contacts[{Row(list, "Crew")}].DeleteCommand");
 			Harness.Until(() => Row(list, "Crew") < 0, "group row removed");
-			Pull();
+			a.Sync();
 			Assert.Empty(ServerGroups(a));
 		}
 
@@ -273,7 +266,7 @@ namespace Galtetec.Tests
 			var list = Contacts(a.Do("pick MenuItems 2"), false);
 			a.Do($"do Contacts[{Row(list, "Team")}].DeleteCommand");
 			Harness.Until(() => a.Output.ToString().Contains(string.Format(Strings.UnableToDeleteGroup, "Team")), "UnableToDeleteGroup");
-			Pull();
+			a.Sync();
 			Assert.True(Row(list, "Team") >= 0);
 			Assert.Single(ServerGroups(a));
 		}

@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Net;
 using System.Net.Sockets;
 using Galtetec.Core;
@@ -5,6 +6,7 @@ using Galtetec.Core.Services;
 using Galtetec.Core.ViewModels;
 using Galtetec.Host;
 using GaltetecServer;
+using MvvmCross.Platform;
 using Xunit;
 
 // The Core's IoC and GaltetecSingletone are process-wide, as on a phone: one device runs at a time.
@@ -115,6 +117,29 @@ namespace Galtetec.Tests
 		{
 			foreach (var line in lines)
 				Presenter.Execute(line);
+			return this;
+		}
+
+		/// <summary>
+		/// The full refresh that the screens' pull runs, on a restart first if asked. Home's lists reload on its message after it
+		/// returns: with Home shown, a successful sync waits for them; on another screen, that screen is given a moment.
+		/// </summary>
+		public Device Sync(bool restart = false)
+		{
+			if (restart)
+				Restart().Wait<HomeViewModel>();
+			var home = Screen as HomeViewModel;
+			var loaded = new HashSet<object>();
+			PropertyChangedEventHandler onLoaded = (s, e) => { if (e.PropertyName == "IsLoading") lock (loaded) loaded.Add(s); };
+			if (home != null)
+			{
+				home.Contacts.PropertyChanged += onLoaded;
+				home.MyTasks.PropertyChanged += onLoaded;
+			}
+			Mvx.Resolve<ISyncService>().Sync(true, false).GetAwaiter().GetResult();
+			if (home != null && !GaltetecSingletone.NeedSync)
+				Harness.Until(() => { lock (loaded) return loaded.Count == 2; }, "Home's lists reloaded\n" + Output);
+			Thread.Sleep(home != null ? 50 : 200);
 			return this;
 		}
 

@@ -24,7 +24,7 @@ namespace Galtetec.Tests
 			Harness.Until(() => profile.UserName == "Bobby", "profile loaded");
 			// 41 renames: more events than one page of 40.
 			a.Do(Enumerable.Range(0, 41).Select(i => "do RenameCommand").ToArray());
-			Pull();
+			a.Sync();
 
 			Home(a);
 			var feed = a.Do("pick MenuItems 3").Wait<FeedViewModel>();
@@ -59,10 +59,10 @@ namespace Galtetec.Tests
 			a.Do("set AvatarBitmap " + image, "do PostAvatarCommand");
 			Harness.Until(() => GaltetecSingletone.Profile.profile.avatar != "", "avatar posted");
 			Assert.Equal(File.ReadAllBytes(image), Harness.Server.State.Avatar(GaltetecSingletone.Profile.profile.avatar));
-			Pull();
+			a.Sync();
 			a.Do("do SaveProfileCommand");
 			Harness.Until(() => user.Profile["name"].ToString() == "Anna", "profile sent");
-			Pull();
+			a.Sync();
 
 			var p = user.Profile;
 			Assert.Equal(("Anna", "ann@example.org", "Painter", "false", "false"),

@@ -1,12 +1,9 @@
-using System.ComponentModel;
 using Galtetec.Core;
 using Galtetec.Core.Models;
 using Galtetec.Core.Services;
 using Galtetec.Core.ViewModels;
 using Galtetec.Core.ViewModels.Contacts;
 using Galtetec.Core.ViewModels.Tasks;
-using Galtetec.Host;
-using MvvmCross.Core.Views;
 using MvvmCross.Platform;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -20,24 +17,6 @@ namespace Galtetec.Tests
 
 		static JArray Queue => JArray.Parse(Mvx.Resolve<ISharedPreferenceManager>().ReadString("events") ?? "[]");
 
-		/// <summary>
-		/// The full refresh the screens' pull runs, from Home. Home's lists reload on its message after it returns: a
-		/// successful sync waits for them, or they would still run while the next device starts.
-		/// </summary>
-		static void Sync()
-		{
-			var home = (HomeViewModel)((ConsolePresenter)Mvx.Resolve<IMvxViewPresenter>()).Current;
-			var loaded = new HashSet<object>();
-			PropertyChangedEventHandler onLoaded = (s, e) => { if (e.PropertyName == "IsLoading") lock (loaded) loaded.Add(s); };
-			home.Contacts.PropertyChanged += onLoaded;
-			home.MyTasks.PropertyChanged += onLoaded;
-			Store.Sync(true, false).GetAwaiter().GetResult();
-			if (GaltetecSingletone.NeedSync)
-				return;
-			Harness.Until(() => { lock (loaded) return loaded.Count == 2; }, "Home's lists reloaded");
-			Thread.Sleep(50);
-		}
-
 		static ContactsViewModel OpenContacts(Device device)
 		{
 			var home = device.Wait<HomeViewModel>();
@@ -50,18 +29,15 @@ namespace Galtetec.Tests
 		{
 			a.Restart().Wait<HomeViewModel>();
 			HomeViewModel.AddUser(new AddedUser { Phone = "+" + b.Phone, Name = "Friend" }).GetAwaiter().GetResult();
-			Sync();
-			b.Restart();
-			Sync();
+			a.Sync();
+			b.Sync(true);
 			var contacts = OpenContacts(b);
 			Harness.Until(() => contacts.Contacts.Any(c => c.Contact.request == RequestType.Incoming), "incoming request\n" + b.Output);
 			b.Do("do Contacts[" + contacts.Contacts.ToList().FindIndex(c => c.Contact.request == RequestType.Incoming) + "].CompleteCommand");
 			Harness.Until(() => Store.GetContacts().Result.All(c => c.request == RequestType.None), "approved\n" + b.Output);
 			// Each Sync on a fresh start: a screen left open would still refresh while the next device starts.
-			b.Restart();
-			Sync();
-			a.Restart();
-			Sync();
+			b.Sync(true);
+			a.Sync(true);
 		}
 
 		/// <summary>Saves a new task from the add-task screen that is open, and waits until it is sent or queued, and stored.</summary>
@@ -114,11 +90,11 @@ namespace Galtetec.Tests
 		public void NextSyncAfterServerIsBackSendsQueuedEvent()
 		{
 			var a = Device.SignUp("Ann");
-			var id = Harness.Offline(() => { var task = SaveTask(a.Do("do AddTaskCommand"), "Offline"); Sync(); return task; });
+			var id = Harness.Offline(() => { var task = SaveTask(a.Do("do AddTaskCommand"), "Offline"); a.Sync(); return task; });
 			// The failed sync keeps the event and NeedSync.
 			Assert.True(GaltetecSingletone.NeedSync);
 			Assert.Single(Queue);
-			Sync();
+			a.Sync();
 			Assert.Empty(Queue);
 			Assert.False(GaltetecSingletone.NeedSync);
 

@@ -15,20 +15,13 @@ namespace Galtetec.Tests
 	{
 		// ---- helpers ----
 
-		static void Sync(Device device) => Mvx.Resolve<ISyncService>().Sync(true).Wait();
-
 		static string Id(Device device) => Harness.Server.State.FindUser(device.Phone).Id;
 
 		static TaskEventData Stored(string id) => Mvx.Resolve<ISyncService>().GetTaskById(id).Result;
 
 		static Device _live;
 
-		static Device Home(Device device)
-		{
-			device.Restart().Wait<HomeViewModel>();
-			Sync(device);
-			return _live = device;
-		}
+		static Device Home(Device device) => _live = device.Sync(true);
 
 		/// <summary>A asks B by phone (HomeViewModel.AddUser), B approves the incoming request in Contacts.</summary>
 		static (Device A, Device B) Contacts()
@@ -37,12 +30,12 @@ namespace Galtetec.Tests
 			var b = Device.SignUp("Bob");
 			Home(a);
 			HomeViewModel.AddUser(new AddedUser { Phone = b.Phone, Name = "Bob" }).Wait();
-			Sync(a);
+			a.Sync();
 			var contacts = Home(b).Do("pick MenuItems 2").Wait<ContactsViewModel>();
 			Harness.Until(() => contacts.Contacts.Any(c => c.Contact.request == RequestType.Incoming), "incoming request");
 			var i = contacts.Contacts.ToList().FindIndex(c => c.Contact.request == RequestType.Incoming);
 			b.Do($"do Contacts[{i}].CompleteCommand");
-			Sync(b);
+			b.Sync();
 			Home(a);
 			return (a, b);
 		}
@@ -59,7 +52,7 @@ namespace Galtetec.Tests
 			var id = add.TaskEventData.id;
 			a.Do("set Title " + title, "do OkCommand");
 			Harness.Until(() => Stored(id) != null, "task stored");
-			Sync(a);
+			a.Sync();
 			Home(b);
 			Assert.Equal(TaskStatus.@new, Stored(id).status);
 			return (a, b, id);
@@ -98,7 +91,7 @@ namespace Galtetec.Tests
 		static void Sees(Device actor, Device other, string id, TaskStatus? status)
 		{
 			Harness.Until(() => Stored(id)?.status is var s && (s == status || s == null), "stored " + status);
-			Sync(actor);
+			actor.Sync();
 			Home(other);
 			Assert.Equal(status, Stored(id)?.status);
 		}
@@ -176,7 +169,7 @@ namespace Galtetec.Tests
 			Assert.True(archived.IsArchive);
 			b.Do("do ExtractFromArchiveCommand");
 			Harness.Until(() => !Stored(id).archive_executor, "restored");
-			Sync(b);
+			b.Sync();
 			Home(b);
 			Assert.False(Stored(id).archive_executor);
 		}
@@ -189,7 +182,7 @@ namespace Galtetec.Tests
 			Open<CompleteTaskViewModel>(b, id);
 			b.Do("do DeleteCommand");
 			Harness.Until(() => Stored(id) == null, "deleted");
-			Sync(b);
+			b.Sync();
 			// The start's own sync brings no delete.
 			a.Restart().Wait<HomeViewModel>();
 			Assert.Equal(TaskStatus.compl, Stored(id)?.status);
@@ -213,7 +206,7 @@ namespace Galtetec.Tests
 			a.Do("do MarkCommentsAsRead");
 			Harness.Until(() => !Stored(id).notifications_sComment, "comments read");
 			a.Do("set NewComment Today", "do SendCommentCommand");
-			Sync(a);
+			a.Sync();
 			Home(b);
 			Assert.Equal(new[] { "When?", "Today" }, Stored(id).comments.OrderBy(c => c.time).Select(c => c.text));
 		}
@@ -241,7 +234,7 @@ namespace Galtetec.Tests
 			Assert.True(screen.IsGroupTask);
 			a.Do("set NewComment To all", "do SendCommentCommand", "do TaskUsers[0].ReplyCommand", "To Bob only");
 			Harness.Until(() => screen.Comments.Count == 2, "two comments");
-			Sync(a);
+			a.Sync();
 			Home(b);
 			var comments = Stored(id).comments.ToDictionary(c => c.text);
 			Assert.True(comments["To all"].group_comment);
@@ -272,7 +265,7 @@ namespace Galtetec.Tests
 		{
 			var (a, b, id, file) = Attached();
 			Assert.Equal(Enumerable.Range(0, 100).Select(i => (byte)i), Harness.Server.State.File(file.id).Data);
-			Sync(b);
+			b.Sync();
 			Home(a);
 			Assert.Equal(("plan.txt", 100), (Assert.Single(Stored(id).files).name, Stored(id).files[0].size));
 		}
@@ -281,7 +274,7 @@ namespace Galtetec.Tests
 		public void OpenAttachedFileDownloadsIt()
 		{
 			var (a, b, id, file) = Attached();
-			Sync(b);
+			b.Sync();
 			var screen = Open<UserTaskViewModel>(Home(a), id, true);
 			a.Do("do Files[0].OpenCommand");
 			var local = Path.Combine(a.DataDir, "files", file.id + "_plan.txt");

@@ -39,17 +39,6 @@ namespace Galtetec.Tests
 			return device;
 		}
 
-		/// <summary>Restarts the device (unless it is live) and runs the refresh on its home screen, as the menu's refresh item does.</summary>
-		static HomeViewModel Sync(Device device, bool restart = true)
-		{
-			if (restart)
-				device.Restart();
-			var home = device.Wait<HomeViewModel>();
-			device.Do("do RefreshCommand");
-			Harness.Until(() => !home.IsSynchronizing, "sync");
-			return home;
-		}
-
 		/// <summary>Ann and her contacts: she asks each by phone (HomeViewModel.AddUser, as HomeView's dialog does), each approves in Contacts. Ann is live at the end, on home.</summary>
 		Device[] People(params string[] friends)
 		{
@@ -57,16 +46,16 @@ namespace Galtetec.Tests
 			var ann = SignUp("Ann");
 			for (var i = 0; i < others.Count; i++)
 				HomeViewModel.AddUser(new AddedUser { Name = friends[i], Phone = "+" + others[i].Phone }).Wait();
-			Sync(ann, false);
+			ann.Sync();
 			foreach (var other in others)
 			{
-				Sync(other);
+				other.Sync(true);
 				var contacts = Screen<ContactsViewModel>(other, 2);
 				Harness.Until(() => contacts.Contacts.Count == 1, "Ann's request");
 				other.Do("do Contacts[0].CompleteCommand", "back");
-				Sync(other, false);
+				other.Sync();
 			}
-			Sync(ann);
+			ann.Sync(true);
 			return new[] { ann }.Concat(others).ToArray();
 		}
 
@@ -152,9 +141,9 @@ namespace Galtetec.Tests
 				ContactTasks(ann, "Bob");
 				ann.Do("do AddUserTaskCommand");
 				Add(ann, "set Title From Ann");
-				Sync(ann.Do("back", "back"), false);
+				ann.Do("back", "back").Sync();
 
-				Sync(bob);
+				bob.Sync(true);
 				bob.Do("do AddTaskCommand");
 				Add(bob, "set Title Later", $"set BeginDate {tomorrow.AddHours(10):s}");
 				bob.Do("do AddTaskCommand");
@@ -185,7 +174,7 @@ namespace Galtetec.Tests
 				bob.Do($"pick MyTasks {tasks.MyTasks.Count - 1}", "do EditCommand");
 				Harness.Until(() => tasks.MyTasks.All(t => t.Title != "Done") && tasks.MyTasks.Last().IsLoadArchiveButton, "archive hidden");
 
-				Sync(bob.Do("back"), false);
+				bob.Do("back").Sync();
 				Assert.False(MyTasks(bob, 3).MyTasks[0].Highlighted);
 
 				// The other sort key from the profile screen: newest start first.
@@ -258,9 +247,9 @@ namespace Galtetec.Tests
 				Assert.True(add.IsGroupTask);
 				Add(ann, "set Title Team job");
 				Harness.Until(() => team.MyTasks.Any(t => t.Title == "Team job"), "group task listed");
-				Sync(ann.Do("back", "back"), false);
+				ann.Do("back", "back").Sync();
 
-				Sync(bob);
+				bob.Sync(true);
 				var tasks = MyTasks(bob, 2);
 				Assert.Equal(new[] { "For Bob", "Team job" }, tasks.MyTasks.Select(t => t.Title).OrderBy(t => t));
 				Assert.All(tasks.MyTasks, t => Assert.Equal(TaskStatus.@new, t.TaskEventData.status));
@@ -305,8 +294,8 @@ namespace Galtetec.Tests
 				Harness.Until(() => executors.Contacts.Count == 2, "people");
 				ann.Do("pick Contacts " + executors.Contacts.ToList().FindIndex(c => c.Title == "Cat"));
 				Harness.Until(() => task.TaskUsers.Count == 2, "Cat added");
-				Sync(ann.Do("back", "back", "back"), false);
-				Sync(cat);
+				ann.Do("back", "back", "back").Sync();
+				cat.Sync(true);
 				Assert.Equal("Team job", MyTasks(cat, 1).MyTasks[0].Title);
 			});
 		}
@@ -319,12 +308,12 @@ namespace Galtetec.Tests
 				var p = People("Bob", "Carl");
 				var (ann, bob) = (p[0], p[1]);
 				TeamDinner(ann, "Bob", "Carl");
-				Sync(ann.Do("back", "back"), false);
+				ann.Do("back", "back").Sync();
 
-				Sync(bob);
+				bob.Sync(true);
 				MyTasks(bob, 1);
 				bob.Do("do MyTasks[0].ApplyCommand");
-				Sync(bob.Do("back"), false);
+				bob.Do("back").Sync();
 				Assert.Equal(TaskStatus.work, MyTasks(bob, 1).MyTasks[0].TaskEventData.status);
 			});
 		}
@@ -340,15 +329,15 @@ namespace Galtetec.Tests
 				var task = Open<GroupTaskViewModel>(ann, TeamDinner(ann, "Bob", "Carl"), "Team dinner");
 				ann.Do("set NewComment At seven", "do SendCommentCommand", $"do TaskUsers[{task.TaskUsers.ToList().FindIndex(u => u.Title == "Bob")}].ReplyCommand", "Bring wine, Bob");
 				Harness.Until(() => task.Comments.Count == 2, "two comments");
-				Sync(ann.Do("back", "back", "back"), false);
+				ann.Do("back", "back", "back").Sync();
 
-				Sync(bob);
+				bob.Sync(true);
 				var mine = Open<NewTaskViewModel>(bob, MyTasks(bob, 1), "Team dinner");
 				bob.Do($"do Comments[{mine.Comments.ToList().FindIndex(c => c.CommentObj.text == "Bring wine, Bob")}].ReplyCommand", "Red or white?");
 				Harness.Until(() => mine.Comments.Count == 3, "Bob's answer");
-				Sync(bob.Do("back", "back"), false);
+				bob.Do("back", "back").Sync();
 
-				Sync(carl);
+				carl.Sync(true);
 				Assert.Equal(new[] { "At seven" }, Mvx.Resolve<ISyncService>().GetTaskById(task.TaskEventData.id).Result.comments.Select(c => c.text));
 			});
 		}
@@ -368,9 +357,9 @@ namespace Galtetec.Tests
 				Open<UserTaskViewModel>(ann, list, "Draft");
 				ann.Do("set Title  Final ", "set Description Bring the keys", $"set BeginDate {begin:s}", $"set EndDate {begin.AddHours(3):s}", "do OkCommand");
 				Harness.Until(() => list.MyTasks.Any(t => t.Title == "Final"), "edit listed");
-				Sync(ann.Do("back", "back"), false);
+				ann.Do("back", "back").Sync();
 
-				Sync(bob);
+				bob.Sync(true);
 				var mine = MyTasks(bob, 1).MyTasks[0].TaskEventData;
 				Assert.Equal(("Final", "Bring the keys"), (mine.title, mine.description));
 				Assert.Equal((begin, begin.AddHours(3)), (mine.time_begin.UnixTimeStampToDateTime(), mine.time_end.UnixTimeStampToDateTime()));
@@ -404,7 +393,7 @@ namespace Galtetec.Tests
 				ann.Do("back");
 
 				Harness.Server.State.SetPremium(ann.Phone, DateTimeOffset.UtcNow.AddDays(30).ToUnixTimeSeconds());
-				Sync(ann, false);
+				ann.Sync();
 				ann.Do("do AddTaskCommand");
 				var add = ann.Wait<AddTaskViewModel>();
 				Assert.True(add.IsTaskRepeatVisible);
@@ -457,15 +446,15 @@ namespace Galtetec.Tests
 				ann.Do("set NewComment Yours now", "do OkCommand");
 				Harness.Until(() => task.TaskEventData.status == TaskStatus.@new, "sent anew");
 				Harness.Until(() => ann.Screen is TasksViewModel list && list.MyTasks.All(t => t.Title != "Report"), "gone from my tasks");
-				Sync(ann.Do("back"), false);
+				ann.Do("back").Sync();
 
-				Sync(bob);
+				bob.Sync(true);
 				var bobs = MyTasks(bob, 1).MyTasks[0].TaskEventData;
 				Assert.Equal((TaskStatus.@new, "Report"), (bobs.status, bobs.title));
 				Assert.Equal(new[] { "Yours now" }, bobs.comments.Select(c => c.text));
 
 				// Back to Ann herself: work at once, and gone from Bob's list after his sync.
-				Sync(ann);
+				ann.Sync(true);
 				var list = ContactTasks(ann, "Bob");
 				Harness.Until(() => list.MyTasks.Count == 1, "Bob's task");
 				var again = Open<UserTaskViewModel>(ann, list, "Report");
@@ -478,8 +467,8 @@ namespace Galtetec.Tests
 				Harness.Until(() => again.TaskEventData.status == TaskStatus.work, "work");
 				ann.Do("back", "back");
 				Assert.Equal("Report", MyTasks(ann, 1).MyTasks[0].Title);
-				Sync(ann.Do("back"), false);
-				Sync(bob);
+				ann.Do("back").Sync();
+				bob.Sync(true);
 				Assert.Empty(Screen<TasksViewModel>(bob, 1).MyTasks);
 			});
 		}
