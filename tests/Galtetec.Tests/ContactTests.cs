@@ -41,21 +41,6 @@ namespace Galtetec.Tests
 		internal static string Section(ContactsViewModel list, string name)
 			=> list.GroupedList.First(g => g.Any(c => c.Name == name)).Key;
 
-		/// <summary>A asks B by phone from Contacts' add popup; B approves the incoming request.</summary>
-		internal static (Device A, Device B) Pair()
-		{
-			var a = Device.SignUp("Ann");
-			var b = Device.SignUp("Bob");
-			Contacts(a);
-			a.Do($"do AddContact +{b.Phone} Bobby");
-			a.Sync();
-			var list = Contacts(b);
-			Harness.Until(() => Row(list, "Ann") >= 0, "request from Ann");
-			b.Do($"do Contacts[{Row(list, "Ann")}].CompleteCommand");
-			b.Sync();
-			return (a, b);
-		}
-
 		/// <summary>The user's groups as the server keeps them.</summary>
 		static System.Text.Json.Nodes.JsonArray ServerGroups(Device device)
 			=> (System.Text.Json.Nodes.JsonArray)Harness.Server.State.AllData(Harness.Server.State.FindUser(device.Phone))["groups"];
@@ -65,7 +50,7 @@ namespace Galtetec.Tests
 		[Fact]
 		public void J18_ContactsListHasIncomingContactsAndOutgoingWithTaskCounts()
 		{
-			var (a, b) = Pair();
+			var (a, b) = Harness.People("Bob");
 			var c = Device.SignUp("Cid");
 			Contacts(c);
 			c.Do($"do AddContact +{a.Phone} Ann");
@@ -73,7 +58,7 @@ namespace Galtetec.Tests
 
 			var list = Contacts(a);
 			a.Do("do AddContact +" + Harness.NewPhone() + " Nobody");
-			a.Do($"do Contacts[{Row(list, "Bobby")}].OpenCommand").Wait<ContactTasksViewModel>();
+			a.Do($"do Contacts[{Row(list, "Bob")}].OpenCommand").Wait<ContactTasksViewModel>();
 			a.Do("do AddUserTaskCommand").Wait<AddTaskViewModel>();
 			a.Do("set Title Paint the fence", "do OkCommand");
 			Harness.Until(() => a.Screen is ContactTasksViewModel, "back on Bob's tasks");
@@ -82,9 +67,9 @@ namespace Galtetec.Tests
 
 			Assert.Equal(new[] { Strings.Incoming, Strings.Contacts, Strings.Outgoing }, list.GroupedList.Select(g => g.Key));
 			Assert.Equal(Strings.Incoming, Section(list, "Cid"));
-			Assert.Equal(Strings.Contacts, Section(list, "Bobby"));
+			Assert.Equal(Strings.Contacts, Section(list, "Bob"));
 			Assert.Equal(Strings.Outgoing, Section(list, "Nobody"));
-			Assert.Equal(1, list.Contacts[Row(list, "Bobby")].NewTasksCount);
+			Assert.Equal(1, list.Contacts[Row(list, "Bob")].NewTasksCount);
 		}
 
 		[Fact]
@@ -124,18 +109,18 @@ namespace Galtetec.Tests
 		[Fact]
 		public void J20_ApprovedRequestMakesBothContacts()
 		{
-			var (a, b) = Pair();
-			Assert.Equal(Strings.Contacts, Section(Contacts(b, false), "Ann"));
-			Assert.Equal(Strings.Contacts, Section(Contacts(a), "Bobby"));
+			var (a, b) = Harness.People("Bob");
+			Assert.Equal(Strings.Contacts, Section(Contacts(b), "Ann"));
+			Assert.Equal(Strings.Contacts, Section(Contacts(a), "Bob"));
 		}
 
 		[Fact]
 		public void J21_RemovedContactLeavesBothLists()
 		{
-			var (a, b) = Pair();
+			var (a, b) = Harness.People("Bob");
 			var list = Contacts(a);
-			a.Do($"do Contacts[{Row(list, "Bobby")}].DeleteCommand");
-			Harness.Until(() => Row(list, "Bobby") < 0, "row removed");
+			a.Do($"do Contacts[{Row(list, "Bob")}].DeleteCommand");
+			Harness.Until(() => Row(list, "Bob") < 0, "row removed");
 			a.Sync();
 			Assert.Empty(Mvx.Resolve<ISyncService>().GetContacts().Result);
 			list = Contacts(b);
@@ -146,10 +131,10 @@ namespace Galtetec.Tests
 		[Fact]
 		public void J22_RenamedContactOnlyForMe()
 		{
-			var (a, b) = Pair();
+			var (a, b) = Harness.People("Bob");
 			var list = Contacts(a);
-			var profile = a.Do($"do Contacts[{Row(list, "Bobby")}].EditCommand").Wait<ContactProfileViewModel>();
-			Harness.Until(() => profile.UserName == "Bobby", "profile loaded");
+			var profile = a.Do($"do Contacts[{Row(list, "Bob")}].EditCommand").Wait<ContactProfileViewModel>();
+			Harness.Until(() => profile.UserName == "Bob", "profile loaded");
 			a.Do("set UserName Bob the builder", "do RenameCommand", "back");
 			list = Contacts(a);
 			Assert.True(Row(list, "Bob the builder") >= 0);
@@ -190,17 +175,17 @@ namespace Galtetec.Tests
 		[Fact]
 		public void J24_TasksWithOneContactAndOneGroup()
 		{
-			var (a, b) = Pair();
+			var (a, b) = Harness.People("Bob");
 			var list = Contacts(a);
-			var tasks = a.Do($"do Contacts[{Row(list, "Bobby")}].OpenCommand").Wait<ContactTasksViewModel>();
+			var tasks = a.Do($"do Contacts[{Row(list, "Bob")}].OpenCommand").Wait<ContactTasksViewModel>();
 			Harness.Until(() => tasks.LastActivity != "", "last seen");
-			Assert.Equal("Bobby", tasks.UserName);
+			Assert.Equal("Bob", tasks.UserName);
 			Assert.StartsWith(string.Format(Strings.LastSeenToday, ""), tasks.LastActivity);
 			a.Do("do AddUserTaskCommand").Wait<AddTaskViewModel>();
 			a.Do("set Title Paint the fence", "do OkCommand");
 			Harness.Until(() => tasks.MyTasks.Any(t => t.TaskEventData.title == "Paint the fence"), "task in Bob's list");
 			var profile = a.Do("do OpenProfileCommand").Wait<ContactProfileViewModel>();
-			Harness.Until(() => profile.UserName == "Bobby", "Bob's profile");
+			Harness.Until(() => profile.UserName == "Bob", "Bob's profile");
 			a.Do("back", "back");
 
 			var members = a.Do("do AddGroup Team").Wait<SelectUsersViewModel>();
@@ -210,7 +195,7 @@ namespace Galtetec.Tests
 			var group = a.Do($"do Contacts[{Row(list, "Team")}].OpenCommand").Wait<ContactTasksViewModel>();
 			Harness.Until(() => group.UserName == "Team", "group tasks");
 			Assert.True(group.IsGroup);
-			Assert.Equal("Bobby", group.LastActivity);
+			Assert.Equal("Bob", group.LastActivity);
 			members = a.Do("do OpenProfileCommand").Wait<SelectUsersViewModel>();
 			Harness.Until(() => members.Group?.title == "Team" && members.Contacts.SingleOrDefault()?.Selected == true, "the group's members");
 		}
@@ -218,7 +203,7 @@ namespace Galtetec.Tests
 		[Fact]
 		public void J25_GroupCreatedRenamedChangedAndDeleted()
 		{
-			var (a, b) = Pair();
+			var (a, b) = Harness.People("Bob");
 			var list = Contacts(a);
 			var members = a.Do("do AddGroup Team").Wait<SelectUsersViewModel>();
 			Harness.Until(() => members.Contacts.Count == 1, "members to pick");
@@ -239,7 +224,7 @@ namespace Galtetec.Tests
 		[Fact]
 		public void GroupMadeAndPickedInExecutorsKeepsItsMembersAndCannotBeDeletedWithTasks()
 		{
-			var (a, b) = Pair();
+			var (a, b) = Harness.People("Bob");
 			Home(a);
 			var task = a.Do("do AddTaskCommand").Wait<AddTaskViewModel>();
 			a.Do("do OpenExecutorsListCommand").Wait<ExecutorsViewModel>();
@@ -292,13 +277,13 @@ namespace Galtetec.Tests
 		[Fact]
 		public void LastSeenSaysTodayYesterdayOrTheDate()
 		{
-			var (a, b) = Pair();
+			var (a, b) = Harness.People("Bob");
 			var bob = Harness.Server.State.FindUser(b.Phone);
 			var list = Contacts(a);
 			foreach (var (seen, words) in new[] { (DateTime.Now, Strings.LastSeenToday), (DateTime.Today.AddDays(-1).AddHours(10), Strings.LastSeenYesterday), (new DateTime(2020, 2, 3, 10, 5, 0), Strings.LastSeen) })
 			{
 				bob.LastActivity = new DateTimeOffset(seen).ToUnixTimeSeconds();
-				var tasks = a.Do($"do Contacts[{Row(list, "Bobby")}].OpenCommand").Wait<ContactTasksViewModel>();
+				var tasks = a.Do($"do Contacts[{Row(list, "Bob")}].OpenCommand").Wait<ContactTasksViewModel>();
 				var expected = string.Format(words, seen.ToString(words == Strings.LastSeen ? "g" : "t"));
 				Harness.Until(() => tasks.LastActivity == expected, expected + ", not " + tasks.LastActivity);
 				a.Do("back");

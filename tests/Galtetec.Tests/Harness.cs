@@ -2,8 +2,10 @@ using System.ComponentModel;
 using System.Net;
 using System.Net.Sockets;
 using Galtetec.Core;
+using Galtetec.Core.Models;
 using Galtetec.Core.Services;
 using Galtetec.Core.ViewModels;
+using Galtetec.Core.ViewModels.Contacts;
 using Galtetec.Host;
 using GaltetecServer;
 using MvvmCross.Platform;
@@ -40,6 +42,31 @@ namespace Galtetec.Tests
 				Thread.Sleep(20);
 			}
 		}
+
+		/// <summary>
+		/// Ann and her contacts, each signed up under his name: she asks each by phone in the contacts list's add popup, under
+		/// that name, and each approves her request in his contacts list. Ann is live at the end, on Home.
+		/// </summary>
+		public static Device[] People(params string[] friends)
+		{
+			var people = friends.Prepend("Ann").Select(name => Device.SignUp(name)).ToArray();
+			people[0].Sync(true).Do("pick MenuItems 2").Wait<ContactsViewModel>();
+			people[0].Do(friends.Select((name, i) => $"do AddContact +{people[i + 1].Phone} {name}").Append("back").ToArray()).Sync();
+			foreach (var friend in people.Skip(1))
+			{
+				var contacts = friend.Sync(true).Do("pick MenuItems 2").Wait<ContactsViewModel>();
+				Until(() => contacts.Contacts.Any(c => c.Contact.request == RequestType.Incoming), "Ann's request\n" + friend.Output);
+				friend.Do($"do Contacts[{contacts.Contacts.ToList().FindIndex(c => c.Contact.request == RequestType.Incoming)}].CompleteCommand");
+				Until(() => Mvx.Resolve<ISyncService>().GetContacts().Result.All(c => c.request == RequestType.None), "approved\n" + friend.Output);
+				friend.Do("back").Sync();
+			}
+			people[0].Sync(true);
+			return people;
+		}
+
+		public static void Deconstruct(this Device[] people, out Device a, out Device b) => (a, b) = (people[0], people[1]);
+
+		public static void Deconstruct(this Device[] people, out Device a, out Device b, out Device c) => (a, b, c) = (people[0], people[1], people[2]);
 
 		/// <summary>A new data folder; with a token (and a profile), the preferences of a stored session.</summary>
 		public static string Folder(string token = null, string initMe = null)

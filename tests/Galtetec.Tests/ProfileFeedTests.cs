@@ -15,13 +15,13 @@ namespace Galtetec.Tests
 		[Fact]
 		public void J26_FeedPagesAndOpensTheTaskAnEventNames()
 		{
-			var (a, b) = Pair();
+			var (a, b) = Harness.People("Bob");
 			var list = Contacts(a);
-			a.Do($"do Contacts[{Row(list, "Bobby")}].OpenCommand").Wait<ContactTasksViewModel>();
+			a.Do($"do Contacts[{Row(list, "Bob")}].OpenCommand").Wait<ContactTasksViewModel>();
 			a.Do("do AddUserTaskCommand").Wait<AddTaskViewModel>();
 			a.Do("set Title Paint the fence", "do OkCommand", "back");
-			var profile = a.Do($"do Contacts[{Row(list, "Bobby")}].EditCommand").Wait<ContactProfileViewModel>();
-			Harness.Until(() => profile.UserName == "Bobby", "profile loaded");
+			var profile = a.Do($"do Contacts[{Row(list, "Bob")}].EditCommand").Wait<ContactProfileViewModel>();
+			Harness.Until(() => profile.UserName == "Bob", "profile loaded");
 			// 41 renames: more events than one page of 40.
 			a.Do(Enumerable.Range(0, 41).Select(i => "do RenameCommand").ToArray());
 			a.Sync();
@@ -45,7 +45,7 @@ namespace Galtetec.Tests
 		[Fact]
 		public void J27_OwnProfileSavedAndSeenByContacts()
 		{
-			var (a, b) = Pair();
+			var (a, b) = Harness.People("Bob");
 			Contacts(a);
 			Home(a);
 			var profile = a.Do("pick MenuItems 0").Wait<ProfileViewModel>();

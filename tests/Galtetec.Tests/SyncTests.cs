@@ -24,22 +24,6 @@ namespace Galtetec.Tests
 			return device.Wait<ContactsViewModel>();
 		}
 
-		/// <summary>A asks B by phone from Home, B approves the request on the Contacts screen.</summary>
-		static void Befriend(Device a, Device b)
-		{
-			a.Restart().Wait<HomeViewModel>();
-			HomeViewModel.AddUser(new AddedUser { Phone = "+" + b.Phone, Name = "Friend" }).GetAwaiter().GetResult();
-			a.Sync();
-			b.Sync(true);
-			var contacts = OpenContacts(b);
-			Harness.Until(() => contacts.Contacts.Any(c => c.Contact.request == RequestType.Incoming), "incoming request\n" + b.Output);
-			b.Do("do Contacts[" + contacts.Contacts.ToList().FindIndex(c => c.Contact.request == RequestType.Incoming) + "].CompleteCommand");
-			Harness.Until(() => Store.GetContacts().Result.All(c => c.request == RequestType.None), "approved\n" + b.Output);
-			// Each Sync on a fresh start: a screen left open would still refresh while the next device starts.
-			b.Sync(true);
-			a.Sync(true);
-		}
-
 		/// <summary>Saves a new task from the add-task screen that is open, and waits until it is sent or queued, and stored.</summary>
 		static string SaveTask(Device device, string title)
 		{
@@ -55,9 +39,7 @@ namespace Galtetec.Tests
 		[Fact]
 		public async Task TaskReachesOtherUserAndLeavesQueueEmpty()
 		{
-			var a = Device.SignUp("Ann");
-			var b = Device.SignUp("Bob");
-			Befriend(a, b);
+			var (a, b) = Harness.People("Bob");
 			var bId = (await Store.GetContacts()).Single(c => c.phone == b.Phone).id;
 
 			var contacts = OpenContacts(a);

@@ -23,27 +23,10 @@ namespace Galtetec.Tests
 
 		static Device Home(Device device) => _live = device.Sync(true);
 
-		/// <summary>A asks B by phone (HomeViewModel.AddUser), B approves the incoming request in Contacts.</summary>
-		static (Device A, Device B) Contacts()
-		{
-			var a = Device.SignUp("Ann");
-			var b = Device.SignUp("Bob");
-			Home(a);
-			HomeViewModel.AddUser(new AddedUser { Phone = b.Phone, Name = "Bob" }).Wait();
-			a.Sync();
-			var contacts = Home(b).Do("pick MenuItems 2").Wait<ContactsViewModel>();
-			Harness.Until(() => contacts.Contacts.Any(c => c.Contact.request == RequestType.Incoming), "incoming request");
-			var i = contacts.Contacts.ToList().FindIndex(c => c.Contact.request == RequestType.Incoming);
-			b.Do($"do Contacts[{i}].CompleteCommand");
-			b.Sync();
-			Home(a);
-			return (a, b);
-		}
-
 		/// <summary>A opens B's tasks from Contacts and adds a task for B there; B receives it.</summary>
 		static (Device A, Device B, string TaskId) TaskForB(string title = "Paint the fence")
 		{
-			var (a, b) = Contacts();
+			var (a, b) = Harness.People("Bob");
 			var contacts = a.Do("pick MenuItems 2").Wait<ContactsViewModel>();
 			Harness.Until(() => contacts.Contacts.Any(c => c.Contact.request == RequestType.None), "contact Bob");
 			var i = contacts.Contacts.ToList().FindIndex(c => c.Contact.request == RequestType.None);
@@ -214,7 +197,7 @@ namespace Galtetec.Tests
 		[Fact]
 		public void GroupCommentsToAllAndToOneMember()
 		{
-			var (a, b) = Contacts();
+			var (a, b) = Harness.People("Bob");
 			HomeViewModel.AddGroup("Team").Wait();
 			var members = a.Wait<SelectUsersViewModel>();
 			Harness.Until(() => members.Contacts?.Count > 0, "members");

@@ -39,24 +39,12 @@ namespace Galtetec.Tests
 			return device;
 		}
 
-		/// <summary>Ann and her contacts: she asks each by phone (HomeViewModel.AddUser, as HomeView's dialog does), each approves in Contacts. Ann is live at the end, on home.</summary>
+		/// <summary>Ann and her contacts (Harness.People), shown on a failure.</summary>
 		Device[] People(params string[] friends)
 		{
-			var others = friends.Select(SignUp).ToList();
-			var ann = SignUp("Ann");
-			for (var i = 0; i < others.Count; i++)
-				HomeViewModel.AddUser(new AddedUser { Name = friends[i], Phone = "+" + others[i].Phone }).Wait();
-			ann.Sync();
-			foreach (var other in others)
-			{
-				other.Sync(true);
-				var contacts = Screen<ContactsViewModel>(other, 2);
-				Harness.Until(() => contacts.Contacts.Count == 1, "Ann's request");
-				other.Do("do Contacts[0].CompleteCommand", "back");
-				other.Sync();
-			}
-			ann.Sync(true);
-			return new[] { ann }.Concat(others).ToArray();
+			var people = Harness.People(friends);
+			_devices.AddRange(people);
+			return people;
 		}
 
 		/// <summary>A drawer section from home: 0 profile, 1 my tasks, 2 contacts.</summary>
@@ -135,8 +123,7 @@ namespace Galtetec.Tests
 		{
 			Run(() =>
 			{
-				var p = People("Bob");
-				var (ann, bob) = (p[0], p[1]);
+				var (ann, bob) = People("Bob");
 				var tomorrow = DateTime.Today.AddDays(1);
 				ContactTasks(ann, "Bob");
 				ann.Do("do AddUserTaskCommand");
@@ -190,8 +177,7 @@ namespace Galtetec.Tests
 		{
 			Run(() =>
 			{
-				var p = People("Bob");
-				var (ann, bob) = (p[0], p[1]);
+				var (ann, bob) = People("Bob");
 				ContactTasks(ann, "Bob");
 				ann.Do("do AddUserTaskCommand");
 				Add(ann, "set Title From Ann");
@@ -218,8 +204,7 @@ namespace Galtetec.Tests
 		{
 			Run(() =>
 			{
-				var p = People("Bob");
-				var (ann, bob) = (p[0], p[1]);
+				var (ann, bob) = People("Bob");
 				ann.Do("do AddTaskCommand");
 				ann.Wait<AddTaskViewModel>().Title = "   ";
 				Add(ann);
@@ -261,8 +246,7 @@ namespace Galtetec.Tests
 		{
 			Run(() =>
 			{
-				var p = People("Bob", "Cat");
-				var (ann, cat) = (p[0], p[2]);
+				var (ann, _, cat) = People("Bob", "Cat");
 				Group(ann, "Team", "Bob", "Cat");
 				ContactTasks(ann, "Team");
 				ann.Do("do AddUserTaskCommand");
@@ -305,8 +289,7 @@ namespace Galtetec.Tests
 		{
 			Run(() =>
 			{
-				var p = People("Bob", "Carl");
-				var (ann, bob) = (p[0], p[1]);
+				var (ann, bob, _) = People("Bob", "Carl");
 				TeamDinner(ann, "Bob", "Carl");
 				ann.Do("back", "back").Sync();
 
@@ -324,8 +307,7 @@ namespace Galtetec.Tests
 		{
 			Run(() =>
 			{
-				var p = People("Bob", "Carl");
-				var (ann, bob, carl) = (p[0], p[1], p[2]);
+				var (ann, bob, carl) = People("Bob", "Carl");
 				var task = Open<GroupTaskViewModel>(ann, TeamDinner(ann, "Bob", "Carl"), "Team dinner");
 				ann.Do("set NewComment At seven", "do SendCommentCommand", $"do TaskUsers[{task.TaskUsers.ToList().FindIndex(u => u.Title == "Bob")}].ReplyCommand", "Bring wine, Bob");
 				Harness.Until(() => task.Comments.Count == 2, "two comments");
@@ -347,8 +329,7 @@ namespace Galtetec.Tests
 		{
 			Run(() =>
 			{
-				var p = People("Bob");
-				var (ann, bob) = (p[0], p[1]);
+				var (ann, bob) = People("Bob");
 				var list = ContactTasks(ann, "Bob");
 				ann.Do("do AddUserTaskCommand");
 				Add(ann, "set Title Draft");
@@ -433,8 +414,7 @@ namespace Galtetec.Tests
 		{
 			Run(() =>
 			{
-				var p = People("Bob");
-				var (ann, bob) = (p[0], p[1]);
+				var (ann, bob) = People("Bob");
 				ann.Do("do AddTaskCommand");
 				Add(ann, "set Title Report");
 				var task = Open<MyWorkTaskViewModel>(ann, MyTasks(ann, 1), "Report");
