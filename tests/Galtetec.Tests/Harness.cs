@@ -16,7 +16,7 @@ using Xunit;
 
 namespace Galtetec.Tests
 {
-	/// <summary>One replacement server for the run, in-process on 127.0.0.1 with a free port.</summary>
+	/// <summary>One replacement server for the run, in-process on 127.0.0.1 with a free port; and the steps the tests share.</summary>
 	public static class Harness
 	{
 		static readonly Lazy<ServerApp> _server = new Lazy<ServerApp>(() =>
@@ -64,6 +64,7 @@ namespace Galtetec.Tests
 			return people;
 		}
 
+		// So that `var (ann, bob) = Harness.People("Bob");` names them.
 		public static void Deconstruct(this Device[] people, out Device a, out Device b) => (a, b) = (people[0], people[1]);
 
 		public static void Deconstruct(this Device[] people, out Device a, out Device b, out Device c) => (a, b, c) = (people[0], people[1], people[2]);
