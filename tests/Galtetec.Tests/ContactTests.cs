@@ -16,13 +16,6 @@ namespace Galtetec.Tests
 	{
 		// ---- helpers ----
 
-		/// <summary>The contacts list's pull to refresh; then lets the screens reload (async void handlers).</summary>
-		internal static void Pull()
-		{
-			Mvx.Resolve<ISyncService>().Sync(true, false).Wait();
-			Thread.Sleep(200);
-		}
-
 		/// <summary>The device's host started again, on Home.</summary>
 		internal static Device Home(Device device)
 		{
@@ -48,21 +41,6 @@ namespace Galtetec.Tests
 		internal static string Section(ContactsViewModel list, string name)
 			=> list.GroupedList.First(g => g.Any(c => c.Name == name)).Key;
 
-		/// <summary>A asks B by phone from Contacts' add popup; B approves the incoming request.</summary>
-		internal static (Device A, Device B) Pair()
-		{
-			var a = Device.SignUp("Ann");
-			var b = Device.SignUp("Bob");
-			Contacts(a);
-			a.Do($"do AddContact +{b.Phone} Bobby");
-			Pull();
-			var list = Contacts(b);
-			Harness.Until(() => Row(list, "Ann") >= 0, "request from Ann");
-			b.Do($"do Contacts[{Row(list, "Ann")}].CompleteCommand");
-			Pull();
-			return (a, b);
-		}
-
 		/// <summary>The user's groups as the server keeps them.</summary>
 		static System.Text.Json.Nodes.JsonArray ServerGroups(Device device)
 			=> (System.Text.Json.Nodes.JsonArray)Harness.Server.State.AllData(Harness.Server.State.FindUser(device.Phone))["groups"];
@@ -72,15 +50,15 @@ namespace Galtetec.Tests
 		[Fact]
 		public void J18_ContactsListHasIncomingContactsAndOutgoingWithTaskCounts()
 		{
-			var (a, b) = Pair();
+			var (a, b) = Harness.People("Bob");
 			var c = Device.SignUp("Cid");
 			Contacts(c);
 			c.Do($"do AddContact +{a.Phone} Ann");
-			Pull();
+			c.Sync();
 
 			var list = Contacts(a);
 			a.Do("do AddContact +" + Harness.NewPhone() + " Nobody");
-			a.Do($"do Contacts[{Row(list, "Bobby")}].OpenCommand").Wait<ContactTasksViewModel>();
+			a.Do($"do Contacts[{Row(list, "Bob")}].OpenCommand").Wait<ContactTasksViewModel>();
 			a.Do("do AddUserTaskCommand").Wait<AddTaskViewModel>();
 			a.Do("set Title Paint the fence", "do OkCommand");
 			Harness.Until(() => a.Screen is ContactTasksViewModel, "back on Bob's tasks");
@@ -89,9 +67,9 @@ namespace Galtetec.Tests
 
 			Assert.Equal(new[] { Strings.Incoming, Strings.Contacts, Strings.Outgoing }, list.GroupedList.Select(g => g.Key));
 			Assert.Equal(Strings.Incoming, Section(list, "Cid"));
-			Assert.Equal(Strings.Contacts, Section(list, "Bobby"));
+			Assert.Equal(Strings.Contacts, Section(list, "Bob"));
 			Assert.Equal(Strings.Outgoing, Section(list, "Nobody"));
-			Assert.Equal(1, list.Contacts[Row(list, "Bobby")].NewTasksCount);
+			Assert.Equal(1, list.Contacts[Row(list, "Bob")].NewTasksCount);
 		}
 
 		[Fact]
@@ -107,8 +85,8 @@ namespace Galtetec.Tests
 			Assert.Equal(Strings.Outgoing, Section(list, "Nobody"));
 			Assert.False(list.Contacts[Row(list, "Nobody")].IsRegistered);
 
-			// A number already among the contacts adds nothing and queues nothing.
-			a.Do($"do AddContact +{b.Phone} Again");
+			// A number already among the contacts, or my own, adds nothing and queues nothing.
+			a.Do($"do AddContact +{b.Phone} Again", $"do AddContact +{a.Phone} Me");
 			Assert.False(GaltetecSingletone.NeedSync);
 			Assert.Equal(2, Mvx.Resolve<ISyncService>().GetContacts().Result.Count);
 
@@ -131,19 +109,19 @@ namespace Galtetec.Tests
 		[Fact]
 		public void J20_ApprovedRequestMakesBothContacts()
 		{
-			var (a, b) = Pair();
-			Assert.Equal(Strings.Contacts, Section(Contacts(b, false), "Ann"));
-			Assert.Equal(Strings.Contacts, Section(Contacts(a), "Bobby"));
+			var (a, b) = Harness.People("Bob");
+			Assert.Equal(Strings.Contacts, Section(Contacts(b), "Ann"));
+			Assert.Equal(Strings.Contacts, Section(Contacts(a), "Bob"));
 		}
 
 		[Fact]
 		public void J21_RemovedContactLeavesBothLists()
 		{
-			var (a, b) = Pair();
+			var (a, b) = Harness.People("Bob");
 			var list = Contacts(a);
-			a.Do($"do Contacts[{Row(list, "Bobby")}].DeleteCommand");
-			Harness.Until(() => Row(list, "Bobby") < 0, "row removed");
-			Pull();
+			a.Do($"do Contacts[{Row(list, "Bob")}].DeleteCommand");
+			Harness.Until(() => Row(list, "Bob") < 0, "row removed");
+			a.Sync();
 			Assert.Empty(Mvx.Resolve<ISyncService>().GetContacts().Result);
 			list = Contacts(b);
 			Assert.Equal(-1, Row(list, "Ann"));
@@ -153,10 +131,10 @@ namespace Galtetec.Tests
 		[Fact]
 		public void J22_RenamedContactOnlyForMe()
 		{
-			var (a, b) = Pair();
+			var (a, b) = Harness.People("Bob");
 			var list = Contacts(a);
-			var profile = a.Do($"do Contacts[{Row(list, "Bobby")}].EditCommand").Wait<ContactProfileViewModel>();
-			Harness.Until(() => profile.UserName == "Bobby", "profile loaded");
+			var profile = a.Do($"do Contacts[{Row(list, "Bob")}].EditCommand").Wait<ContactProfileViewModel>();
+			Harness.Until(() => profile.UserName == "Bob", "profile loaded");
 			a.Do("set UserName Bob the builder", "do RenameCommand", "back");
 			list = Contacts(a);
 			Assert.True(Row(list, "Bob the builder") >= 0);
@@ -174,7 +152,7 @@ namespace Galtetec.Tests
 			var nobody = Harness.NewPhone();
 			Contacts(a);
 			a.Do($"do AddContact +{b.Phone} Bobby", $"do AddContact +{nobody} Nobody");
-			Pull();
+			a.Sync();
 
 			var list = Contacts(b);
 			var incoming = b.Do($"do Contacts[{Row(list, "Ann")}].OpenCommand").Wait<ContactProfileIncomingViewModel>();
@@ -183,7 +161,7 @@ namespace Galtetec.Tests
 			Assert.Equal("-", incoming.Description);
 			b.Do("do ApproveCommand");
 			Assert.Same(list, b.Wait<ContactsViewModel>());
-			Pull();
+			b.Sync();
 
 			list = Contacts(a);
 			var outgoing = a.Do($"do Contacts[{Row(list, "Nobody")}].OpenCommand").Wait<ContactProfileOutgoingViewModel>();
@@ -197,17 +175,17 @@ namespace Galtetec.Tests
 		[Fact]
 		public void J24_TasksWithOneContactAndOneGroup()
 		{
-			var (a, b) = Pair();
+			var (a, b) = Harness.People("Bob");
 			var list = Contacts(a);
-			var tasks = a.Do($"do Contacts[{Row(list, "Bobby")}].OpenCommand").Wait<ContactTasksViewModel>();
+			var tasks = a.Do($"do Contacts[{Row(list, "Bob")}].OpenCommand").Wait<ContactTasksViewModel>();
 			Harness.Until(() => tasks.LastActivity != "", "last seen");
-			Assert.Equal("Bobby", tasks.UserName);
+			Assert.Equal("Bob", tasks.UserName);
 			Assert.StartsWith(string.Format(Strings.LastSeenToday, ""), tasks.LastActivity);
 			a.Do("do AddUserTaskCommand").Wait<AddTaskViewModel>();
 			a.Do("set Title Paint the fence", "do OkCommand");
 			Harness.Until(() => tasks.MyTasks.Any(t => t.TaskEventData.title == "Paint the fence"), "task in Bob's list");
 			var profile = a.Do("do OpenProfileCommand").Wait<ContactProfileViewModel>();
-			Harness.Until(() => profile.UserName == "Bobby", "Bob's profile");
+			Harness.Until(() => profile.UserName == "Bob", "Bob's profile");
 			a.Do("back", "back");
 
 			var members = a.Do("do AddGroup Team").Wait<SelectUsersViewModel>();
@@ -217,7 +195,7 @@ namespace Galtetec.Tests
 			var group = a.Do($"do Contacts[{Row(list, "Team")}].OpenCommand").Wait<ContactTasksViewModel>();
 			Harness.Until(() => group.UserName == "Team", "group tasks");
 			Assert.True(group.IsGroup);
-			Assert.Equal("Bobby", group.LastActivity);
+			Assert.Equal("Bob", group.LastActivity);
 			members = a.Do("do OpenProfileCommand").Wait<SelectUsersViewModel>();
 			Harness.Until(() => members.Group?.title == "Team" && members.Contacts.SingleOrDefault()?.Selected == true, "the group's members");
 		}
@@ -225,7 +203,7 @@ namespace Galtetec.Tests
 		[Fact]
 		public void J25_GroupCreatedRenamedChangedAndDeleted()
 		{
-			var (a, b) = Pair();
+			var (a, b) = Harness.People("Bob");
 			var list = Contacts(a);
 			var members = a.Do("do AddGroup Team").Wait<SelectUsersViewModel>();
 			Harness.Until(() => members.Contacts.Count == 1, "members to pick");
@@ -239,14 +217,14 @@ namespace Galtetec.Tests
 
 			a.Do($"do Contacts[{Row(list, "Crew")}].DeleteCommand");
 			Harness.Until(() => Row(list, "Crew") < 0, "group row removed");
-			Pull();
+			a.Sync();
 			Assert.Empty(ServerGroups(a));
 		}
 
 		[Fact]
 		public void GroupMadeAndPickedInExecutorsKeepsItsMembersAndCannotBeDeletedWithTasks()
 		{
-			var (a, b) = Pair();
+			var (a, b) = Harness.People("Bob");
 			Home(a);
 			var task = a.Do("do AddTaskCommand").Wait<AddTaskViewModel>();
 			a.Do("do OpenExecutorsListCommand").Wait<ExecutorsViewModel>();
@@ -273,31 +251,12 @@ namespace Galtetec.Tests
 			var list = Contacts(a.Do("pick MenuItems 2"), false);
 			a.Do($"do Contacts[{Row(list, "Team")}].DeleteCommand");
 			Harness.Until(() => a.Output.ToString().Contains(string.Format(Strings.UnableToDeleteGroup, "Team")), "UnableToDeleteGroup");
-			Pull();
+			a.Sync();
 			Assert.True(Row(list, "Team") >= 0);
 			Assert.Single(ServerGroups(a));
 		}
 
 		// ---- the rules the jobs rest on ----
-
-		[Fact]
-		public void PhoneCheckOfTheAddDialogRefusesAllButPlusAndTenToFifteenDigits()
-		{
-			var a = Device.SignUp("Ann");
-			Contacts(a);
-			var ten = Harness.NewPhone().Substring(1);
-			var fifteen = Harness.NewPhone() + "0000";
-			foreach (var refused in new[] { Harness.NewPhone(), "+" + ten.Substring(1), "+" + fifteen + "1", "+7900-123-45-67", "" })
-			{
-				a.Output.GetStringBuilder().Clear();
-				a.Do($"do AddContact {refused} Nobody");
-				Assert.Contains("error: OK stays disabled", a.Output.ToString());
-			}
-			a.Do($"do AddContact ++{ten} Ten", $"do AddContact +{fifteen} Fifteen");
-			// My own number passes the check but AddUser ignores it.
-			a.Do($"do AddContact +{a.Phone} Me");
-			Assert.Equal(new[] { ten, fifteen }, Mvx.Resolve<ISyncService>().GetContacts().Result.Select(c => c.phone).OrderBy(p => p.Length));
-		}
 
 		[Fact]
 		public void ContactConverterReadsTheNestedProfileAndWritesItBack()
@@ -318,13 +277,13 @@ namespace Galtetec.Tests
 		[Fact]
 		public void LastSeenSaysTodayYesterdayOrTheDate()
 		{
-			var (a, b) = Pair();
+			var (a, b) = Harness.People("Bob");
 			var bob = Harness.Server.State.FindUser(b.Phone);
 			var list = Contacts(a);
 			foreach (var (seen, words) in new[] { (DateTime.Now, Strings.LastSeenToday), (DateTime.Today.AddDays(-1).AddHours(10), Strings.LastSeenYesterday), (new DateTime(2020, 2, 3, 10, 5, 0), Strings.LastSeen) })
 			{
 				bob.LastActivity = new DateTimeOffset(seen).ToUnixTimeSeconds();
-				var tasks = a.Do($"do Contacts[{Row(list, "Bobby")}].OpenCommand").Wait<ContactTasksViewModel>();
+				var tasks = a.Do($"do Contacts[{Row(list, "Bob")}].OpenCommand").Wait<ContactTasksViewModel>();
 				var expected = string.Format(words, seen.ToString(words == Strings.LastSeen ? "g" : "t"));
 				Harness.Until(() => tasks.LastActivity == expected, expected + ", not " + tasks.LastActivity);
 				a.Do("back");

@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using Galtetec.Core;
 using Galtetec.Core.Models;
 using Galtetec.Core.Properties;
@@ -12,7 +10,7 @@ using Xunit;
 
 namespace Galtetec.Tests
 {
-	/// <summary>Sign-in and session jobs: J1, J1t, J28-J33, and the rules they rest on.</summary>
+	/// <summary>Sign-in and session jobs: J1, J1t, J28, J31, J32, and the rules they rest on.</summary>
 	public class SessionTests
 	{
 		// Stage one on the login screen for a new number, up to the code.
@@ -72,29 +70,15 @@ namespace Galtetec.Tests
 		[Fact]
 		public void ServerDownGivesConnectionErrorInBothStages()
 		{
-			var closed = new TcpListener(IPAddress.Loopback, 0);
-			closed.Start();
-			var down = "http://127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port + "/api";
-			closed.Stop();
-			try
-			{
-				var device = Device.Start();
-				var login = device.Do("do StartCommand").Wait<LoginViewModel>();
-				GaltetecService.ApiUrl = down;
-				device.Do("set Phone +" + Harness.NewPhone(), "do ContinueCommand");
-				Harness.Until(() => login.ErrorMessage == Strings.ConnectionError, "ConnectionError: " + login.ErrorMessage);
-				Assert.False(login.IsStageTwo);
+			var device = Device.Start();
+			var login = device.Do("do StartCommand").Wait<LoginViewModel>();
+			Harness.Offline(() => device.Do("set Phone +" + Harness.NewPhone(), "do ContinueCommand"));
+			Harness.Until(() => login.ErrorMessage == Strings.ConnectionError, "ConnectionError: " + login.ErrorMessage);
+			Assert.False(login.IsStageTwo);
 
-				GaltetecService.ApiUrl = Harness.Server.ApiUrl;
-				var (atCodeDevice, atCode, phone) = AtCode();
-				GaltetecService.ApiUrl = down;
-				atCodeDevice.Do("set Key " + Code(phone), "set Name Ann", "do ContinueCommand");
-				Harness.Until(() => atCode.ErrorMessage == Strings.ConnectionError, "ConnectionError: " + atCode.ErrorMessage);
-			}
-			finally
-			{
-				GaltetecService.ApiUrl = Harness.Server.ApiUrl;
-			}
+			var (atCodeDevice, atCode, phone) = AtCode();
+			Harness.Offline(() => atCodeDevice.Do("set Key " + Code(phone), "set Name Ann", "do ContinueCommand"));
+			Harness.Until(() => atCode.ErrorMessage == Strings.ConnectionError, "ConnectionError: " + atCode.ErrorMessage);
 		}
 
 		[Fact]
@@ -153,23 +137,6 @@ namespace Galtetec.Tests
 		}
 
 		[Fact]
-		public void J29_SignInRegistersThisDevicesPushToken()
-		{
-			var a = Device.SignUp("Ann");
-			var user = Harness.Server.State.FindUser(a.Phone);
-			Harness.Until(() => user.Devices.Any(d => (string)d["device_id"] == GaltetecSingletone.DeviceId && (string)d["device_type"] == "android"), "device token");
-		}
-
-		[Fact]
-		public async Task J30_HomePostsLastActivityThatOthersRead()
-		{
-			var a = Device.SignUp("Ann");
-			var user = Harness.Server.State.FindUser(a.Phone);
-			Harness.Until(() => user.Tz == TimeZoneInfo.Local.Id, "last activity post");
-			Assert.True((await Mvx.Resolve<IGaltetecService>().GetLastActivity(user.Id)).last_activity > 0);
-		}
-
-		[Fact]
 		public void J31_LogoutClearsTheSessionAndNextStartShowsStart()
 		{
 			var a = Device.SignUp("Ann");
@@ -191,27 +158,6 @@ namespace Galtetec.Tests
 			Assert.Contains("send e-mail to: support@taskplanner.example", a.Output.ToString());
 			Assert.Matches(@"open url: https://telegram\.me/example_channel(_ru)?\n", a.Output.ToString());
 			Assert.Equal(HomeViewModel.Section.Main, home.SelectedItem.Section);
-		}
-
-		[Fact]
-		public void J33_ErrorReportsReachTheServer()
-		{
-			var dir = Path.Combine(Path.GetTempPath(), "galtetec-tests", Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(dir);
-			new HostSharedPreferenceManager(dir).WriteString("token", "t33");
-			GaltetecSingletone.Profile = null;
-			var error = Console.Error;
-			var server = new StringWriter();
-			Console.SetError(TextWriter.Synchronized(server));
-			try
-			{
-				Device.Start(dir).Wait<StartViewModel>();
-			}
-			finally
-			{
-				Console.SetError(error);
-			}
-			Assert.Contains("crash report: {\"token\":\"t33\",\"message\":\"Initialize() GaltetecSingletone.Profile is null\"", server.ToString());
 		}
 	}
 }

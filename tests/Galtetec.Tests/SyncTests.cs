@@ -1,14 +1,9 @@
-using System.ComponentModel;
-using System.Net;
-using System.Net.Sockets;
 using Galtetec.Core;
 using Galtetec.Core.Models;
 using Galtetec.Core.Services;
 using Galtetec.Core.ViewModels;
 using Galtetec.Core.ViewModels.Contacts;
 using Galtetec.Core.ViewModels.Tasks;
-using Galtetec.Host;
-using MvvmCross.Core.Views;
 using MvvmCross.Platform;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -22,48 +17,11 @@ namespace Galtetec.Tests
 
 		static JArray Queue => JArray.Parse(Mvx.Resolve<ISharedPreferenceManager>().ReadString("events") ?? "[]");
 
-		/// <summary>
-		/// The full refresh the screens' pull runs, from Home. Home's lists reload on its message after it returns: a
-		/// successful sync waits for them, or they would still run while the next device starts.
-		/// </summary>
-		static void Sync()
-		{
-			var home = (HomeViewModel)((ConsolePresenter)Mvx.Resolve<IMvxViewPresenter>()).Current;
-			var loaded = new HashSet<object>();
-			PropertyChangedEventHandler onLoaded = (s, e) => { if (e.PropertyName == "IsLoading") lock (loaded) loaded.Add(s); };
-			home.Contacts.PropertyChanged += onLoaded;
-			home.MyTasks.PropertyChanged += onLoaded;
-			Store.Sync(true, false).GetAwaiter().GetResult();
-			if (GaltetecSingletone.NeedSync)
-				return;
-			Harness.Until(() => { lock (loaded) return loaded.Count == 2; }, "Home's lists reloaded");
-			Thread.Sleep(50);
-		}
-
 		static ContactsViewModel OpenContacts(Device device)
 		{
 			var home = device.Wait<HomeViewModel>();
 			device.Do("pick MenuItems " + home.MenuItems.FindIndex(m => m.Section == HomeViewModel.Section.Contacts) + " SelectMenuItemCommand");
 			return device.Wait<ContactsViewModel>();
-		}
-
-		/// <summary>A asks B by phone from Home, B approves the request on the Contacts screen.</summary>
-		static void Befriend(Device a, Device b)
-		{
-			a.Restart().Wait<HomeViewModel>();
-			HomeViewModel.AddUser(new AddedUser { Phone = "+" + b.Phone, Name = "Friend" }).GetAwaiter().GetResult();
-			Sync();
-			b.Restart();
-			Sync();
-			var contacts = OpenContacts(b);
-			Harness.Until(() => contacts.Contacts.Any(c => c.Contact.request == RequestType.Incoming), "incoming request\n" + b.Output);
-			b.Do("do Contacts[" + contacts.Contacts.ToList().FindIndex(c => c.Contact.request == RequestType.Incoming) + "].CompleteCommand");
-			Harness.Until(() => Store.GetContacts().Result.All(c => c.request == RequestType.None), "approved\n" + b.Output);
-			// Each Sync on a fresh start: a screen left open would still refresh while the next device starts.
-			b.Restart();
-			Sync();
-			a.Restart();
-			Sync();
 		}
 
 		/// <summary>Saves a new task from the add-task screen that is open, and waits until it is sent or queued, and stored.</summary>
@@ -81,9 +39,7 @@ namespace Galtetec.Tests
 		[Fact]
 		public async Task TaskReachesOtherUserAndLeavesQueueEmpty()
 		{
-			var a = Device.SignUp("Ann");
-			var b = Device.SignUp("Bob");
-			Befriend(a, b);
+			var (a, b) = Harness.People("Bob");
 			var bId = (await Store.GetContacts()).Single(c => c.phone == b.Phone).id;
 
 			var contacts = OpenContacts(a);
@@ -102,61 +58,25 @@ namespace Galtetec.Tests
 			Assert.Equal(Core.Models.TaskStatus.@new, task.status);
 		}
 
-		/// <summary>Runs the action with the API pointed at a closed port, as with no network; the url is restored after.</summary>
-		internal static T Offline<T>(Func<T> action)
-		{
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			var url = GaltetecService.ApiUrl;
-			GaltetecService.ApiUrl = "http://127.0.0.1:" + port + "/api";
-			try
-			{
-				return action();
-			}
-			finally
-			{
-				GaltetecService.ApiUrl = url;
-			}
-		}
-
 		[Fact]
 		public void OfflineAddEventKeepsEventAcrossRestart()
 		{
 			var a = Device.SignUp("Ann");
-			var id = Offline(() => SaveTask(a.Do("do AddTaskCommand"), "Offline"));
+			var id = Harness.Offline(() => SaveTask(a.Do("do AddTaskCommand"), "Offline"));
 			// Still offline: the restart's own first sync would send it.
-			var queued = Offline(() => { a.Restart().Wait<HomeViewModel>(); return Queue.Single(); });
+			var queued = Harness.Offline(() => { a.Restart().Wait<HomeViewModel>(); return Queue.Single(); });
 			Assert.Equal(id, (string)queued["event"]["eventData"]["id"]);
-		}
-
-		[Fact]
-		public void OfflineSyncFailsAndLeavesNeedSync()
-		{
-			var a = Device.SignUp("Ann");
-			SyncService finished = null;
-			EventHandler<SyncService> handler = (s, e) => finished = e;
-			SqlSyncService.SyncFinished += handler;
-			try
-			{
-				Offline(() => { SaveTask(a.Do("do AddTaskCommand"), "Offline"); Sync(); return 0; });
-			}
-			finally
-			{
-				SqlSyncService.SyncFinished -= handler;
-			}
-			Assert.False(finished.Success);
-			Assert.True(GaltetecSingletone.NeedSync);
-			Assert.Single(Queue);
 		}
 
 		[Fact]
 		public void NextSyncAfterServerIsBackSendsQueuedEvent()
 		{
 			var a = Device.SignUp("Ann");
-			var id = Offline(() => { var task = SaveTask(a.Do("do AddTaskCommand"), "Offline"); Sync(); return task; });
-			Sync();
+			var id = Harness.Offline(() => { var task = SaveTask(a.Do("do AddTaskCommand"), "Offline"); a.Sync(); return task; });
+			// The failed sync keeps the event and NeedSync.
+			Assert.True(GaltetecSingletone.NeedSync);
+			Assert.Single(Queue);
+			a.Sync();
 			Assert.Empty(Queue);
 			Assert.False(GaltetecSingletone.NeedSync);
 

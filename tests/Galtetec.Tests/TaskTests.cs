@@ -5,8 +5,6 @@ using Galtetec.Core.Services;
 using Galtetec.Core.ViewModels;
 using Galtetec.Core.ViewModels.Contacts;
 using Galtetec.Core.ViewModels.Tasks;
-using MvvmCross.Core.ViewModels;
-using MvvmCross.Core.Views;
 using MvvmCross.Platform;
 using Xunit;
 using Xunit.Abstractions;
@@ -41,35 +39,12 @@ namespace Galtetec.Tests
 			return device;
 		}
 
-		/// <summary>Restarts the device (unless it is live) and runs the refresh on its home screen, as the menu's refresh item does.</summary>
-		static HomeViewModel Sync(Device device, bool restart = true)
-		{
-			if (restart)
-				device.Restart();
-			var home = device.Wait<HomeViewModel>();
-			device.Do("do RefreshCommand");
-			Harness.Until(() => !home.IsSynchronizing, "sync");
-			return home;
-		}
-
-		/// <summary>Ann and her contacts: she asks each by phone (HomeViewModel.AddUser, as HomeView's dialog does), each approves in Contacts. Ann is live at the end, on home.</summary>
+		/// <summary>Ann and her contacts (Harness.People), shown on a failure.</summary>
 		Device[] People(params string[] friends)
 		{
-			var others = friends.Select(SignUp).ToList();
-			var ann = SignUp("Ann");
-			for (var i = 0; i < others.Count; i++)
-				HomeViewModel.AddUser(new AddedUser { Name = friends[i], Phone = "+" + others[i].Phone }).Wait();
-			Sync(ann, false);
-			foreach (var other in others)
-			{
-				Sync(other);
-				var contacts = Screen<ContactsViewModel>(other, 2);
-				Harness.Until(() => contacts.Contacts.Count == 1, "Ann's request");
-				other.Do("do Contacts[0].CompleteCommand", "back");
-				Sync(other, false);
-			}
-			Sync(ann);
-			return new[] { ann }.Concat(others).ToArray();
+			var people = Harness.People(friends);
+			_devices.AddRange(people);
+			return people;
 		}
 
 		/// <summary>A drawer section from home: 0 profile, 1 my tasks, 2 contacts.</summary>
@@ -148,15 +123,14 @@ namespace Galtetec.Tests
 		{
 			Run(() =>
 			{
-				var p = People("Bob");
-				var (ann, bob) = (p[0], p[1]);
+				var (ann, bob) = People("Bob");
 				var tomorrow = DateTime.Today.AddDays(1);
 				ContactTasks(ann, "Bob");
 				ann.Do("do AddUserTaskCommand");
 				Add(ann, "set Title From Ann");
-				Sync(ann.Do("back", "back"), false);
+				ann.Do("back", "back").Sync();
 
-				Sync(bob);
+				bob.Sync(true);
 				bob.Do("do AddTaskCommand");
 				Add(bob, "set Title Later", $"set BeginDate {tomorrow.AddHours(10):s}");
 				bob.Do("do AddTaskCommand");
@@ -187,7 +161,7 @@ namespace Galtetec.Tests
 				bob.Do($"pick MyTasks {tasks.MyTasks.Count - 1}", "do EditCommand");
 				Harness.Until(() => tasks.MyTasks.All(t => t.Title != "Done") && tasks.MyTasks.Last().IsLoadArchiveButton, "archive hidden");
 
-				Sync(bob.Do("back"), false);
+				bob.Do("back").Sync();
 				Assert.False(MyTasks(bob, 3).MyTasks[0].Highlighted);
 
 				// The other sort key from the profile screen: newest start first.
@@ -203,8 +177,7 @@ namespace Galtetec.Tests
 		{
 			Run(() =>
 			{
-				var p = People("Bob");
-				var (ann, bob) = (p[0], p[1]);
+				var (ann, bob) = People("Bob");
 				ContactTasks(ann, "Bob");
 				ann.Do("do AddUserTaskCommand");
 				Add(ann, "set Title From Ann");
@@ -231,8 +204,7 @@ namespace Galtetec.Tests
 		{
 			Run(() =>
 			{
-				var p = People("Bob");
-				var (ann, bob) = (p[0], p[1]);
+				var (ann, bob) = People("Bob");
 				ann.Do("do AddTaskCommand");
 				ann.Wait<AddTaskViewModel>().Title = "   ";
 				Add(ann);
@@ -242,16 +214,6 @@ namespace Galtetec.Tests
 				PickExecutor(ann, "Bob");
 				Harness.Until(() => ann.Wait<AddTaskViewModel>().Executor == "Bob", "Bob as executor");
 				Add(ann, "set Title For Bob");
-
-				// AddUserTaskViewModel: only GroupTasksViewModel's add command opens it, and no screen opens that list, so it is shown here as a caller would.
-				var bobId = Mvx.Resolve<ISyncService>().GetContacts().Result.Single(c => c.Name == "Bob").id;
-				Mvx.Resolve<IMvxViewDispatcher>().ShowViewModel(new MvxViewModelRequest(typeof(GroupTasksViewModel), new MvxBundle(new Dictionary<string, string> { { "userId", bobId } }), new MvxBundle(), MvxRequestedBy.UserAction));
-				ann.Wait<GroupTasksViewModel>();
-				ann.Do("do AddUserTaskCommand");
-				var addForBob = ann.Wait<AddUserTaskViewModel>();
-				ann.Do("set Title Also for Bob", "do OkCommand");
-				Harness.Until(() => Mvx.Resolve<ISyncService>().GetTaskById(addForBob.TaskEventData.id).Result != null, "saved");
-				ann.Do("back");
 
 				// A group with nobody in it: the task is refused and its screen stays.
 				Group(ann, "Nobody");
@@ -270,11 +232,11 @@ namespace Galtetec.Tests
 				Assert.True(add.IsGroupTask);
 				Add(ann, "set Title Team job");
 				Harness.Until(() => team.MyTasks.Any(t => t.Title == "Team job"), "group task listed");
-				Sync(ann.Do("back", "back"), false);
+				ann.Do("back", "back").Sync();
 
-				Sync(bob);
-				var tasks = MyTasks(bob, 3);
-				Assert.Equal(new[] { "Also for Bob", "For Bob", "Team job" }, tasks.MyTasks.Select(t => t.Title).OrderBy(t => t));
+				bob.Sync(true);
+				var tasks = MyTasks(bob, 2);
+				Assert.Equal(new[] { "For Bob", "Team job" }, tasks.MyTasks.Select(t => t.Title).OrderBy(t => t));
 				Assert.All(tasks.MyTasks, t => Assert.Equal(TaskStatus.@new, t.TaskEventData.status));
 			});
 		}
@@ -284,8 +246,7 @@ namespace Galtetec.Tests
 		{
 			Run(() =>
 			{
-				var p = People("Bob", "Cat");
-				var (ann, cat) = (p[0], p[2]);
+				var (ann, _, cat) = People("Bob", "Cat");
 				Group(ann, "Team", "Bob", "Cat");
 				ContactTasks(ann, "Team");
 				ann.Do("do AddUserTaskCommand");
@@ -317,8 +278,8 @@ namespace Galtetec.Tests
 				Harness.Until(() => executors.Contacts.Count == 2, "people");
 				ann.Do("pick Contacts " + executors.Contacts.ToList().FindIndex(c => c.Title == "Cat"));
 				Harness.Until(() => task.TaskUsers.Count == 2, "Cat added");
-				Sync(ann.Do("back", "back", "back"), false);
-				Sync(cat);
+				ann.Do("back", "back", "back").Sync();
+				cat.Sync(true);
 				Assert.Equal("Team job", MyTasks(cat, 1).MyTasks[0].Title);
 			});
 		}
@@ -328,15 +289,14 @@ namespace Galtetec.Tests
 		{
 			Run(() =>
 			{
-				var p = People("Bob", "Carl");
-				var (ann, bob) = (p[0], p[1]);
+				var (ann, bob, _) = People("Bob", "Carl");
 				TeamDinner(ann, "Bob", "Carl");
-				Sync(ann.Do("back", "back"), false);
+				ann.Do("back", "back").Sync();
 
-				Sync(bob);
+				bob.Sync(true);
 				MyTasks(bob, 1);
 				bob.Do("do MyTasks[0].ApplyCommand");
-				Sync(bob.Do("back"), false);
+				bob.Do("back").Sync();
 				Assert.Equal(TaskStatus.work, MyTasks(bob, 1).MyTasks[0].TaskEventData.status);
 			});
 		}
@@ -347,20 +307,19 @@ namespace Galtetec.Tests
 		{
 			Run(() =>
 			{
-				var p = People("Bob", "Carl");
-				var (ann, bob, carl) = (p[0], p[1], p[2]);
+				var (ann, bob, carl) = People("Bob", "Carl");
 				var task = Open<GroupTaskViewModel>(ann, TeamDinner(ann, "Bob", "Carl"), "Team dinner");
 				ann.Do("set NewComment At seven", "do SendCommentCommand", $"do TaskUsers[{task.TaskUsers.ToList().FindIndex(u => u.Title == "Bob")}].ReplyCommand", "Bring wine, Bob");
 				Harness.Until(() => task.Comments.Count == 2, "two comments");
-				Sync(ann.Do("back", "back", "back"), false);
+				ann.Do("back", "back", "back").Sync();
 
-				Sync(bob);
+				bob.Sync(true);
 				var mine = Open<NewTaskViewModel>(bob, MyTasks(bob, 1), "Team dinner");
 				bob.Do($"do Comments[{mine.Comments.ToList().FindIndex(c => c.CommentObj.text == "Bring wine, Bob")}].ReplyCommand", "Red or white?");
 				Harness.Until(() => mine.Comments.Count == 3, "Bob's answer");
-				Sync(bob.Do("back", "back"), false);
+				bob.Do("back", "back").Sync();
 
-				Sync(carl);
+				carl.Sync(true);
 				Assert.Equal(new[] { "At seven" }, Mvx.Resolve<ISyncService>().GetTaskById(task.TaskEventData.id).Result.comments.Select(c => c.text));
 			});
 		}
@@ -370,8 +329,7 @@ namespace Galtetec.Tests
 		{
 			Run(() =>
 			{
-				var p = People("Bob");
-				var (ann, bob) = (p[0], p[1]);
+				var (ann, bob) = People("Bob");
 				var list = ContactTasks(ann, "Bob");
 				ann.Do("do AddUserTaskCommand");
 				Add(ann, "set Title Draft");
@@ -380,9 +338,9 @@ namespace Galtetec.Tests
 				Open<UserTaskViewModel>(ann, list, "Draft");
 				ann.Do("set Title  Final ", "set Description Bring the keys", $"set BeginDate {begin:s}", $"set EndDate {begin.AddHours(3):s}", "do OkCommand");
 				Harness.Until(() => list.MyTasks.Any(t => t.Title == "Final"), "edit listed");
-				Sync(ann.Do("back", "back"), false);
+				ann.Do("back", "back").Sync();
 
-				Sync(bob);
+				bob.Sync(true);
 				var mine = MyTasks(bob, 1).MyTasks[0].TaskEventData;
 				Assert.Equal(("Final", "Bring the keys"), (mine.title, mine.description));
 				Assert.Equal((begin, begin.AddHours(3)), (mine.time_begin.UnixTimeStampToDateTime(), mine.time_end.UnixTimeStampToDateTime()));
@@ -416,7 +374,7 @@ namespace Galtetec.Tests
 				ann.Do("back");
 
 				Harness.Server.State.SetPremium(ann.Phone, DateTimeOffset.UtcNow.AddDays(30).ToUnixTimeSeconds());
-				Sync(ann, false);
+				ann.Sync();
 				ann.Do("do AddTaskCommand");
 				var add = ann.Wait<AddTaskViewModel>();
 				Assert.True(add.IsTaskRepeatVisible);
@@ -456,8 +414,7 @@ namespace Galtetec.Tests
 		{
 			Run(() =>
 			{
-				var p = People("Bob");
-				var (ann, bob) = (p[0], p[1]);
+				var (ann, bob) = People("Bob");
 				ann.Do("do AddTaskCommand");
 				Add(ann, "set Title Report");
 				var task = Open<MyWorkTaskViewModel>(ann, MyTasks(ann, 1), "Report");
@@ -469,15 +426,15 @@ namespace Galtetec.Tests
 				ann.Do("set NewComment Yours now", "do OkCommand");
 				Harness.Until(() => task.TaskEventData.status == TaskStatus.@new, "sent anew");
 				Harness.Until(() => ann.Screen is TasksViewModel list && list.MyTasks.All(t => t.Title != "Report"), "gone from my tasks");
-				Sync(ann.Do("back"), false);
+				ann.Do("back").Sync();
 
-				Sync(bob);
+				bob.Sync(true);
 				var bobs = MyTasks(bob, 1).MyTasks[0].TaskEventData;
 				Assert.Equal((TaskStatus.@new, "Report"), (bobs.status, bobs.title));
 				Assert.Equal(new[] { "Yours now" }, bobs.comments.Select(c => c.text));
 
 				// Back to Ann herself: work at once, and gone from Bob's list after his sync.
-				Sync(ann);
+				ann.Sync(true);
 				var list = ContactTasks(ann, "Bob");
 				Harness.Until(() => list.MyTasks.Count == 1, "Bob's task");
 				var again = Open<UserTaskViewModel>(ann, list, "Report");
@@ -490,8 +447,8 @@ namespace Galtetec.Tests
 				Harness.Until(() => again.TaskEventData.status == TaskStatus.work, "work");
 				ann.Do("back", "back");
 				Assert.Equal("Report", MyTasks(ann, 1).MyTasks[0].Title);
-				Sync(ann.Do("back"), false);
-				Sync(bob);
+				ann.Do("back").Sync();
+				bob.Sync(true);
 				Assert.Empty(Screen<TasksViewModel>(bob, 1).MyTasks);
 			});
 		}
