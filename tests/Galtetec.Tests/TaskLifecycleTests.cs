@@ -281,14 +281,14 @@ namespace Galtetec.Tests
 		{
 			var (a, b, id, file) = Attached((int)(GaltetecServer.ServerState.MaxFileSize / 50));
 			var files = Home(b).Do("pick MenuItems 4").Wait<Galtetec.Core.ViewModels.Files.FilesViewModel>();
-			Harness.Until(() => files.Files?.Count == 1, "file listed");
+			Harness.Until(() => files.Files?.Count == 1 && files.StorageUsedPercents > 0, "file listed and counted");
 			Assert.Equal(("plan.txt", "Paint the fence"), (files.Files[0].Title, files.Files[0].TaskName));
 			Assert.Equal(2, files.StorageUsedPercents);
 
 			// With premium (given by the server only) the size is shown instead.
 			Harness.Server.State.SetPremium(b.Phone, DateTimeOffset.UtcNow.AddDays(30).ToUnixTimeSeconds());
 			files = Home(b).Do("pick MenuItems 4").Wait<Galtetec.Core.ViewModels.Files.FilesViewModel>();
-			Harness.Until(() => files.Files?.Count == 1, "file listed");
+			Harness.Until(() => files.Files?.Count == 1 && files.StorageUsedPercents > 0, "file listed and counted");
 			Assert.Equal("Used: 2 MB of 100 MB", files.StorageUsed);
 		}
 
