@@ -127,9 +127,10 @@ namespace Galtetec.Host
 			return true;
 		}
 
+		// The layouts bind view-model members only, not the fields of a model such as TaskEventData.
 		private bool Disabled(object owner, string name)
 		{
-			var disabled = (_enabledBy.TryGetValue(name, out var flag) || _enabledBy.TryGetValue(name + "Command", out flag)) && owner.GetType().GetProperty(flag)?.GetValue(owner) is false;
+			var disabled = !(owner is IMvxViewModel) || (_enabledBy.TryGetValue(name, out var flag) || _enabledBy.TryGetValue(name + "Command", out flag)) && owner.GetType().GetProperty(flag)?.GetValue(owner) is false;
 			if (disabled)
 				_output.WriteLine("(cannot execute now)");
 			return disabled;
@@ -146,14 +147,15 @@ namespace Galtetec.Host
 				_output.WriteLine("(cannot execute now)");
 		}
 
-		// A public method of the screen, such as DoAddFileCommand(path): the value goes to its first parameter.
+		// A public method of the screen, such as DoAddFileCommand(path) or NavigateTo(type, id, addinfo): one word each parameter, in order, the last the rest.
 		// Else a dialog of the screen's view (HostViews), handed the screen and the value.
 		private void Call(object owner, string name, string value)
 		{
-			var method = owner.GetType().GetMethods().FirstOrDefault(m => m.Name == name);
+			var method = owner.GetType().GetMethods().FirstOrDefault(m => m.Name == name && !m.IsSpecialName);
 			var view = method != null ? null : typeof(HostViews).GetMethods().FirstOrDefault(m => m.Name == name && m.GetParameters()[0].ParameterType.IsInstanceOfType(owner))
 				?? throw new MissingMemberException(owner.GetType().Name, name);
-			var args = view != null ? new object[] { owner, value }.Take(view.GetParameters().Length) : method.GetParameters().Select((p, i) => i == 0 && value != null ? MvxBundle.Parse(value, p.ParameterType) : p.HasDefaultValue ? p.DefaultValue : null);
+			var words = value?.Split(' ', Math.Max(1, method?.GetParameters().Length ?? 1), StringSplitOptions.RemoveEmptyEntries) ?? new string[0];
+			var args = view != null ? new object[] { owner, value }.Take(view.GetParameters().Length) : method.GetParameters().Select((p, i) => i < words.Length ? MvxBundle.Parse(words[i], p.ParameterType) : p.HasDefaultValue ? p.DefaultValue : null);
 			var result = (view ?? method).Invoke(view != null ? null : owner, args.ToArray());
 			(result as Task)?.GetAwaiter().GetResult();
 			if ((result as Task<string>)?.Result is string text && text != "")

@@ -343,6 +343,18 @@ namespace Galtetec.Tests
 			Assert.Equal(id, screen.TaskEventData.id);
 		}
 
+		[Fact]
+		public void TaskOpensFromNotification()
+		{
+			var (a, b, id) = TaskForB();
+			b.Do("do NavigateTo createNewTaskEvent " + Guid.NewGuid().ToString("N"));
+			Assert.IsType<HomeViewModel>(b.Screen);
+			b.Do("do NavigateTo createNewTaskEvent " + id);
+			var screen = b.Wait<NewTaskViewModel>();
+			Harness.Until(() => !screen.IsLoading, "loaded");
+			Assert.Equal(id, screen.TaskEventData.id);
+		}
+
 		// ---- rules: file limits ----
 
 		static string SparseFile(string name, long size)
