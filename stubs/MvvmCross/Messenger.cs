@@ -1,4 +1,4 @@
-// Stands in for the MvvmCross 5 Messenger plugin: exact-type publish/subscribe, held weakly; the token keeps a subscription alive.
+// Stands in for the MvvmCross 4.4 Messenger plugin: exact-type publish/subscribe, held weakly; the token keeps a subscription alive.
 using System;
 using System.Collections.Generic;
 using System.Linq;

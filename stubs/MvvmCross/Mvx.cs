@@ -1,4 +1,4 @@
-// Stands in for MvvmCross 5's platform layer: the Mvx IoC container, type scanning, exceptions, trace, main-thread dispatcher, colour and value converters.
+// Stands in for MvvmCross 4.4's platform layer: the Mvx IoC container, type scanning, exceptions, trace, main-thread dispatcher, colour and value converters.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

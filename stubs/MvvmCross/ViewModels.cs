@@ -1,4 +1,4 @@
-// Stands in for MvvmCross 5's view-model layer: application, app start, navigation, view models, commands, bundles, view dispatch, language binder.
+// Stands in for MvvmCross 4.4's view-model layer: application, app start, navigation, view models, commands, bundles, view dispatch, language binder.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
