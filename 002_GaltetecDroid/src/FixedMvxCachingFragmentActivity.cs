@@ -18,7 +18,7 @@ namespace Galtetec.Droid
 
         /// <summary>
         /// Replaces the fragment in contentId with the cached fragment for tag. The call does
-        /// nothing when the replace mode says Nothing, and throws if tag was never registered in
+        /// nothing when the replace mode says NoReplace, and throws if tag was never registered in
         /// the cache.
         /// </summary>
         protected override void ShowFragment(string tag, int contentId, Bundle bundle, bool forceAddToBackStack = false, bool forceReplaceFragment = false)
@@ -36,11 +36,11 @@ namespace Galtetec.Droid
 
             // forceReplaceFragment skips the comparison with the current fragment and always
             // builds a new instance.
-            var replaceMode = FragmentReplaceMode.CreateNew;
+            var replaceMode = FragmentReplaceMode.ReplaceFragmentAndViewModel;
             if (!forceReplaceFragment)
                 replaceMode = ShouldReplaceCurrentFragment(newFragmentInfo, currentInfo, bundle);
 
-            if (replaceMode == FragmentReplaceMode.Nothing)
+            if (replaceMode == FragmentReplaceMode.NoReplace)
                 return;
 
             var fragmentTransaction = this.SupportFragmentManager.BeginTransaction();
@@ -55,7 +55,7 @@ namespace Galtetec.Droid
 
             // Reusing a cached fragment swaps its arguments in place, so the old bundle values do
             // not carry over to the new screen.
-            if (newFragmentInfo.CachedFragment != null && replaceMode == FragmentReplaceMode.UseCurrent)
+            if (newFragmentInfo.CachedFragment != null && replaceMode == FragmentReplaceMode.ReplaceFragment)
             {
                 newFragmentInfo.CachedFragment.Arguments.Clear();
                 newFragmentInfo.CachedFragment.Arguments.PutAll(bundle);
@@ -73,7 +73,7 @@ namespace Galtetec.Droid
                 newFragmentInfo.CachedFragment as Android.Support.V4.App.Fragment,
                 newFragmentInfo.Tag);
 
-            if (replaceMode == FragmentReplaceMode.CreateNew)
+            if (replaceMode == FragmentReplaceMode.ReplaceFragmentAndViewModel)
             {
                 // A new fragment drops any view model cached under its tag, so it does not pick up
                 // a stale one.

@@ -2,6 +2,7 @@
 // keeps its names and hands the work to sqlite-net-pcl. Models take [PrimaryKey]/[AutoIncrement] from sqlite-net
 // itself (global using aliases in the Core), since sqlite-net finds those attributes by exact type.
 using System;
+using System.Threading.Tasks;
 using SQLitePCL;
 
 namespace SQLite.Net.Interop
@@ -41,5 +42,10 @@ namespace SQLite.Net.Async
 	public class SQLiteAsyncConnection : global::SQLite.SQLiteAsyncConnection
 	{
 		public SQLiteAsyncConnection(Func<SQLite.Net.SQLiteConnectionWithLock> factory) : base(factory().ConnectionString) { }
+
+		public Task<global::SQLite.CreateTablesResult> CreateTablesAsync(params Type[] types)
+		{
+			return CreateTablesAsync(global::SQLite.CreateFlags.None, types);
+		}
 	}
 }

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using Galtetec.Core.Models;
-using SQLite;
 using SQLiteAsyncConnection = SQLite.Net.Async.SQLiteAsyncConnection;
 
 namespace Galtetec.Core.Services
@@ -26,7 +25,7 @@ namespace Galtetec.Core.Services
         private async Task<SQLiteAsyncConnection> CreateTables()
         {
             var conn = _sqlite.GetConnection();
-            await conn.CreateTablesAsync(CreateFlags.None, typeof(TaskEventData), typeof(TaskUser), typeof(CommentObj), typeof(FileObj),
+            await conn.CreateTablesAsync(typeof(TaskEventData), typeof(TaskUser), typeof(CommentObj), typeof(FileObj),
                 typeof(SubClausesObj), typeof(Contact), typeof(Group), typeof(ContactGroup));
             return conn;
         }

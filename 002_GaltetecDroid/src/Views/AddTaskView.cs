@@ -29,7 +29,7 @@ namespace Galtetec.Droid.Views
 	/// The parent-activity meta-data lets the Up button go back to HomeView.
 	/// </summary>
 	[Activity(Label = "Galtetec", ScreenOrientation = ScreenOrientation.Portrait)]
-	[MetaData("android.support.PARENT_ACTIVITY", Value = "galtetec.droid.HomeView")]
+	[MetaData("android.support.PARENT_ACTIVITY", Value = "com.galtetec.HomeView")]
 	public class AddTaskView : EditableTaskView
 	{
 		protected override void OnViewModelSet()

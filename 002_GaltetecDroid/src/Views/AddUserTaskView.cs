@@ -22,7 +22,7 @@ using Android.Support.V4.App;
 namespace Galtetec.Droid.Views
 {
 	[Activity(Label = "Galtetec", ScreenOrientation = ScreenOrientation.Portrait)]
-	[MetaData("android.support.PARENT_ACTIVITY", Value = "galtetec.droid.HomeView")]
+	[MetaData("android.support.PARENT_ACTIVITY", Value = "com.galtetec.HomeView")]
 	public class AddUserTaskView : EditableTaskView
 	{
 		protected override void OnViewModelSet()

@@ -25,7 +25,7 @@ using MvvmCross.Platform;
 namespace Galtetec.Droid.Views
 {
 	[Activity(Label = "Galtetec", ScreenOrientation = ScreenOrientation.Portrait)]
-	[MetaData("android.support.PARENT_ACTIVITY", Value = "galtetec.droid.HomeView")]
+	[MetaData("android.support.PARENT_ACTIVITY", Value = "com.galtetec.HomeView")]
 	public class CompleteMyTaskView : EditableTaskView
 	{
 		protected override void OnViewModelSet()

@@ -13,7 +13,7 @@ using Android.Content.PM;
 namespace Galtetec.Droid.Views
 {
 	[Activity(Label = "Galtetec", ScreenOrientation = ScreenOrientation.Portrait)]
-	[MetaData("android.support.PARENT_ACTIVITY", Value = "galtetec.droid.HomeView")]
+	[MetaData("android.support.PARENT_ACTIVITY", Value = "com.galtetec.HomeView")]
 	public class CompleteUserTaskView : BaseTaskView
 	{
 		protected override void OnViewModelSet()

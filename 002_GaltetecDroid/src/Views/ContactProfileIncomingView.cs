@@ -10,7 +10,7 @@ namespace Galtetec.Droid.Views
     /// Incoming-contact profile. Here the layout is set after the base call, unlike the task views.
     /// </summary>
     [Activity(Label = "ContactProfile", ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait)]
-    [MetaData("android.support.PARENT_ACTIVITY", Value = "galtetec.droid.HomeView")]
+    [MetaData("android.support.PARENT_ACTIVITY", Value = "com.galtetec.HomeView")]
     public class ContactProfileIncomingView : BaseProfileView
     {
         protected override void OnViewModelSet()

@@ -10,7 +10,7 @@ namespace Galtetec.Droid.Views
 	/// Outgoing-contact profile, set up the same way as the incoming one.
 	/// </summary>
 	[Activity(Label = "ContactProfile", ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait)]
-	[MetaData("android.support.PARENT_ACTIVITY", Value = "galtetec.droid.HomeView")]
+	[MetaData("android.support.PARENT_ACTIVITY", Value = "com.galtetec.HomeView")]
 	public class ContactProfileOutgoingView : BaseProfileView
 	{
 		protected override void OnViewModelSet()

@@ -17,7 +17,7 @@ namespace Galtetec.Droid.Views
     /// pencil renames the contact.
     /// </summary>
     [Activity(Label = "ContactProfile", ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait)]
-    [MetaData("android.support.PARENT_ACTIVITY", Value = "galtetec.droid.HomeView")]
+    [MetaData("android.support.PARENT_ACTIVITY", Value = "com.galtetec.HomeView")]
     public class ContactProfileView : BaseProfileView
     {
         /// <summary>

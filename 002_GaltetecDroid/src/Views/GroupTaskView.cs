@@ -8,7 +8,7 @@ namespace Galtetec.Droid.Views
         Label = "Galtetec",
         ScreenOrientation = ScreenOrientation.Portrait
         )]
-    [MetaData("android.support.PARENT_ACTIVITY", Value = "galtetec.droid.HomeView")]
+    [MetaData("android.support.PARENT_ACTIVITY", Value = "com.galtetec.HomeView")]
     public class GroupTaskView : EditableTaskView
     {
         /// <summary>

@@ -5,13 +5,13 @@ using Android.App;
 using Android.OS;
 using Android.Content.Res;
 using Galtetec.Core.ViewModels;
-using MvvmCross.Core.Views;
+using MvvmCross.Core.ViewModels;
 using System;
 
 namespace Galtetec.Droid.Views
 {
     [Activity(Label = "Galtetec", ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait)]
-    [MetaData("android.support.PARENT_ACTIVITY", Value = "galtetec.droid.HomeView")]
+    [MetaData("android.support.PARENT_ACTIVITY", Value = "com.galtetec.HomeView")]
     [MvxViewFor(typeof(GenericTaskViewModel))]
     public class MyTaskView : MvxActivity
     {

@@ -10,7 +10,7 @@ using Galtetec.Droid.Helpers;
 namespace Galtetec.Droid.Views
 {
     [Activity(Label = "Galtetec", ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait)]
-    [MetaData("android.support.PARENT_ACTIVITY", Value = "galtetec.droid.HomeView")]
+    [MetaData("android.support.PARENT_ACTIVITY", Value = "com.galtetec.HomeView")]
     public class MyWorkTaskView : EditableTaskView
     {
         /// <summary>

@@ -9,7 +9,7 @@ namespace Galtetec.Droid.Views
     /// Screen for a newly received task.
     /// </summary>
     [Activity(Label = "Galtetec", ScreenOrientation = ScreenOrientation.Portrait)]
-    [MetaData("android.support.PARENT_ACTIVITY", Value = "galtetec.droid.HomeView")]
+    [MetaData("android.support.PARENT_ACTIVITY", Value = "com.galtetec.HomeView")]
     public class NewTaskView : BaseTaskView
     {
         protected override void OnViewModelSet()

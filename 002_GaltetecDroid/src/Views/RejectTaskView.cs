@@ -13,7 +13,7 @@ namespace Galtetec.Droid.Views
     /// Read-only screen for a rejected task.
     /// </summary>
     [Activity(Label = "Galtetec", ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait)]
-    [MetaData("android.support.PARENT_ACTIVITY", Value = "galtetec.droid.HomeView")]
+    [MetaData("android.support.PARENT_ACTIVITY", Value = "com.galtetec.HomeView")]
     public class RejectTaskView : BaseTaskView
     {
         protected override void OnViewModelSet()

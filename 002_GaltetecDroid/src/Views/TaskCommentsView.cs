@@ -18,7 +18,7 @@ namespace Galtetec.Droid.Views
     /// </summary>
     [Activity(Label = "Galtetec", ScreenOrientation = ScreenOrientation.Portrait)]
     [MetaData("android.support.PARENT_ACTIVITY",
-           Value = "galtetec.droid.HomeView")]
+           Value = "com.galtetec.HomeView")]
     public class TaskCommentsView : BaseView
     {
         protected override void OnViewModelSet()

@@ -16,8 +16,8 @@ namespace Galtetec.Droid.Views
 
     [Activity(Label = "Galtetec", ScreenOrientation = ScreenOrientation.Portrait)]
     [MetaData("android.support.PARENT_ACTIVITY",
-           Value = "galtetec.droid.HomeView")]
-    [MvvmCross.Core.Views.MvxViewFor(typeof(Core.ViewModels.Tasks.EditMyTaskViewModel))]
+           Value = "com.galtetec.HomeView")]
+    [MvvmCross.Core.ViewModels.MvxViewFor(typeof(Core.ViewModels.Tasks.EditMyTaskViewModel))]
     public class UserNewTaskView : EditableTaskView
     {
 		protected override void OnViewModelSet()

@@ -10,7 +10,7 @@ namespace Galtetec.Droid.Views
 
     [Activity(Label = "Galtetec", ScreenOrientation = ScreenOrientation.Portrait)]
     [MetaData("android.support.PARENT_ACTIVITY",
-           Value = "galtetec.droid.HomeView")]
+           Value = "com.galtetec.HomeView")]
     public class WorkTaskView : BaseTaskView
     {
 
