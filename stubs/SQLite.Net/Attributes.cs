@@ -12,7 +12,16 @@ namespace SQLiteNetExtensions.Attributes
 {
 	public abstract class RelationshipAttribute : global::SQLite.IgnoreAttribute { }
 
-	public class OneToManyAttribute : RelationshipAttribute { }
+	[Flags]
+	public enum CascadeOperation
+	{
+		CascadeInsert = 1 << 2
+	}
+
+	public class OneToManyAttribute : RelationshipAttribute
+	{
+		public CascadeOperation CascadeOperations { get; set; }
+	}
 
 	public class ManyToOneAttribute : RelationshipAttribute { }
 

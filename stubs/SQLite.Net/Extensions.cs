@@ -1,7 +1,8 @@
 // Stands in for SQLiteNetExtensions and SQLiteNetExtensionsAsync (SQLiteNetExtensions.Extensions,
 // SQLiteNetExtensionsAsync.Extensions): reads and writes the OneToMany, ManyToOne and ManyToMany relations the models
 // declare, through sqlite-net. Loading fills one level; a missing key gives null. Writing an element replaces its row,
-// stores its OneToMany children (dropping the ones no longer listed) and rewrites its ManyToMany join rows.
+// stores its OneToMany children (dropping the ones no longer listed) where the relation is marked CascadeInsert and the
+// call is recursive, and rewrites its ManyToMany join rows.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -73,7 +74,7 @@ namespace SQLiteNetExtensions.Extensions
 			{
 				if (!(p.GetValue(element) is IEnumerable children))
 					continue;
-				if (p.GetCustomAttribute<OneToManyAttribute>() != null)
+				if (recursive && p.GetCustomAttribute<OneToManyAttribute>()?.CascadeOperations.HasFlag(CascadeOperation.CascadeInsert) == true)
 				{
 					var childType = p.PropertyType.GetGenericArguments()[0];
 					var child = conn.GetMapping(childType);

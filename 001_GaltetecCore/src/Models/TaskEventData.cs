@@ -33,16 +33,16 @@ namespace Galtetec.Core.Models
 
         public string recurrence { get; set; }
 
-        [OneToMany]
+        [OneToMany(CascadeOperations = CascadeOperation.CascadeInsert)]
         public List<CommentObj> comments { get; set; }
 
-        [OneToMany]
+        [OneToMany(CascadeOperations = CascadeOperation.CascadeInsert)]
         public List<FileObj> files { get; set; }
 
-        [OneToMany]
+        [OneToMany(CascadeOperations = CascadeOperation.CascadeInsert)]
         public List<SubClausesObj> subclauses { get; set; }
 
-        [OneToMany]
+        [OneToMany(CascadeOperations = CascadeOperation.CascadeInsert)]
         public List<TaskUser> users { get; set; }
 
         [Ignore]

@@ -523,7 +523,7 @@ namespace Galtetec.Core.Services
         /// </summary>
         public async Task UpdateOrInsertTask(TaskEventData task, bool notify = true)
         {
-            await (await Db()).InsertOrReplaceWithChildrenAsync(task);
+            await (await Db()).InsertOrReplaceWithChildrenAsync(task, recursive: true);
             if (notify)
                 Publish(new TasksCollectionChangedMessage(this, task));
         }
