@@ -127,7 +127,7 @@ namespace Galtetec.Host
 			return true;
 		}
 
-		// The layouts bind view-model members only, not the fields of a model such as TaskEventData.
+		// What no view offers: a member of a model such as TaskEventData (the layouts bind view-model members only), or a control hidden or disabled now.
 		private bool Disabled(object owner, string name)
 		{
 			var disabled = !(owner is IMvxViewModel) || (_enabledBy.TryGetValue(name, out var flag) || _enabledBy.TryGetValue(name + "Command", out flag)) && owner.GetType().GetProperty(flag)?.GetValue(owner) is false;
@@ -154,7 +154,7 @@ namespace Galtetec.Host
 			var method = owner.GetType().GetMethods().FirstOrDefault(m => m.Name == name && !m.IsSpecialName);
 			var view = method != null ? null : typeof(HostViews).GetMethods().FirstOrDefault(m => m.Name == name && m.GetParameters()[0].ParameterType.IsInstanceOfType(owner))
 				?? throw new MissingMemberException(owner.GetType().Name, name);
-			var words = value?.Split(' ', Math.Max(1, method?.GetParameters().Length ?? 1), StringSplitOptions.RemoveEmptyEntries) ?? new string[0];
+			var words = value?.Split(' ', method?.GetParameters().Length ?? 0, StringSplitOptions.RemoveEmptyEntries) ?? new string[0];
 			var args = view != null ? new object[] { owner, value }.Take(view.GetParameters().Length) : method.GetParameters().Select((p, i) => i < words.Length ? MvxBundle.Parse(words[i], p.ParameterType) : p.HasDefaultValue ? p.DefaultValue : null);
 			var result = (view ?? method).Invoke(view != null ? null : owner, args.ToArray());
 			(result as Task)?.GetAwaiter().GetResult();
