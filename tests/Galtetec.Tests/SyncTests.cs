@@ -17,13 +17,6 @@ namespace Galtetec.Tests
 
 		static JArray Queue => JArray.Parse(Mvx.Resolve<ISharedPreferenceManager>().ReadString("events") ?? "[]");
 
-		static ContactsViewModel OpenContacts(Device device)
-		{
-			var home = device.Wait<HomeViewModel>();
-			device.Do("pick MenuItems " + home.MenuItems.FindIndex(m => m.Section == HomeViewModel.Section.Contacts) + " SelectMenuItemCommand");
-			return device.Wait<ContactsViewModel>();
-		}
-
 		/// <summary>Saves a new task from the add-task screen that is open, and waits until it is sent or queued, and stored.</summary>
 		static string SaveTask(Device device, string title)
 		{
@@ -42,7 +35,7 @@ namespace Galtetec.Tests
 			var (a, b) = Harness.People("Bob");
 			var bId = (await Store.GetContacts()).Single(c => c.phone == b.Phone).id;
 
-			var contacts = OpenContacts(a);
+			var contacts = a.Do("pick MenuItems 2").Wait<ContactsViewModel>();
 			Harness.Until(() => contacts.Contacts.Any(c => c.Contact.id == bId), "contact listed\n" + a.Output);
 			a.Do("do Contacts[" + contacts.Contacts.ToList().FindIndex(c => c.Contact.id == bId) + "].OpenCommand");
 			a.Wait<ContactTasksViewModel>();
