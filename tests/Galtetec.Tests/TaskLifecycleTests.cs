@@ -24,7 +24,7 @@ namespace Galtetec.Tests
 		static Device Home(Device device) => _live = device.Sync(true);
 
 		/// <summary>A opens B's tasks from Contacts and adds a task for B there; B receives it.</summary>
-		static (Device A, Device B, string TaskId) TaskForB(string title = "Paint the fence")
+		static (Device A, Device B, string TaskId) TaskForB(string title = "Paint the fence", params string[] fields)
 		{
 			var (a, b) = Harness.People("Bob");
 			var contacts = a.Do("pick MenuItems 2").Wait<ContactsViewModel>();
@@ -33,7 +33,7 @@ namespace Galtetec.Tests
 			a.Do($"do Contacts[{i}].OpenCommand").Wait<ContactTasksViewModel>();
 			var add = a.Do("do AddUserTaskCommand").Wait<AddTaskViewModel>();
 			var id = add.TaskEventData.id;
-			a.Do("set Title " + title, "do OkCommand");
+			a.Do(fields.Prepend("set Title " + title).Append("do OkCommand").ToArray());
 			Harness.Until(() => Stored(id) != null, "task stored");
 			a.Sync();
 			Home(b);
@@ -297,7 +297,8 @@ namespace Galtetec.Tests
 		[Fact]
 		public void RemindersAndDailyReportSetAlarms()
 		{
-			var (a, b, id) = TaskForB();
+			// An hour ahead, so the start is still to come when the alarms are set.
+			var (a, b, id) = TaskForB("Paint the fence", $"set BeginDate {DateTime.Now.AddHours(1):s}");
 			b.Do("pick MenuItems 0").Wait<ProfileViewModel>();
 			b.Do("set TaskReminderWhenTaskStarted true");
 			Harness.Until(() => b.Output.ToString().Contains($"for \"Paint the fence\" ({id})"), "task alarm");
