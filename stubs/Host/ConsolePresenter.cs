@@ -102,10 +102,10 @@ namespace Galtetec.Host
 						var takers = screen.GetType().GetProperties().Where(p => typeof(ICommand).IsAssignableFrom(p.PropertyType))
 							.Select(p => (p.Name, Command: p.GetValue(screen) as ICommand))
 							.Where(c => args.Length > 1 ? c.Name == args[1] : ItemType(c.Command)?.IsInstanceOfType(item) == true).ToList();
-						// Or a picker's property named instead of a command, such as TasksSortOrder.
-						var selected = screen.GetType().GetProperty(args.Length > 1 ? args[1] : "SelectedItem");
 						// A list binds SelectedItem before its item click, so a command that takes no item reads the row from there.
 						var row = screen.GetType().GetProperty("SelectedItem");
+						// Or a picker's property named instead of a command, such as TasksSortOrder.
+						var selected = args.Length > 1 ? screen.GetType().GetProperty(args[1]) : row;
 						if (takers.Count == 1 && ItemType(takers[0].Command) == null && row?.PropertyType.IsInstanceOfType(item) == true)
 							row.SetValue(screen, item);
 						if (takers.Count == 1)
