@@ -57,8 +57,8 @@ namespace Galtetec.Droid
             // not carry over to the new screen.
             if (newFragmentInfo.CachedFragment != null && replaceMode == FragmentReplaceMode.ReplaceFragment)
             {
-                newFragmentInfo.CachedFragment.Arguments.Clear();
-                newFragmentInfo.CachedFragment.Arguments.PutAll(bundle);
+                ((global::Android.Support.V4.App.Fragment)newFragmentInfo.CachedFragment).Arguments.Clear();
+                ((global::Android.Support.V4.App.Fragment)newFragmentInfo.CachedFragment).Arguments.PutAll(bundle);
             }
             else
             {

@@ -15,7 +15,6 @@ using Galtetec.Core.ViewModels;
 using Galtetec.Droid.Helpers;
 using MvvmCross.Droid.Shared.Presenter;
 using MvvmCross.Core.ViewModels;
-using MvvmCross.Core.Navigation;
 
 namespace Galtetec.Droid.Controls
 {

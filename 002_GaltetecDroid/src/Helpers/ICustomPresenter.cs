@@ -1,6 +1,5 @@
 using MvvmCross.Droid.Shared.Presenter;
 using MvvmCross.Core.ViewModels;
-using MvvmCross.Core.Navigation;
 using MvvmCross.Droid.Shared.Attributes;
 using System;
 

@@ -50,7 +50,7 @@ namespace Galtetec.Droid.Views
 			ActionBar.SetDisplayHomeAsUpEnabled(true);
 
 			var listView = FindViewById<MvxListView>(Resource.Id.listView);
-			listView.Adapter = new MvxAdapter(this, BindingContext);
+			listView.Adapter = new MvxAdapter(this, (MvvmCross.Binding.Droid.BindingContext.IMvxAndroidBindingContext)BindingContext);
 
 			// The tutorial overlay is optional in the layout; all tutorial handling is skipped
 			// when it is absent.

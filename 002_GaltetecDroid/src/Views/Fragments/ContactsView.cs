@@ -46,7 +46,7 @@ namespace Galtetec.Droid.Views.Fragments
 			var view = this.BindingInflate(Resource.Layout.ContactsView, null);  
 			_list = view.FindViewById<SwipeMvxListView>(Resource.Id.swipelistview_tasks);
 
-			_list.Adapter = new ContactsMvxAdapter(Activity, BindingContext);
+			_list.Adapter = new ContactsMvxAdapter(Activity, (IMvxAndroidBindingContext)BindingContext);
             var imageViewAddContactTutorial = view.FindViewById<ImageView>(Resource.Id.imageViewAddContactTutorial);
             if (imageViewAddContactTutorial != null)
             {

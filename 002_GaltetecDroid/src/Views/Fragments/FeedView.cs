@@ -34,7 +34,7 @@ namespace Galtetec.Droid.Views.Fragments
 			var view = this.BindingInflate(Resource.Layout.FeedView, null);  
 			var listView = view.FindViewById<MvxListView>(Resource.Id.feedList);
 			// The feed list has no swipe editing, so refresh is never turned off here.
-			listView.Adapter = new FeedMvxAdapter(Activity, BindingContext);
+			listView.Adapter = new FeedMvxAdapter(Activity, (IMvxAndroidBindingContext)BindingContext);
 
 			_swipeRefreshLayout = view.FindViewById<SwipeRefreshLayout>(Resource.Id.swiperefresh);
 			_swipeRefreshLayout.Refresh += SwipeRefreshLayoutOnRefresh;

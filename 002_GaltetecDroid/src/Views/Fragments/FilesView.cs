@@ -52,7 +52,7 @@ namespace Galtetec.Droid.Views.Fragments
 			var view = this.BindingInflate(Resource.Layout.FilesView, null); 
 
 			_list = view.FindViewById<SwipeMvxListView>(Resource.Id.swipelistview_tasks);
-			_list.Adapter = new FilesMvxAdapter(Activity, BindingContext);
+			_list.Adapter = new FilesMvxAdapter(Activity, (IMvxAndroidBindingContext)BindingContext);
 			
             // Tapping the add area only shows an info dialog; the OK button does nothing beyond
             // closing it.

@@ -48,7 +48,7 @@ namespace Galtetec.Droid.Views.Fragments
 
 			_list = view.FindViewById<SwipeMvxListView>(Resource.Id.swipelistview_tasks);
 
-			_list.Adapter = new TasksMvxAdapter(Activity, BindingContext, _list);
+			_list.Adapter = new TasksMvxAdapter(Activity, (IMvxAndroidBindingContext)BindingContext, _list);
 
 			// First-run tutorial overlay, controlled by the "MyTaskTutorialShown" preference like
 			// the contacts one.
