@@ -43,6 +43,7 @@ namespace Galtetec.Droid.Views.Adapters
         }
 
         private bool _keepOnAppending = true;
+        private bool _isLoading;
 
         protected abstract Task<bool> LoadData();
 
@@ -55,8 +56,9 @@ namespace Galtetec.Droid.Views.Adapters
             if (position == base.Count && _keepOnAppending)
             {
                 view = GetPendingItemView (parent);
-                // Every time the loader row is drawn, a new load starts.
-                ExecuteItemLoadAsync (); // yes, we purposefully ignore the async result
+                // Drawing the loader row starts a new load unless one is still running.
+                if (!_isLoading)
+                    ExecuteItemLoadAsync (); // yes, we purposefully ignore the async result
             }
             else
             {
@@ -76,7 +78,15 @@ namespace Galtetec.Droid.Views.Adapters
         {
             // A false result removes the loader row for good. NotifyDataSetChanged makes the list
             // read Count again.
-            _keepOnAppending = await LoadData ();
+            _isLoading = true;
+            try
+            {
+                _keepOnAppending = await LoadData ();
+            }
+            finally
+            {
+                _isLoading = false;
+            }
             NotifyDataSetChanged();
         }
     }
