@@ -70,8 +70,8 @@ namespace Galtetec.Droid.Views.Adapters
         public override int ViewTypeCount => 3;
 
         /// <summary>
-        /// Picks the layout by event type before the base binds it. Sources that are not Event keep
-        /// the templateId passed in.
+        /// Picks the layout by event type before the base binds it. Sources that are not
+        /// EventViewModel keep the templateId passed in.
         /// </summary>
         protected override View GetBindableView(View convertView, object source, int templateId)
         {
