@@ -92,7 +92,8 @@ namespace Galtetec.Droid.Views
 
             var typeFaceBold = Typeface.CreateFromAsset(ApplicationContext.Assets, "fonts/RobotoCondensed-Regular.ttf");
 
-            actionBarTitle.SetTypeface(typeFaceBold, TypefaceStyle.Bold);
+            // Platforms without the action_bar_title view keep the default title font.
+            actionBarTitle?.SetTypeface(typeFaceBold, TypefaceStyle.Bold);
 
             ActionBar.Title = Resources.GetString(Resource.String.title_activity_notifications);
             ActionBar.SetIcon(Resource.Drawable.logo_icon_blue);
@@ -568,6 +569,15 @@ namespace Galtetec.Droid.Views
         protected override void OnCreate(Bundle bundle)
         {
             base.OnCreate(bundle);
+            // The activity may be recreated while the camera app is open; the capture URI comes
+            // back from the saved state.
+            mImageCaptureUri = (Uri)bundle?.GetParcelable("mImageCaptureUri");
+        }
+
+        protected override void OnSaveInstanceState(Bundle outState)
+        {
+            outState.PutParcelable("mImageCaptureUri", mImageCaptureUri);
+            base.OnSaveInstanceState(outState);
         }
 
         /// <summary>
@@ -626,10 +636,15 @@ namespace Galtetec.Droid.Views
                             });
 
                             byte[] bytes = Encoding.UTF8.GetBytes(jsonStr);
-                            // The result is assigned after the dialog closes, so the error check
-                            // below has already run. Errors from the geo attachment are therefore
-                            // never shown.
+                            // The result comes after the dialog closes, when the error check
+                            // below has already run, so the geo attachment's error is shown here.
                             result = await ((BaseTaskViewModel)ViewModel).DoAddFileCommand(str, bytes, "geo");
+                            if (!string.IsNullOrEmpty(result))
+                            {
+                                new AlertDialog.Builder(this).SetTitle(Resources.GetString(Resource.String.error)).SetMessage(result).SetPositiveButton("OK", (sender, args) =>
+                                {
+                                }).Show();
+                            }
                         }
                     });
 
