@@ -25,7 +25,8 @@ namespace Galtetec.Droid.Helpers
             };
         }
 
-        public MvxAnimatedImageView(Context context) : base(context)
+        // Runs the constructor above with no attributes, so the animation is built here too.
+        public MvxAnimatedImageView(Context context) : this(context, null)
         {
            
         }
