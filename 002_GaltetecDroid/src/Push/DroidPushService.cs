@@ -26,7 +26,7 @@ namespace Galtetec.Droid.Push
 
         /// <summary>
         /// Device and manifest checks run before registering, so an unsupported setup fails early;
-        /// errors are reported and then rethrown.
+        /// errors are reported, not rethrown, since no caller can catch them from this async void.
         /// </summary>
         public async void RegisterPush()
         {
@@ -39,7 +39,6 @@ namespace Galtetec.Droid.Push
             catch (Exception ex)
             {
                 Reporting.SendCrashReport("RegisterPush()\r\n" + ex.Message + "\r\nStackTrace:" + ex.StackTrace, "");
-                throw;
             }
         }
 
