@@ -35,9 +35,9 @@ namespace Galtetec.Droid.Views
 			ActionBar.Title = Resources.GetString(Resource.String.new_task);
 			ActionBar.SetDisplayShowHomeEnabled(true);
 			ActionBar.SetDisplayHomeAsUpEnabled(true);
-			// Throws if no home ImageView is found. The padding is 10 px on the left and 5 px on
+			// Skipped if no home ImageView is found. The padding is 10 px on the left and 5 px on
 			// the right.
-			FindViewById<ImageView>(Android.Resource.Id.Home).SetPadding(10, 0, 5, 0);
+			FindViewById<ImageView>(Android.Resource.Id.Home)?.SetPadding(10, 0, 5, 0);
 
 			var textView = FindViewById<EditText>(Resource.Id.textMessage);
 			// Focuses the message field when the layout has one.
