@@ -457,9 +457,10 @@ namespace Galtetec.Droid
                     try
                     {
                         var _inputManager = (InputMethodManager) GetSystemService(Context.InputMethodService);
-                        // Closes the keyboard before saving so that pending input is committed and
-                        // the screen is not covered.
-                        _inputManager.HideSoftInputFromWindow(CurrentFocus.WindowToken, HideSoftInputFlags.None);
+                        // Closes the keyboard, if a view has focus, before saving so that pending
+                        // input is committed and the screen is not covered.
+                        if (CurrentFocus != null)
+                            _inputManager.HideSoftInputFromWindow(CurrentFocus.WindowToken, HideSoftInputFlags.None);
                         await ViewModel.SaveProfile();
                     }
                     catch (Exception e)
@@ -670,6 +671,7 @@ namespace Galtetec.Droid
                             // Leaves the whole handler, so any picked rows after an invalid number
                             // are not added in this call. Only the corrected number from this
                             // dialog can still be added, through OK.
+                            cursor.Close();
                             return;
                         }
                         else
@@ -685,6 +687,7 @@ namespace Galtetec.Droid
                     }
                     while (cursor.MoveToNext());
             }
+                cursor.Close();
     }
 
     /// <summary>
@@ -762,6 +765,8 @@ namespace Galtetec.Droid
         
         protected override void OnDestroy()
         {
+            if (_networkStatusBroadcastReceiver != null)
+                UnregisterReceiver(_networkStatusBroadcastReceiver);
             base.OnDestroy();
             // The image cache is trimmed only when this activity is the root of its task.
             if (IsTaskRoot)
