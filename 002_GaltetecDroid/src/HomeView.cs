@@ -248,11 +248,12 @@ namespace Galtetec.Droid
             
             SetContentView(Resource.Layout.Main);
 
-            // Looks up the platform's own action bar title view by name to change its font.
+            // Looks up the platform's own action bar title view by name to change its font; where
+            // the platform has no such view, the title keeps its default font.
             var titleId = Resources.GetIdentifier("action_bar_title", "id", "android");
             var actionBarTitle = FindViewById<TextView>(titleId);
             var tf = Typeface.CreateFromAsset(ApplicationContext.Assets, "fonts/RobotoCondensed-Regular.ttf");
-            actionBarTitle.SetTypeface(tf, TypefaceStyle.Bold);
+            actionBarTitle?.SetTypeface(tf, TypefaceStyle.Bold);
 
             _title = _drawerTitle = Title;
             _drawer = FindViewById<DrawerLayout>(Resource.Id.drawer_layout);
@@ -263,7 +264,7 @@ namespace Galtetec.Droid
             ActionBar.SetIcon(Resource.Drawable.ic_action_settings_white);
             ActionBar.SetDisplayHomeAsUpEnabled(true);
             ActionBar.SetHomeButtonEnabled(true);
-            FindViewById<ImageView>(Android.Resource.Id.Home).SetPadding(5, 0, 5, 0);
+            FindViewById<ImageView>(Android.Resource.Id.Home)?.SetPadding(5, 0, 5, 0);
             
             _drawerToggle = new MyActionBarDrawerToggle(this, _drawer, 
                                                         Resource.Drawable.ic_drawer_dark, 
@@ -551,7 +552,7 @@ namespace Galtetec.Droid
                 var input = new EditText(this);
                 alert.SetView(input);
                 input.SetSingleLine(true);
-                input.InputType = InputTypes.TextVariationPersonName | InputTypes.TextFlagCapSentences;
+                input.InputType = InputTypes.ClassText | InputTypes.TextVariationPersonName | InputTypes.TextFlagCapSentences;
                 alert.SetPositiveButton("OK", async (o, eventArgs) =>
                 {
                     await HomeViewModel.AddGroup(input.Text, true, false);
