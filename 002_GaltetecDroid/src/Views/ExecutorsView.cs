@@ -199,7 +199,7 @@ namespace Galtetec.Droid.Views
 				var input = new EditText(this);
 				builder.SetView(input);
 				input.SetSingleLine(true);
-				input.InputType = Android.Text.InputTypes.TextFlagCapSentences |
+				input.InputType = Android.Text.InputTypes.ClassText | Android.Text.InputTypes.TextFlagCapSentences |
 				                  Android.Text.InputTypes.TextVariationPersonName;
 
 				builder.SetPositiveButton("OK", async (o, eventArgs) =>
