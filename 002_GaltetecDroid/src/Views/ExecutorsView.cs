@@ -37,13 +37,12 @@ namespace Galtetec.Droid.Views
 			SetContentView(Resource.Layout.view_executors);
             this.OverridePendingTransition(Resource.Animation.nothing, Resource.Animation.Slide_Out_Right);
 
-			// The platform action-bar title view is looked up by its resource name; the result is
-			// dereferenced without a null check, so this assumes the theme still provides that
-			// view.
+			// The platform action-bar title view is looked up by its resource name; where the theme
+			// has no such view, the title keeps its default font.
 			int actionBarTitle = Resources.GetIdentifier("action_bar_title", "id", "android");
 			var textView = FindViewById<TextView>(actionBarTitle);
 			Typeface font = Typeface.CreateFromAsset(ApplicationContext.Assets, "fonts/RobotoCondensed-Regular.ttf");
-			textView.SetTypeface(font, TypefaceStyle.Bold);
+			textView?.SetTypeface(font, TypefaceStyle.Bold);
 
 			ActionBar.Title = Resources.GetString(Resource.String.ExecutorsTitle);
 			ActionBar.SetDisplayShowHomeEnabled(false);
