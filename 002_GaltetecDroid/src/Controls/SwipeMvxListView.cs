@@ -124,8 +124,8 @@ namespace Galtetec.Droid.Controls
 
 				if (_selectedView != null)
 				{
-					// MarkAsRead runs on a pool thread and reads SelectedView1 when it runs.
-					ThreadPool.QueueUserWorkItem((o) => MarkAsRead());
+					// MarkAsRead runs here on the UI thread, while SelectedView1 still holds the row.
+					MarkAsRead();
 				}
 
 				if (SelectedChanged != null)
@@ -405,7 +405,7 @@ namespace Galtetec.Droid.Controls
 							if (SelectedView1 != null)
 							{
 								var tmp = SelectedView1.FindViewById(Resource.Id.linearLayoutMain);
-								var position = (int)(e.RawX - _viewX);
+								var position = (int)(e.GetX() - _viewX);
 								// A row whose right edge would pass the list's right edge is reset
 								// to 0, so only leftward offsets remain.
 								if (position + tmp.Width > Width)
