@@ -19,6 +19,8 @@ namespace Galtetec.Droid
 	[Activity(Label = "Galtetec", MainLauncher = true, Icon = "@drawable/icon", Theme = "@style/Theme.Splash", NoHistory = true, ScreenOrientation = ScreenOrientation.Portrait)]
 	public class SplashScreen : MvxSplashScreenActivity
 	{
+		private static System.EventHandler<RaiseThrowableEventArgs> _unhandledExceptionHandler;
+
 		public SplashScreen()
 			: base(Resource.Layout.SplashScreen)
 		{
@@ -27,9 +29,11 @@ namespace Galtetec.Droid
 		protected override void OnCreate(Bundle bundle)
 		{
 			base.OnCreate(bundle);
-			// The handler is added on every OnCreate and never removed, so a second create reports
-			// each crash twice.
-			AndroidEnvironment.UnhandledExceptionRaiser += AndroidEnvironmentOnUnhandledExceptionRaiser;
+			// The process-wide handler is swapped for this instance's, so a second create does not
+			// report each crash twice or keep the earlier splash alive.
+			AndroidEnvironment.UnhandledExceptionRaiser -= _unhandledExceptionHandler;
+			_unhandledExceptionHandler = AndroidEnvironmentOnUnhandledExceptionRaiser;
+			AndroidEnvironment.UnhandledExceptionRaiser += _unhandledExceptionHandler;
 		}
 
 		private void AndroidEnvironmentOnUnhandledExceptionRaiser(object sender,
