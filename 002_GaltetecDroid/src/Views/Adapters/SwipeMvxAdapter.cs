@@ -39,6 +39,10 @@ namespace Galtetec.Droid.Views.Adapters
          /// </summary>
          protected override void SetItemsSource (System.Collections.IEnumerable value)
         {
+            // The handler leaves the old source first, so it is never attached twice or kept alive.
+            var old = ItemsSource as System.Collections.Specialized.INotifyCollectionChanged;
+            if (old != null)
+                old.CollectionChanged -= Oc_CollectionChanged;
             var oc = value as System.Collections.Specialized.INotifyCollectionChanged;
             if (oc != null)
             {
