@@ -68,16 +68,17 @@ namespace Galtetec.Droid
 
                 Log.Debug("GALTETEC", "return StartCommandResult.Sticky;");
 
-                // If Profile was never restored this throws, and the catch below means the report
-                // alarm is skipped without any error.
+                // If Profile was never restored this throws, and the catch below logs it, so the
+                // report alarm is skipped with the error in the log.
                 if (GaltetecSingletone.Profile.profile.dailyLocalNotification)
                 {
                     alarmManager.SetReportAlarm(GaltetecSingletone.NextReportDateTime);
                 }
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log.Error("GALTETEC", ex.ToString());
             }
             // Sticky asks Android to restart the service after it is killed, which runs the
             // restore-and-schedule steps again.
