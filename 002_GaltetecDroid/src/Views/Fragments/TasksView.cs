@@ -85,17 +85,28 @@ namespace Galtetec.Droid.Views.Fragments
             _list.SelectedChanged += ListOnSelectedChanged;
 
             // These static events show the spinner for syncs started anywhere, not just by
-            // pulling. The handlers are never removed, so they keep references to this view.
-            SqlSyncService.SyncStarted += (object sender, EventArgs args) =>
-			{
-				_swipeRefreshLayout.Refreshing = true;
-			};
-            SqlSyncService.SyncFinished += (object sender, SyncService args) =>
-			{
-				_swipeRefreshLayout.Refreshing = false;
-			};
+            // pulling. OnDestroyView removes the handlers again.
+            SqlSyncService.SyncStarted += SqlSyncServiceOnSyncStarted;
+            SqlSyncService.SyncFinished += SqlSyncServiceOnSyncFinished;
 
 			return view;
+		}
+
+		private void SqlSyncServiceOnSyncStarted(object sender, EventArgs args)
+		{
+			_swipeRefreshLayout.Refreshing = true;
+		}
+
+		private void SqlSyncServiceOnSyncFinished(object sender, SyncService args)
+		{
+			_swipeRefreshLayout.Refreshing = false;
+		}
+
+		public override void OnDestroyView()
+		{
+			SqlSyncService.SyncStarted -= SqlSyncServiceOnSyncStarted;
+			SqlSyncService.SyncFinished -= SqlSyncServiceOnSyncFinished;
+			base.OnDestroyView();
 		}
 
 		/// <summary>
