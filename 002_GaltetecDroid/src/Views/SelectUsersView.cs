@@ -38,7 +38,7 @@ namespace Galtetec.Droid.Views
             int titleId = Resources.GetIdentifier("action_bar_title", "id", "android");
             TextView textView = FindViewById<TextView>(titleId);
             Typeface tf = Typeface.CreateFromAsset(this.ApplicationContext.Assets, "fonts/RobotoCondensed-Regular.ttf");
-            textView.SetTypeface(tf, TypefaceStyle.Bold);
+            textView?.SetTypeface(tf, TypefaceStyle.Bold);
 
             ActionBar.Title = Resources.GetString(Resource.String.SelectUsers);
 

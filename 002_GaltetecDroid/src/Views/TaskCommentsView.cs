@@ -36,8 +36,8 @@ namespace Galtetec.Droid.Views
             var actionBarTitleId = Resources.GetIdentifier("action_bar_title", "id", "android");
             var actionBarTitle = FindViewById<TextView>(actionBarTitleId);
             var typeFace = Typeface.CreateFromAsset(ApplicationContext.Assets, "fonts/RobotoCondensed-Regular.ttf");
-            // Bold condensed title to match the other screens.
-            actionBarTitle.SetTypeface(typeFace, TypefaceStyle.Bold);
+            // Bold condensed title to match the other screens, where the platform has that view.
+            actionBarTitle?.SetTypeface(typeFace, TypefaceStyle.Bold);
 
             ActionBar.Title = Resources.GetString(Resource.String.UserTaskViewTitle);
             ActionBar.SetIcon(Resource.Drawable.icon128x128);
