@@ -49,8 +49,9 @@ namespace Galtetec.Droid
             // Each alarm gets its own request code from _alarmsCounter. PendingIntent treats
             // intents that differ only in extras as the same, so a shared code would make every
             // alarm overwrite the previous one. The counter restarts at 0 in ClearAllAlarms, so
-            // codes are only unique between clears.
-            var pendingIntent = PendingIntent.GetBroadcast(_context, _alarmsCounter, intent, 0);
+            // codes are only unique between clears. UpdateCurrent puts this alarm's extras on a
+            // pending intent that an earlier run left under the same code.
+            var pendingIntent = PendingIntent.GetBroadcast(_context, _alarmsCounter, intent, PendingIntentFlags.UpdateCurrent);
             _alarmsCounter++;
             // Kept so ClearAllAlarms can cancel every alarm set since the last clear. This is the
             // only record of them.
@@ -178,15 +179,14 @@ logService.Log("SetAlarm to " + GaltetecUtils.UnixTimeStampToDateTime(task.time_
 
                         case Recurrence.Consts.RRULE_MONTHLY:
                             var monthToday = remindNow;
-                            // Reuses the stored day of month. A day missing from the current or
-                            // next month, such as 31 in a 30-day month, makes this constructor
-                            // throw.
-                            var nextMonth = new DateTime(monthToday.Year, monthToday.Month, task.AlarmTime.Day, task.AlarmTime.Hour,
+                            // Reuses the stored day of month, clamped to the month's length, so
+                            // 31 falls on the 30th in a 30-day month.
+                            var nextMonth = new DateTime(monthToday.Year, monthToday.Month, Math.Min(task.AlarmTime.Day, DateTime.DaysInMonth(monthToday.Year, monthToday.Month)), task.AlarmTime.Hour,
                                                          task.AlarmTime.Minute, task.AlarmTime.Second);
                             
                             if (nextMonth < monthToday)
                             {
-                                nextMonth = new DateTime(monthToday.AddMonths(1).Year, monthToday.AddMonths(1).Month, task.AlarmTime.Day, task.AlarmTime.Hour,
+                                nextMonth = new DateTime(monthToday.AddMonths(1).Year, monthToday.AddMonths(1).Month, Math.Min(task.AlarmTime.Day, DateTime.DaysInMonth(monthToday.AddMonths(1).Year, monthToday.AddMonths(1).Month)), task.AlarmTime.Hour,
                                                          task.AlarmTime.Minute, task.AlarmTime.Second);
                             }
                             task.AlarmTime = nextMonth;
@@ -194,13 +194,13 @@ logService.Log("SetAlarm to " + GaltetecUtils.UnixTimeStampToDateTime(task.time_
 
                         case Recurrence.Consts.RRULE_YEARLY:
                             var yearToday = remindNow;
-                            // A stored 29 February throws here in any year that is not a leap
-                            // year.
-                            var year = new DateTime(yearToday.Year, task.AlarmTime.Month, task.AlarmTime.Day, task.AlarmTime.Hour,
+                            // The day is clamped to the month's length, so a stored 29 February
+                            // falls on the 28th in a year that is not a leap year.
+                            var year = new DateTime(yearToday.Year, task.AlarmTime.Month, Math.Min(task.AlarmTime.Day, DateTime.DaysInMonth(yearToday.Year, task.AlarmTime.Month)), task.AlarmTime.Hour,
                                                     task.AlarmTime.Minute, task.AlarmTime.Second);
                             if (year < yearToday)
                             {
-                                year = new DateTime(yearToday.AddYears(1).Year, task.AlarmTime.Month, task.AlarmTime.Day, task.AlarmTime.Hour,
+                                year = new DateTime(yearToday.AddYears(1).Year, task.AlarmTime.Month, Math.Min(task.AlarmTime.Day, DateTime.DaysInMonth(yearToday.AddYears(1).Year, task.AlarmTime.Month)), task.AlarmTime.Hour,
                                                     task.AlarmTime.Minute, task.AlarmTime.Second);
                             }
                             task.AlarmTime = year;
@@ -259,11 +259,11 @@ logService.Log("SetAlarm to " + task.AlarmTime.AddMinutes(-GaltetecSingletone.Ta
 
                             case Recurrence.Consts.RRULE_MONTHLY:
                                 var monthToday = now;
-                                var nextMonth = new DateTime(monthToday.Year, monthToday.Month, task.AlarmTime.Day, task.AlarmTime.Hour,
+                                var nextMonth = new DateTime(monthToday.Year, monthToday.Month, Math.Min(task.AlarmTime.Day, DateTime.DaysInMonth(monthToday.Year, monthToday.Month)), task.AlarmTime.Hour,
                                                              task.AlarmTime.Minute, task.AlarmTime.Second);
                                 if (nextMonth < monthToday)
                                 {
-                                    nextMonth = new DateTime(monthToday.AddMonths(1).Year, monthToday.AddMonths(1).Month, task.AlarmTime.Day, task.AlarmTime.Hour,
+                                    nextMonth = new DateTime(monthToday.AddMonths(1).Year, monthToday.AddMonths(1).Month, Math.Min(task.AlarmTime.Day, DateTime.DaysInMonth(monthToday.AddMonths(1).Year, monthToday.AddMonths(1).Month)), task.AlarmTime.Hour,
                                                              task.AlarmTime.Minute, task.AlarmTime.Second);
                                 }
                                 task.AlarmTime = nextMonth;
@@ -271,11 +271,11 @@ logService.Log("SetAlarm to " + task.AlarmTime.AddMinutes(-GaltetecSingletone.Ta
 
                             case Recurrence.Consts.RRULE_YEARLY:
                                 var yearToday = now;
-                                var year = new DateTime(yearToday.Year, task.AlarmTime.Month, task.AlarmTime.Day, task.AlarmTime.Hour,
+                                var year = new DateTime(yearToday.Year, task.AlarmTime.Month, Math.Min(task.AlarmTime.Day, DateTime.DaysInMonth(yearToday.Year, task.AlarmTime.Month)), task.AlarmTime.Hour,
                                                         task.AlarmTime.Minute, task.AlarmTime.Second);
                                 if (year < yearToday)
                                 {
-                                    year = new DateTime(yearToday.AddYears(1).Year, task.AlarmTime.Month, task.AlarmTime.Day, task.AlarmTime.Hour,
+                                    year = new DateTime(yearToday.AddYears(1).Year, task.AlarmTime.Month, Math.Min(task.AlarmTime.Day, DateTime.DaysInMonth(yearToday.AddYears(1).Year, task.AlarmTime.Month)), task.AlarmTime.Hour,
                                                         task.AlarmTime.Minute, task.AlarmTime.Second);
                                 }
                                 task.AlarmTime = year;
