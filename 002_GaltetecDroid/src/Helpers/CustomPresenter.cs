@@ -28,7 +28,7 @@ namespace Galtetec.Droid.Helpers
             {
                 return;
             }
-            base.Show(request);
+            base.ShowActivity(request, fragmentRequest);
         }
 
         protected override void ShowFragment(MvxViewModelRequest request)
