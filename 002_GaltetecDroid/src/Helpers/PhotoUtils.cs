@@ -124,10 +124,22 @@ namespace Galtetec.Droid.Helpers
                         using (var request = new HttpRequestMessage(HttpMethod.Get, "https://server.example/api" + avatar))
                         {
                             var response = await httpClient.SendAsync(request, cancellationToken.Token);
-                            using (var contentStream = await response.Content.ReadAsStreamAsync())
-                            using (var stream = new FileStream(jFile.Path, FileMode.Create,
-                       FileAccess.Write, FileShare.None, 4096, true))
-                                await contentStream.CopyToAsync(stream);
+                            // An error answer is not cached as the avatar.
+                            response.EnsureSuccessStatusCode();
+                            try
+                            {
+                                using (var contentStream = await response.Content.ReadAsStreamAsync())
+                                using (var stream = new FileStream(jFile.Path, FileMode.Create,
+                           FileAccess.Write, FileShare.None, 4096, true))
+                                    await contentStream.CopyToAsync(stream);
+                            }
+                            catch
+                            {
+                                // A failed or cancelled copy removes the partial file, so the
+                                // exists check never reuses a broken copy.
+                                jFile.Delete();
+                                throw;
+                            }
                         } 
                     }
                 }
