@@ -184,6 +184,7 @@ namespace Galtetec.Droid.Services
                             try
                             {
                                 var response = await httpClient.SendAsync(request, vm.CancellationTokenSource.Token);
+                                response.EnsureSuccessStatusCode();
                                 using (var contentStream = await response.Content.ReadAsStreamAsync())
                                 using (Stream stream = new FileStream(file.Path, FileMode.Create, FileAccess.Write, FileShare.None, 4096, true))
                                 {
