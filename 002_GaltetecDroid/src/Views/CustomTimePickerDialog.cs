@@ -14,6 +14,7 @@ namespace Galtetec.Droid.Views
 		private static int TIME_PICKER_INTERVAL = 5;
 
 		private TimePicker _timePicker;
+		private bool _minuteSteps;
 		private EventHandler<TimeSetEventArgs> _callBack;
 
 		public CustomTimePickerDialog(Context context, EventHandler<TimeSetEventArgs> callBack, int hourOfDay, int minute, bool is24HourView)
@@ -24,12 +25,17 @@ namespace Galtetec.Droid.Views
 
 		public override void OnClick(IDialogInterface dialog, int which)
 		{
-			if (_timePicker != null && _callBack != null)
+			if (which == (int)DialogButtonType.Positive && _minuteSteps && _timePicker != null && _callBack != null)
 			{
 				_timePicker.ClearFocus();
 				// The minute wheel holds an index, so it is multiplied back into minutes. Example:
 				// index 7 gives 35.
 				_callBack(_timePicker, new TimeSetEventArgs((int)_timePicker.CurrentHour, (int)_timePicker.CurrentMinute * TIME_PICKER_INTERVAL));
+			}
+			else
+			{
+				// Cancel, or a picker whose minutes were left real: the stock handling applies.
+				base.OnClick(dialog, which);
 			}
 		}
 
@@ -87,6 +93,7 @@ namespace Galtetec.Droid.Views
 				displayedValues.Add(minute.ToString("D2"));
 			}
 			minutePicker.SetDisplayedValues(displayedValues.ToArray());
+			_minuteSteps = true;
 
 			if (_timePicker != null)
 			{
