@@ -53,6 +53,11 @@ namespace Galtetec.Droid.Views.Fragments
 
 			_list = view.FindViewById<SwipeMvxListView>(Resource.Id.swipelistview_tasks);
 			_list.Adapter = new FilesMvxAdapter(Activity, (IMvxAndroidBindingContext)BindingContext);
+
+			_swipeRefreshLayout = view.FindViewById<SwipeRefreshLayout>(Resource.Id.swiperefresh);
+			_swipeRefreshLayout.Refresh += SwipeRefreshLayoutOnRefresh;
+			_list.EditChanged += ListOnEditChanged;
+			_list.SelectedChanged += ListOnSelectedChanged;
 			
             // Tapping the add area only shows an info dialog; the OK button does nothing beyond
             // closing it.
