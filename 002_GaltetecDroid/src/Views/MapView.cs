@@ -59,11 +59,11 @@ namespace Galtetec.Droid.Views
             OverridePendingTransition(Resource.Animation.trans_left_in, Resource.Animation.trans_left_out);
             ActionBar.Title = Resources.GetString(Resource.String.MapLocation);
             // The title view comes from the platform action bar by resource name; a layout without
-            // it makes textView null.
+            // it makes textView null, and the title keeps the platform font.
             int titleId = Resources.GetIdentifier("action_bar_title", "id", "android");
             TextView textView = FindViewById<TextView>(titleId);
             Typeface tf = Typeface.CreateFromAsset(this.ApplicationContext.Assets, "fonts/RobotoCondensed-Regular.ttf");
-            textView.SetTypeface(tf, TypefaceStyle.Bold);
+            textView?.SetTypeface(tf, TypefaceStyle.Bold);
 
             ActionBar.SetDisplayShowHomeEnabled(false);
             ActionBar.SetDisplayHomeAsUpEnabled(true);
