@@ -41,13 +41,13 @@ namespace Galtetec.Droid.Views
 			SetContentView(Resource.Layout.ContactsActivity);
 			ActionBar.SetDisplayHomeAsUpEnabled(true);
 			ActionBar.SetHomeButtonEnabled(true);
-			FindViewById<ImageView>(Android.Resource.Id.Home).SetPadding(10, 0, 5, 0);
+			FindViewById<ImageView>(Android.Resource.Id.Home)?.SetPadding(10, 0, 5, 0);
 
 		    int resId2 = Resources.GetIdentifier("action_bar_title", "id", "android");
 			var actionbarText1 = FindViewById<TextView>(resId2);
 
 			var type = Typeface.CreateFromAsset(ApplicationContext.Assets, "fonts/RobotoCondensed-Regular.ttf");
-			actionbarText1.SetTypeface(type, TypefaceStyle.Bold);
+			actionbarText1?.SetTypeface(type, TypefaceStyle.Bold);
 
 			ActionBar.Title = Resources.GetString(Resource.String.tasks_with);
 		    ActionBar.SetIcon(Resource.Drawable.ab_app_icon);
