@@ -14,6 +14,15 @@ namespace Galtetec.Droid.Views
         private readonly DateTime _dateTime;
 
         /// <summary>
+        /// The system re-creates a shown fragment through this constructor when it restores the
+        /// activity; the time and the listener are not kept, so that dialog opens at 00:00 and
+        /// sets nothing.
+        /// </summary>
+        public TimePickerFragment()
+        {
+        }
+
+        /// <summary>
         /// The time is kept in a field, so it is lost if the fragment is recreated by the system.
         /// </summary>
         public TimePickerFragment(DateTime dateTime, TimePickerDialog.IOnTimeSetListener listener)
