@@ -28,85 +28,88 @@ namespace Galtetec.Droid
             // reads, so the device does not sleep before the notification is posted.
             var wl = pm.NewWakeLock(WakeLockFlags.Partial, "NotificationReceiver");
             wl.Acquire();
-
-            // A broadcast can arrive while no activity has started, so MvvmCross setup must run
-            // before anything is resolved from Mvx.
-            MvxAndroidSetupSingleton.EnsureSingletonAvailable(context).EnsureInitialized();
-
-            var syncService = Mvx.Resolve<ISyncService>();
-
-            // Alarms are rescheduled on every firing, before the notification is built, so the
-            // next reminders stay registered.
-            await syncService.SetAlarms();
-
-            var request = MvxViewModelRequest<HomeViewModel>.GetDefaultRequest();
-            var message = intent.GetStringExtra("AlarmType");
-
-            var translator = Mvx.Resolve<IMvxAndroidViewModelRequestTranslator>();
-
-            string messageTitle = "Galtetec";
-            string messageText = "";
-            string taskId = "";
-
-            var notificationID = 0;
-
-            if (!string.IsNullOrEmpty(message) && message == "DailyReport")
+            try
             {
-                Intent activityIntent = translator.GetIntentFor(request);
+                // A broadcast can arrive while no activity has started, so MvvmCross setup must run
+                // before anything is resolved from Mvx.
+                MvxAndroidSetupSingleton.EnsureSingletonAvailable(context).EnsureInitialized();
 
-                // The daily report always posts under ID -1, so each new report replaces the
-                // previous one instead of stacking.
-                notificationID = -1;
+                var syncService = Mvx.Resolve<ISyncService>();
 
-                var database = Mvx.Resolve<IDatabaseService>();
+                // Alarms are rescheduled on every firing, before the notification is built, so the
+                // next reminders stay registered.
+                await syncService.SetAlarms();
 
-                var db = await database.GetConnection();
+                var request = MvxViewModelRequest<HomeViewModel>.GetDefaultRequest();
+                var message = intent.GetStringExtra("AlarmType");
 
-                // Neither count is filtered by date; every task of the profile's executor with the
-                // given status is counted.
-                var todayTasksCompleted =
-                     await
-                     db.Table<TaskEventData>()
-                       .Where(
-                            t => (t.executor == GaltetecSingletone.Profile.id) &&
-                                 (t.status == Galtetec.Core.Models.TaskStatus.compl))
-                       .CountAsync();
-                var todayTasksTotal =
-                    await
-                    db.Table<TaskEventData>()
-                      .Where(
-                           t => (t.executor == GaltetecSingletone.Profile.id) &&
-                                (t.status == Galtetec.Core.Models.TaskStatus.@new))
-                      .CountAsync();
+                var translator = Mvx.Resolve<IMvxAndroidViewModelRequestTranslator>();
 
-                 // The format string receives the total as argument 0 and the completed count as
-                 // argument 1.
-                 messageText = string.Format(context.Resources.GetString(Resource.String.push_daily_report_text), todayTasksTotal, todayTasksCompleted);
-                 // Request code -1 with UpdateCurrent reuses one pending intent for the report and
-                 // refreshes its extras.
-                 var pendingIntent = PendingIntent.GetActivity(context, -1, activityIntent, PendingIntentFlags.UpdateCurrent);
+                string messageTitle = "Galtetec";
+                string messageText = "";
+                string taskId = "";
+
+                var notificationID = 0;
+
+                if (!string.IsNullOrEmpty(message) && message == "DailyReport")
+                {
+                    Intent activityIntent = translator.GetIntentFor(request);
+
+                    // The daily report always posts under ID -1, so each new report replaces the
+                    // previous one instead of stacking.
+                    notificationID = -1;
+
+                    var database = Mvx.Resolve<IDatabaseService>();
+
+                    var db = await database.GetConnection();
+
+                    // Neither count is filtered by date; every task of the profile's executor with the
+                    // given status is counted.
+                    var todayTasksCompleted =
+                         await
+                         db.Table<TaskEventData>()
+                           .Where(
+                                t => (t.executor == GaltetecSingletone.Profile.id) &&
+                                     (t.status == Galtetec.Core.Models.TaskStatus.compl))
+                           .CountAsync();
+                    var todayTasksTotal =
+                        await
+                        db.Table<TaskEventData>()
+                          .Where(
+                               t => (t.executor == GaltetecSingletone.Profile.id) &&
+                                    (t.status == Galtetec.Core.Models.TaskStatus.@new))
+                          .CountAsync();
+
+                     // The format string receives the total as argument 0 and the completed count as
+                     // argument 1.
+                     messageText = string.Format(context.Resources.GetString(Resource.String.push_daily_report_text), todayTasksTotal, todayTasksCompleted);
+                     // Request code -1 with UpdateCurrent reuses one pending intent for the report and
+                     // refreshes its extras.
+                     var pendingIntent = PendingIntent.GetActivity(context, -1, activityIntent, PendingIntentFlags.UpdateCurrent);
             
-                var notification = new Notification(17301647, messageTitle);
-                notification.Flags = NotificationFlags.ShowLights | NotificationFlags.AutoCancel;
-                notification.Sound = RingtoneManager.GetDefaultUri(RingtoneType.Notification);
-                notification.Icon = Resource.Drawable.galtetec_transparent;
-                notification.SetLatestEventInfo(context, messageTitle, messageText, pendingIntent);
+                    var notification = new Notification(17301647, messageTitle);
+                    notification.Flags = NotificationFlags.ShowLights | NotificationFlags.AutoCancel;
+                    notification.Sound = RingtoneManager.GetDefaultUri(RingtoneType.Notification);
+                    notification.Icon = Resource.Drawable.galtetec_transparent;
+                    notification.SetLatestEventInfo(context, messageTitle, messageText, pendingIntent);
             
-                var notificationManager = context.GetSystemService(Context.NotificationService) as NotificationManager;
-                notificationManager.Notify(notificationID, notification);    
+                    var notificationManager = context.GetSystemService(Context.NotificationService) as NotificationManager;
+                    notificationManager.Notify(notificationID, notification);    
+                }
+                else
+                {
+                    // assume it has task contained 
+                    var content = intent.GetStringExtra("title");
+                    taskId = intent.GetStringExtra("taskId");
+                    messageText = string.Format("{0}: {1}", context.Resources.GetString(Resource.String.push_alarm_text_prefix), content);
+                    await PushHandlerService.Notify(syncService, context, "alarm", taskId, "false", "", messageTitle, content, messageText);
+                }
             }
-            else
+            finally
             {
-                // assume it has task contained 
-                var content = intent.GetStringExtra("title");
-                taskId = intent.GetStringExtra("taskId");
-                messageText = string.Format("{0}: {1}", context.Resources.GetString(Resource.String.push_alarm_text_prefix), content);
-                await PushHandlerService.Notify(syncService, context, "alarm", taskId, "false", "", messageTitle, content, messageText);
+                // Released on every path, so an exception above does not leave the CPU awake.
+                wl.Release();
             }
-
-            // The wake lock is released only on this path, so an exception earlier in the method
-            // leaves it held.
-            wl.Release();
         }
 
 
