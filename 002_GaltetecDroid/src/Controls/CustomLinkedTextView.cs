@@ -37,20 +37,23 @@ namespace Galtetec.Droid.Controls
         {
             base.SetText(text, type);
 
-            // Linkify runs only when the text differs from the last one seen, so setting the same
-            // text again skips it.
+            // Linkify sets the linked text back through this method; _text holds the text while
+            // it runs, so that inner call skips it. Setting the same text again links it again.
             if (_text != null && text != null && !_text.Equals(text.ToString()))
             {
                 _text = text.ToString();
 
                 var pattern = Pattern.Compile("\\d+");
                 var myMatchFilter = new MyMatchFilter();
+
+                // The mask form removes the URL spans already there, so it runs before the phone
+                // links are added.
+                Linkify.AddLinks(this, MatchOptions.EmailAddresses | MatchOptions.WebUrls | MatchOptions.MapAddresses);
                         
                 Linkify.AddLinks(this, pattern, "tel://", myMatchFilter,
                     new MyTransformFilter());
 
-                Linkify.AddLinks(this, MatchOptions.EmailAddresses | MatchOptions.WebUrls | MatchOptions.MapAddresses);
-               
+                _text = "";
             }
         }
         protected override void OnTextChanged(ICharSequence text, int start, int lengthBefore, int lengthAfter)
