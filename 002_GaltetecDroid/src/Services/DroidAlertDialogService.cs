@@ -81,6 +81,8 @@ namespace Galtetec.Droid.Services
             };
 
             dialog.Show();
+            // The button exists once the dialog is shown; it starts disabled for the empty text.
+            dialog.GetButton((int)DialogButtonType.Positive).Enabled = false;
         }
     }
 }
