@@ -256,6 +256,20 @@ namespace Galtetec.Tests
 			Assert.Single(ServerGroups(a));
 		}
 
+		[Fact]
+		public void ContactWithNoNameIsListedAmongGroupMembersAndExecutors()
+		{
+			var a = Device.SignUp("Ann");
+			Assert.Null(new SelectUsersViewModel().Title);
+			Contacts(a);
+			a.Do($"do AddContact +{Harness.NewPhone()}");
+			var members = a.Do("do AddGroup Team").Wait<SelectUsersViewModel>();
+			Harness.Until(() => members.Contacts.Count == 1 && members.GroupedList.Single().Key == "", "members to pick");
+			Home(a).Do("do AddTaskCommand").Wait<AddTaskViewModel>();
+			var executors = a.Do("do OpenExecutorsListCommand").Wait<ExecutorsViewModel>();
+			Harness.Until(() => executors.GroupedList.Any(g => g.Key == ""), "executors to pick");
+		}
+
 		// ---- the rules the jobs rest on ----
 
 		[Fact]

@@ -150,9 +150,9 @@ namespace Galtetec.Core.ViewModels.Contacts
 
 		private void UpdateGroupedList()
 		{
-			// Keys on the first character of Title, so an empty Title throws; keys are
+			// Keys on the first character of Title ("" for an empty Title); keys are
 			// case-sensitive, so "a" and "A" form separate groups.
-			GroupedList = Contacts.GroupBy(c => c.Title[0].ToString())
+			GroupedList = Contacts.GroupBy(c => string.IsNullOrEmpty(c.Title) ? "" : c.Title[0].ToString())
 				.Select(g =>
 					new ExecutorsGroup(g.Key.ToString(),
 				                            g.OrderBy(c=> c.Title)))

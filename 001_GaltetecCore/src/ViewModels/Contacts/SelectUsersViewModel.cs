@@ -219,9 +219,9 @@ namespace Galtetec.Core.ViewModels.Contacts
 
             var listOfCountries = await connection.Table<Contact>().OrderBy<string>(c => c.Name).ToListAsync();
 
-            // c.Name[0] throws for an empty name; sections are sorted by that letter, e.g. "Anna"
-            // and "Alex" share section "A".
-            GroupedList = listOfCountries.GroupBy<Contact, string>(c => c.Name[0].ToString()).Select(g =>
+            // Sections are sorted by the first letter, e.g. "Anna" and "Alex" share section "A"; a
+            // contact with no name goes to section "".
+            GroupedList = listOfCountries.GroupBy<Contact, string>(c => string.IsNullOrEmpty(c.Name) ? "" : c.Name[0].ToString()).Select(g =>
             {
                 return new SelectableUsersGroup(g.Key.ToString(), g.Select(c =>
                 {
@@ -252,8 +252,8 @@ namespace Galtetec.Core.ViewModels.Contacts
         {
             get
             {
-                // Throws while the group is not loaded yet.
-                return Group.title;
+                // Null while the group is not loaded yet.
+                return Group?.title;
             }
             set
             {
@@ -295,7 +295,8 @@ namespace Galtetec.Core.ViewModels.Contacts
             // Without a group id there is nothing to save, so the screen just closes.
             if (_groupId == null)
             {
-                Close();
+                if (!close)
+                    Close();
                 return;
             }
 
