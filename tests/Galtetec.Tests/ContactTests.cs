@@ -121,6 +121,7 @@ namespace Galtetec.Tests
 			var list = Contacts(a);
 			a.Do($"do Contacts[{Row(list, "Bob")}].DeleteCommand");
 			Harness.Until(() => Row(list, "Bob") < 0, "row removed");
+			Assert.All(list.GroupedList, g => Assert.DoesNotContain(g, c => c.Name == "Bob"));
 			a.Sync();
 			Assert.Empty(Mvx.Resolve<ISyncService>().GetContacts().Result);
 			list = Contacts(b);
@@ -170,6 +171,9 @@ namespace Galtetec.Tests
 			var profile = a.Do($"do Contacts[{Row(list, "Bobby")}].EditCommand").Wait<ContactProfileViewModel>();
 			Harness.Until(() => profile.UserName == "Bobby", "contact profile");
 			Assert.Equal("+" + b.Phone, profile.Phone);
+			a.Do("do DeleteCommand");
+			Harness.Until(() => Row(list, "Bobby") < 0, "deleted from the profile");
+			Assert.All(list.GroupedList, g => Assert.DoesNotContain(g, c => c.Name == "Bobby"));
 		}
 
 		[Fact]
@@ -217,6 +221,7 @@ namespace Galtetec.Tests
 
 			a.Do($"do Contacts[{Row(list, "Crew")}].DeleteCommand");
 			Harness.Until(() => Row(list, "Crew") < 0, "group row removed");
+			Assert.All(list.GroupedList, g => Assert.DoesNotContain(g, c => c.Name == "Crew"));
 			a.Sync();
 			Assert.Empty(ServerGroups(a));
 		}

@@ -47,6 +47,7 @@ namespace Galtetec.Core.ViewModels.Contacts
 
 			if (contact != null)
 				Contacts.Remove(contact);
+			UpdateGroupedList();
 		}
 
 		/// <summary>
@@ -329,6 +330,7 @@ namespace Galtetec.Core.ViewModels.Contacts
 			var profile = Contacts.SingleOrDefault(t => t.Contact == contact);
 			if (profile != null)
 				Contacts.Remove(profile);
+			UpdateGroupedList();
 
 			await _syncService.DeleteContact(contact);
 		}
@@ -451,6 +453,7 @@ namespace Galtetec.Core.ViewModels.Contacts
 				var profile = Contacts.SingleOrDefault(t => t.Contact.id == group.id);
 				if (profile != null)
 					Contacts.Remove(profile);
+				UpdateGroupedList();
 
 				await _syncService.DeleteGroup(group);
 			}
