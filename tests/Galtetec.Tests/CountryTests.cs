@@ -19,6 +19,9 @@ namespace Galtetec.Tests
 			Assert.Same(login, device.Wait<LoginViewModel>());
 			Assert.Equal("Germany", login.Country.Name);
 			Assert.Equal("49", login.Country.CallingCode);
+			// The number typed without "+" keeps the chosen country.
+			device.Do("set Phone 15112345678");
+			Assert.Equal("Germany", login.Country.Name);
 		}
 	}
 }

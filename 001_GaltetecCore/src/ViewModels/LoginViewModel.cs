@@ -81,10 +81,11 @@ namespace Galtetec.Core.ViewModels
                     _country = new Country("", "", "");
                     RaisePropertyChanged(() => CountrySelected);
                 }
-                else
+                else if (!CountrySelected)
                 {
-                    // Without "+", the country is re-resolved from the device. That goes through
-                    // the Country setter, which clears the error and drops back to stage one.
+                    // Without "+" and with no country chosen, the country is re-resolved from the
+                    // device. That goes through the Country setter, which clears the error and drops
+                    // back to stage one.
                     SetCountryCode();
                 }
 
@@ -343,7 +344,7 @@ namespace Galtetec.Core.ViewModels
 
                 IsLoading = true;
                 // IsLoading brackets only the account sync, not the code check. If the sync
-                // throws, IsLoading is left true.
+                // throws, the finally below clears it.
                 await _syncService.InitMe(verificationModel.result.token);
                 IsLoading = false;
                 _pushService.RegisterPush();
@@ -369,6 +370,7 @@ namespace Galtetec.Core.ViewModels
             }
             finally {
                 IsBusy = false;
+                IsLoading = false;
 
             }
         }
@@ -386,7 +388,7 @@ namespace Galtetec.Core.ViewModels
                 if (c != null)
                     Country = c;
                 else
-                    Country = new Country(Strings.ChooseCountry, "", "0");
+                    Country = new Country(Strings.ChooseCountry, "", "");
 
             }
         }
