@@ -29,9 +29,9 @@ namespace Galtetec.Tests
 		[Fact]
 		public void J1_SignUpStaysSignedInAfterRestartAndSignsInOnAnotherDevice()
 		{
-			var a = Device.SignUp("Ann");
+			var a = Device.SignUp("Ann & Co");
 			a.Restart().Wait<HomeViewModel>();
-			Assert.Equal("Ann", GaltetecSingletone.Profile.profile.name);
+			Assert.Equal("Ann & Co", GaltetecSingletone.Profile.profile.name);
 
 			var (b, login, _) = AtCode(a.Phone);
 			Assert.True(login.IsLogin);
@@ -39,7 +39,7 @@ namespace Galtetec.Tests
 			Assert.False(login.IsRegistration);
 			b.Do("set Key " + Code(a.Phone), "do ContinueCommand").Wait<HomeViewModel>();
 			Assert.Equal(Harness.Server.State.FindUser(a.Phone).Id, GaltetecSingletone.Profile.id);
-			Assert.Equal("Ann", GaltetecSingletone.Profile.profile.name);
+			Assert.Equal("Ann & Co", GaltetecSingletone.Profile.profile.name);
 		}
 
 		[Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Net.Http;
 using System.Text;
 using Newtonsoft.Json;
@@ -38,7 +39,7 @@ namespace Galtetec.Core.Services
         public async Task<RegistrationModel> RegisterOld(string phoneNumber)
         {
             var httpClient = new HttpClient();
-            var response = await httpClient.GetAsync(ApiUrl + string.Format(@"/number/?number={0}&sendSms=true", phoneNumber));
+            var response = await httpClient.GetAsync(ApiUrl + string.Format(@"/number/?number={0}&sendSms=true", Uri.EscapeDataString(phoneNumber)));
             response.EnsureSuccessStatusCode();
             string content = await response.Content.ReadAsStringAsync();
             return JsonConvert.DeserializeObject<RegistrationModel>(content);
@@ -61,7 +62,7 @@ namespace Galtetec.Core.Services
         public async Task<VerificationModel> CreateUser(string id, string code, string name)
         {
             var httpClient = new HttpClient();
-            var response = await httpClient.GetAsync(ApiUrl + string.Format(@"/verify/?_id={0}&code={1}&regName={2}", id, code, name));
+            var response = await httpClient.GetAsync(ApiUrl + string.Format(@"/verify/?_id={0}&code={1}&regName={2}", id, code, Uri.EscapeDataString(name)));
             response.EnsureSuccessStatusCode();
             string content = await response.Content.ReadAsStringAsync();
             return JsonConvert.DeserializeObject<VerificationModel>(content);
@@ -101,7 +102,7 @@ namespace Galtetec.Core.Services
         public async Task<GetDataResultWithLog> GetData(string token, double fromDate, int lastCheckId)
         {
             var httpClient = new HttpClient();
-            var url = ApiUrl + string.Format(@"/getData/?token={0}&fromDate={1}&lastEvent={2}", token, fromDate, lastCheckId);
+            var url = ApiUrl + string.Format(CultureInfo.InvariantCulture, @"/getData/?token={0}&fromDate={1}&lastEvent={2}", token, fromDate, lastCheckId);
             var response = await httpClient.GetAsync(url);
             response.EnsureSuccessStatusCode();
             string content = await response.Content.ReadAsStringAsync();
