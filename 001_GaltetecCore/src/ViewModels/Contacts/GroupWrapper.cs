@@ -69,9 +69,9 @@ namespace Galtetec.Core.ViewModels.Contacts
         }
 
         /// <summary>
-        /// Created with a null execute action, so invoking it does nothing.
+        /// Created with an empty execute action, so invoking it does nothing.
         /// </summary>
-        public IMvxCommand CompleteCommand { get; } = new MvxCommand(null);
+        public IMvxCommand CompleteCommand { get; } = new MvxCommand(() => { });
 
         public GroupWrapper(Group group, ContactsViewModel parent)
         {
