@@ -84,6 +84,15 @@ namespace Galtetec.Core.Models
         {
             return jObject[fieldName] != null;
         }
+
+        /// <summary>
+        /// Only reads: the base WriteJson writes through the serializer, which would pick this
+        /// converter again, endlessly; so events are written as they are.
+        /// </summary>
+        public override bool CanWrite
+        {
+            get { return false; }
+        }
     }
 
     public abstract class JsonCreationConverter<T> : JsonConverter
