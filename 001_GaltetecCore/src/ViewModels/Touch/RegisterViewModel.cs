@@ -135,8 +135,9 @@ namespace Galtetec.Core.ViewModels.Touch
 		
 		protected override void Validate()
 		{
-			// Requires one or more leading "+" then 10 to 15 digits.
-			ValidateProperty(() => string.IsNullOrEmpty(Phone) || !System.Text.RegularExpressions.Regex.IsMatch(Phone, @"^\++\d{10,15}$"), "PhoneValidation");
+			// Requires one or more leading "+" then 10 to 15 digits; a number typed without "+" is
+			// checked with the calling code in front, as Continue sends it.
+			ValidateProperty(() => string.IsNullOrEmpty(Phone) || !System.Text.RegularExpressions.Regex.IsMatch(Phone.StartsWith("+") ? Phone : "+" + Country?.CallingCode + Phone, @"^\++\d{10,15}$"), "PhoneValidation");
 			base.Validate();
 		}
 
@@ -146,13 +147,13 @@ namespace Galtetec.Core.ViewModels.Touch
 			set
 			{
 				_countryCode = value;
-				// Matching ignores case; an unknown code gives a placeholder country with calling
-				// code "0".
+				// Matching ignores case; an unknown code gives a placeholder country with no calling
+				// code.
 				var country = Countries.FirstOrDefault(c => c.Code.Equals(_countryCode, StringComparison.CurrentCultureIgnoreCase));
 				if (country != null)
 					Country = country;
 				else
-					Country = new Country(Galtetec.Core.Properties.Strings.ChooseCountry, "", "0");
+					Country = new Country(Galtetec.Core.Properties.Strings.ChooseCountry, "", "");
 			}
 		}
 

@@ -109,9 +109,8 @@ namespace Galtetec.Core.ViewModels.Touch
 		
 		protected override void Validate()
 		{
-			// Validation trims the code, but CanExecuteContinue does not, so " 12345" passes here
-			// yet keeps Continue disabled.
-			ValidateProperty(() => string.IsNullOrEmpty(Key) || !System.Text.RegularExpressions.Regex.IsMatch(Key.Trim(), @"^\d{5,6}$"), "KeyValidation");
+			// The same rule as CanExecuteContinue: 5 or 6 digits with no spaces.
+			ValidateProperty(() => string.IsNullOrEmpty(Key) || !System.Text.RegularExpressions.Regex.IsMatch(Key, @"^\d{5,6}$"), "KeyValidation");
 			base.Validate();
 		}
 
