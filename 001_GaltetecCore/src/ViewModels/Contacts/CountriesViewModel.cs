@@ -76,12 +76,11 @@ namespace Galtetec.Core.ViewModels.Contacts
         private IMvxMessenger _messenger;
 
         /// <summary>
-        /// Setting SelectedItem already publishes and closes, so this path publishes the message
-        /// twice and calls Close twice.
+        /// Sets the field, not SelectedItem, whose setter would publish and close a second time.
         /// </summary>
         public void DoSelectCommand(Country country)
         {
-            SelectedItem = country;
+            _selectedItem = country;
             
             _messenger.Publish(new CountryChangedMessage(this, SelectedItem));
 
