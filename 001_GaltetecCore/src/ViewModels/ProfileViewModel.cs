@@ -228,9 +228,9 @@ namespace Galtetec.Core.ViewModels
 		{
 			get
 			{
-				// The time is built with DateTimeKind.Local by the constructor, so ToLocalTime
-				// leaves it unchanged. A value assigned through the setter keeps whatever kind it
-				// was given.
+				// The stored hour and minute are UTC, as the views set them; the constructor builds
+				// the time with no kind, which ToLocalTime reads as UTC. A value assigned through the
+				// setter keeps whatever kind it was given.
 				return _dailyLocalNotificationsTime.ToLocalTime();
 			}
 			set
