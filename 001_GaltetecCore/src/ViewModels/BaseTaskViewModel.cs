@@ -376,6 +376,7 @@ namespace Galtetec.Core.ViewModels
                 if (TaskEventData.scheduler == GaltetecSingletone.Profile.id)
                 {
                     _author = Strings.Me;
+                    _scheduler = Strings.Me + " →";
                 }
                 else
                 {
@@ -383,6 +384,7 @@ namespace Galtetec.Core.ViewModels
                     if (scheduler != null)
                     {
                         _author = scheduler.Name;
+                        _scheduler = scheduler.Name + " →";
                     }
                 }
                 // A group task whose group is missing locally closes this screen without raising
@@ -393,7 +395,6 @@ namespace Galtetec.Core.ViewModels
                     // In a group task the name after the arrow is the argument, which is empty
                     // when called without one.
                     _author = _author + " → " + name;
-                    _scheduler = Strings.Me + " →";
                     _executor = group.title;
                 }
                 else
