@@ -96,8 +96,9 @@ namespace Galtetec.Core.ViewModels
                     _taskEventData.notifications_sTask = value;
                 }
                 RaisePropertyChanged(() => eTask);
-                // Color depends on this flag, so it is refreshed here as well.
+                // Color and Highlighted depend on this flag, so they are refreshed here as well.
                 RaisePropertyChanged(() => Color);
+                RaisePropertyChanged(() => Highlighted);
 
             }
         }
@@ -122,9 +123,10 @@ namespace Galtetec.Core.ViewModels
                 {
                     TaskEventData.notifications_sComment = value;
                 }
-                // Unlike eTask, this setter does not raise Color, so a bound row color may not
-                // refresh on its own.
+                // As with eTask, Color and Highlighted depend on this flag and are refreshed too.
                 RaisePropertyChanged(() => eComment);
+                RaisePropertyChanged(() => Color);
+                RaisePropertyChanged(() => Highlighted);
             }
         }
 
