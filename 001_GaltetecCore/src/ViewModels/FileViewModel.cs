@@ -109,7 +109,7 @@ namespace Galtetec.Core.ViewModels
                 // Contains matches anywhere in the name, not just at the end, and the first group
                 // wins: "x.mp3.pdf" counts as Audio. Name must be non-null.
                 var title = Title.ToLower();
-                if (title.Contains(".wav") || title.Contains(".mp3"))
+                if (title.Contains(".wav") || title.Contains(".mp3") || title.Contains(".m4a"))
                 {
                     return FileType.Audio;
                 }
