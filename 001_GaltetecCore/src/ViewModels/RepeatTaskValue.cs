@@ -10,7 +10,7 @@ namespace Galtetec.Core.ViewModels
 	public class RepeatTaskValue : MvxViewModel
     {
         public const int IntervalDay = 1440000;
-        public const int IntervalWeek = 1440000;
+        public const int IntervalWeek = 1440000 * 7;
         public const int IntervalMonth = 1440000 * 30;
         public const int IntervalYear = 1440000 * 365;
 
