@@ -88,9 +88,10 @@ namespace Galtetec.Core.ViewModels
                 else if (_taskEventData.scheduler == Galtetec.Core.GaltetecSingletone.Profile.id)
                     _taskEventData.notifications_sTask = value;
                 RaisePropertyChanged (() => eTask);
-				// Color is derived from eTask, so it has to be raised too or the row keeps its old
-				// background.
+				// Color and Highlighted are derived from eTask, so they have to be raised too or the
+				// row keeps its old background.
 				RaisePropertyChanged (() => Color);
+				RaisePropertyChanged (() => Highlighted);
 			}
 		}
 		
@@ -110,9 +111,10 @@ namespace Galtetec.Core.ViewModels
                     TaskEventData.notifications_eComment = value;
                 else if (TaskEventData.scheduler == Galtetec.Core.GaltetecSingletone.Profile.id)
                     TaskEventData.notifications_sComment = value;
-				// Color also depends on eComment but is not raised here, so the background can lag
-				// until another change refreshes it.
+				// Color and Highlighted also depend on eComment, so they are raised as well.
 				RaisePropertyChanged (() => eComment);
+				RaisePropertyChanged (() => Color);
+				RaisePropertyChanged (() => Highlighted);
 			}
 		}
 		
@@ -189,13 +191,13 @@ namespace Galtetec.Core.ViewModels
 							timeCalc.AlarmTime = resultM;
 							break;
                         case "RRULE:FREQ=YEARLY":
-							// There is no clamp here, so a task started on 29 February makes this
-							// constructor throw in a non-leap year.
-							DateTime resultY = new DateTime(now.Year, timeCalc.AlarmTime.Month, timeCalc.AlarmTime.Day,
+							// The day is clamped to the month length, so a task started on 29 February
+							// falls on the 28th in a non-leap year.
+							DateTime resultY = new DateTime(now.Year, timeCalc.AlarmTime.Month, Math.Min(timeCalc.AlarmTime.Day, DateTime.DaysInMonth(now.Year, timeCalc.AlarmTime.Month)),
 								timeCalc.AlarmTime.Hour, timeCalc.AlarmTime.Minute, timeCalc.AlarmTime.Second);
 							if (resultY < now)
 							{
-								resultY = new DateTime(now.AddYears(1).Year, timeCalc.AlarmTime.Month, timeCalc.AlarmTime.Day,
+								resultY = new DateTime(now.AddYears(1).Year, timeCalc.AlarmTime.Month, Math.Min(timeCalc.AlarmTime.Day, DateTime.DaysInMonth(now.AddYears(1).Year, timeCalc.AlarmTime.Month)),
 									timeCalc.AlarmTime.Hour, timeCalc.AlarmTime.Minute, timeCalc.AlarmTime.Second);
 							}
 							timeCalc.AlarmTime = resultY;
@@ -446,15 +448,11 @@ namespace Galtetec.Core.ViewModels
         public bool IsHideArchiveButton { get; set; }
 
 		/// <summary>
-		/// This event is separate from the base class's notification, so only handlers attached to
-		/// it receive OnPropertyChanged calls.
+		/// Raises the base class's notification, which bindings subscribe to.
 		/// </summary>
-		public event PropertyChangedEventHandler PropertyChanged;
-
 		protected virtual void OnPropertyChanged(string propertyName)
 		{
-			if (PropertyChanged != null)
-				PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+			RaisePropertyChanged(propertyName);
 		}
 	}
 }
