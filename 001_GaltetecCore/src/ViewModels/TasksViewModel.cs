@@ -340,13 +340,16 @@ namespace Galtetec.Core.ViewModels
                 var seen = contact.last_activity;
 
                 // A last_activity of 0 means no timestamp; activityTime holds the same Unix time
-                // as text and is parsed instead. If parsing fails, seen stays 0.
+                // as text and is parsed instead. If parsing fails, seen stays 0 and no time is shown.
                 if (seen.Equals(0) && !String.IsNullOrEmpty(contact.activityTime))
                 {
                     double.TryParse(contact.activityTime, out seen);
                 }
 
-                UpdateLastActivity(seen.UnixTimeStampToDateTime().ToLocalTime());
+                if (!seen.Equals(0))
+                {
+                    UpdateLastActivity(seen.UnixTimeStampToDateTime().ToLocalTime());
+                }
 
                 try
                 { 
@@ -491,7 +494,7 @@ namespace Galtetec.Core.ViewModels
             }
 
             var viewmodel = compTasks.ToList().Select(s => new TaskWrapper(s, this, GetUserName(s.scheduler)
-                            , s.users.All(u => u.status == TaskStatus.compl) ? TaskStatus.compl : TaskStatus.disapprove)).ToList();
+                            , s.users == null || s.users.All(u => u.status == TaskStatus.compl) ? TaskStatus.compl : TaskStatus.disapprove)).ToList();
 
             // The load-archive row is a placeholder with an empty task, shown only while more
             // tasks exist than are loaded. Taps on it are handled in DoEditCommand.
