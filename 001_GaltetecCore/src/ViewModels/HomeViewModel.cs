@@ -741,6 +741,9 @@ namespace Galtetec.Core.ViewModels
                 item = SelectedItem;
             }
 
+            // With nothing selected yet there is no previous selection to restore.
+            if (item == null)
+                return;
             SelectedItem = item;
             CurrentSection = item.Section;
             switch (item.Section)
