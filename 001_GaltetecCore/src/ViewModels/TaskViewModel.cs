@@ -847,6 +847,7 @@ namespace Galtetec.Core.ViewModels
                 if (!String.IsNullOrEmpty(NewComment))
                 {
                     await AddSendComentEvent();
+                    UpdateTaskComments();
                 }
 
                 await _syncService.UpdateOrInsertTask(TaskEventData);
@@ -874,6 +875,7 @@ namespace Galtetec.Core.ViewModels
                 if (!String.IsNullOrEmpty(NewComment))
                 {
                     await AddSendComentEvent();
+                    UpdateTaskComments();
                 }
 
                 await _syncService.UpdateOrInsertTask(TaskEventData);
@@ -1155,10 +1157,13 @@ namespace Galtetec.Core.ViewModels
         }
 
         /// <summary>
-        /// Notification flags are copied from the message before the task id is checked.
+        /// Messages for other tasks are ignored; for this task the notification flags are copied
+        /// from the message.
         /// </summary>
         private async void NewCommentAdded(NewCommentMessage newCommentMessage)
         {
+            if (newCommentMessage.TaskId != _id)
+                return;
             TaskEventData.notifications_eComment = newCommentMessage.Notifications.eComment;
             TaskEventData.notifications_sComment = newCommentMessage.Notifications.sComment;
             MvvmCross.Platform.Mvx.Resolve<IMvxMainThreadDispatcher>().RequestMainThreadAction(() =>
