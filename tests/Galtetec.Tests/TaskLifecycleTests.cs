@@ -194,6 +194,27 @@ namespace Galtetec.Tests
 			Assert.Equal(new[] { "When?", "Today" }, Stored(id).comments.OrderBy(c => c.time).Select(c => c.text));
 		}
 
+		/// <summary>A's comment on a second task reaches B's sync while B shows the first: the first keeps its unread marks.</summary>
+		[Fact]
+		public void CommentOnAnotherTaskLeavesTheShownTasksMarks()
+		{
+			var (a, b, first) = TaskForB();
+			var list = List(a, true);
+			var second = a.Do("do AddUserTaskCommand").Wait<AddTaskViewModel>().TaskEventData.id;
+			a.Do("set Title Second", "do OkCommand");
+			a.Do("pick MyTasks " + Row(list, second), "do EditCommand");
+			Harness.Until(() => a.Screen is UserTaskViewModel s && !s.IsLoading, "second loaded");
+			a.Do("set NewComment Hello", "do SendCommentCommand");
+			a.Sync();
+			// B's phone starts offline, so the comment arrives while the first task is shown.
+			Harness.Offline(() => b.Restart().Wait<HomeViewModel>());
+			_live = b;
+			var screen = Open<NewTaskViewModel>(b, first);
+			b.Sync();
+			Harness.Until(() => Stored(second)?.comments.Count == 1, "comment synced");
+			Assert.False(screen.eComment);
+		}
+
 		[Fact]
 		public void GroupCommentsToAllAndToOneMember()
 		{
@@ -251,6 +272,11 @@ namespace Galtetec.Tests
 			b.Sync();
 			Home(a);
 			Assert.Equal(("plan.txt", 100), (Assert.Single(Stored(id).files).name, Stored(id).files[0].size));
+
+			// A recording (m4a) shows the audio icon.
+			var screen = Open<UserTaskViewModel>(a, id, true);
+			a.Do("do DoAddFileCommand " + LocalFile("memo.m4a", 10));
+			Assert.Equal("res:music", screen.Files.Single(f => f.Title == "memo.m4a").ImageResource);
 		}
 
 		[Fact]

@@ -383,6 +383,13 @@ namespace Galtetec.Tests
 				var tasks = MyTasks(ann, 1);
 				Assert.Equal(new[] { Strings.Periodic }, tasks.GroupedList.Select(g => g.Key));
 				Assert.Equal("RRULE:FREQ=DAILY", tasks.MyTasks[0].TaskEventData.recurrence);
+
+				// Yearly from 29 February: in a year without one the row shows the 28th.
+				add = ann.Do("back", "do AddTaskCommand").Wait<AddTaskViewModel>();
+				add.RepeatTask = add.RepeatTaskValues.Single(v => v.Value == RepeatIntervals.Yearly);
+				Add(ann, "set Title Leap day", "set BeginDate 2024-02-29T09:00:00");
+				var next = MyTasks(ann, 2).MyTasks.Single(t => t.Title == "Leap day").BeginDateTime;
+				Assert.True(next > DateTime.Now && next.Month == 2 && next.Day == (DateTime.IsLeapYear(next.Year) ? 29 : 28), next.ToString("s"));
 			});
 		}
 
