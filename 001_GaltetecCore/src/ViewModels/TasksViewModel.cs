@@ -513,8 +513,8 @@ namespace Galtetec.Core.ViewModels
 
             RaisePropertyChanged(() => GroupedList);
 
-            // viewmodelNew is reused as the flat list, so GroupedList's new section shares this
-            // list object and also holds the appended items.
+            // viewmodelNew is reused as the flat list; GroupedList's new section is a copy made by
+            // TasksGroup, so the appended items stay out of it.
             var tasks = viewmodelNew;
             tasks.AddRange(viewmodelActive);
             tasks.AddRange(viewmodelPeriodicTasks);
