@@ -298,13 +298,13 @@ namespace Galtetec.Droid
             var startIntent = ViewModel.StartIntent;
             ViewModel.StartIntent = null;
 
-	        // The section index saved in OnSaveInstanceState is used to index MenuItems. It falls
-	        // back to 1 if the key has no value.
+	        // The section saved in OnSaveInstanceState picks the menu item of that section (the
+	        // menu's order is not the enum's). It falls back to 1 (Main) if the key has no value.
 	        if (savedInstanceState !=null && savedInstanceState.ContainsKey("_section"))
 	        {
                 // восстановление состояния при повороте экрана
 		        var sectionIndex = savedInstanceState.GetInt("_section", 1);
-		        await ViewModel.ExecuteSelectMenuItemCommand(ViewModel.MenuItems[sectionIndex]);
+		        await ViewModel.ExecuteSelectMenuItemCommand(ViewModel.MenuItems.Find(m => (int)m.Section == sectionIndex));
             }
             else
             {

@@ -60,7 +60,7 @@ namespace Galtetec.Droid.Services
             var input = new EditText(top.Activity);
             builder.SetView(input);
             input.SetSingleLine(true);
-            input.InputType = InputTypes.TextFlagCapSentences | InputTypes.TextFlagAutoComplete;
+            input.InputType = InputTypes.ClassText | InputTypes.TextFlagCapSentences | InputTypes.TextFlagAutoComplete;
 
             builder.SetPositiveButton("OK", (o, eventArgs) => { action(input.Text); });
             builder.SetNegativeButton(Resource.String.cancel, (o, eventArgs) => { });

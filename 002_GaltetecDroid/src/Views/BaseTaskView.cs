@@ -608,7 +608,7 @@ namespace Galtetec.Droid.Views
                     builder.SetView(input);
 
                     input.SetSingleLine();
-                    input.InputType = InputTypes.TextFlagCapSentences | InputTypes.TextFlagAutoComplete;
+                    input.InputType = InputTypes.ClassText | InputTypes.TextFlagCapSentences | InputTypes.TextFlagAutoComplete;
                     input.Text = place.NameFormatted.ToString();
                     if (!string.IsNullOrEmpty(input.Text))
                     {

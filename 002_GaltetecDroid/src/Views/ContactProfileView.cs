@@ -81,7 +81,7 @@ namespace Galtetec.Droid.Views
                     var input = new EditText(this);
                     builder.SetView(input);
                     input.SetSingleLine(true);
-                    input.InputType = InputTypes.TextFlagCapSentences | InputTypes.TextVariationPersonName;
+                    input.InputType = InputTypes.ClassText | InputTypes.TextFlagCapSentences | InputTypes.TextVariationPersonName;
                     // Starts with the current name, with the cursor at the end.
                     input.Text = ViewModel.UserName;
                     if (!string.IsNullOrEmpty(input.Text))

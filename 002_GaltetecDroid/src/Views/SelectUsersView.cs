@@ -60,7 +60,7 @@ namespace Galtetec.Droid.Views
                     builder.SetView(input);
 
                     input.SetSingleLine(true);
-                    input.InputType = InputTypes.TextFlagCapSentences | InputTypes.TextVariationPersonName;
+                    input.InputType = InputTypes.ClassText | InputTypes.TextFlagCapSentences | InputTypes.TextVariationPersonName;
                     input.Text = ViewModel.Title;
                     if (!string.IsNullOrEmpty(input.Text))
                     {
