@@ -49,7 +49,7 @@ namespace Galtetec.Droid.Controls
                 // The mask form removes the URL spans already there, so it runs before the phone
                 // links are added.
                 Linkify.AddLinks(this, MatchOptions.EmailAddresses | MatchOptions.WebUrls | MatchOptions.MapAddresses);
-                        
+
                 Linkify.AddLinks(this, pattern, "tel://", myMatchFilter,
                     new MyTransformFilter());
 
