@@ -4,6 +4,8 @@ using Galtetec.Core.Services;
 using Galtetec.Core.ViewModels;
 using Galtetec.Core.ViewModels.Feed;
 using Galtetec.Core.ViewModels.Tasks;
+using MvvmCross.Platform;
+using MvvmCross.Plugins.Messenger;
 using Xunit;
 using static Galtetec.Tests.ContactTests;
 
@@ -56,8 +58,12 @@ namespace Galtetec.Tests
 			var user = Harness.Server.State.FindUser(a.Phone);
 			Harness.Until(() => user.TasksSort["b_work"].ToString() == "-time.begin", "sort order on the server");
 
+			// The avatar's profile event is on its way once the screen says so; the syncs below send it before the save's.
+			var posted = false;
+			var token = Mvx.Resolve<IMvxMessenger>().Subscribe<AvatarUpdatedMessage>(m => posted = true);
 			a.Do("set AvatarBitmap " + image, "do PostAvatarCommand");
-			Harness.Until(() => GaltetecSingletone.Profile.profile.avatar != "", "avatar posted");
+			Harness.Until(() => posted, "avatar posted");
+			GC.KeepAlive(token);
 			Assert.Equal(File.ReadAllBytes(image), Harness.Server.State.Avatar(GaltetecSingletone.Profile.profile.avatar));
 			a.Sync();
 			a.Do("do SaveProfileCommand");
