@@ -327,9 +327,9 @@ namespace Galtetec.Core.ViewModels.Contacts
 
 			// Matches by reference, so the same Contact instance held by a wrapper must be passed.
 			// SingleOrDefault throws if two wrappers share it.
-			var profile = Contacts.SingleOrDefault(t => t.Contact == contact);
-			if (profile != null)
-				Contacts.Remove(profile);
+			var wrapper = Contacts.SingleOrDefault(t => t.Contact == contact);
+			if (wrapper != null)
+				Contacts.Remove(wrapper);
 			UpdateGroupedList();
 
 			await _syncService.DeleteContact(contact);
@@ -342,9 +342,9 @@ namespace Galtetec.Core.ViewModels.Contacts
 			var addEvent = ApproveContactPostEvent.CreateAddContactPostEvent(addEventData);
 			await _syncService.AddEvent(new PostData { @event = addEvent, token = GaltetecSingletone.Token});
 
-			var profile = Contacts.SingleOrDefault(t => t.Contact == contact);
-			if (profile != null)
-				(profile.Contact as Contact).request = RequestType.None;
+			var wrapper = Contacts.SingleOrDefault(t => t.Contact == contact);
+			if (wrapper != null)
+				(wrapper.Contact as Contact).request = RequestType.None;
 
 			// Changing request alone does not regroup the list. Only the Contacts property change
 			// is raised here.
@@ -450,9 +450,9 @@ namespace Galtetec.Core.ViewModels.Contacts
 				var removeEvent = PostGroupEvent.CreateDeleteGroupPostEvent(removeEventData);
 				await _syncService.AddEvent(new PostData { @event = removeEvent, token = GaltetecSingletone.Token });
 
-				var profile = Contacts.SingleOrDefault(t => t.Contact.id == group.id);
-				if (profile != null)
-					Contacts.Remove(profile);
+				var wrapper = Contacts.SingleOrDefault(t => t.Contact.id == group.id);
+				if (wrapper != null)
+					Contacts.Remove(wrapper);
 				UpdateGroupedList();
 
 				await _syncService.DeleteGroup(group);
