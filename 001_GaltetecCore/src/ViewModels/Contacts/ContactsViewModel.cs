@@ -166,7 +166,7 @@ namespace Galtetec.Core.ViewModels.Contacts
 					// by group. A task counts as new if any assignee still has it new. It counts
 					// as pending or work only if no assignee has it new and at least one is in
 					// work. It counts as completed only if no assignee has it new or in work.
-					var tasksData = (connect.Query<GroupData>(@"select taskeventdata.id, taskeventdata.friend_group_id, taskuser.status, taskeventdata.notifications_sTask, taskeventdata.notifications_sComment, taskeventdata.time_activityTime, taskeventdata.time_begin from taskeventdata
+					var tasksByGroup = (connect.Query<GroupData>(@"select taskeventdata.id, taskeventdata.friend_group_id, taskuser.status, taskeventdata.notifications_sTask, taskeventdata.notifications_sComment, taskeventdata.time_activityTime, taskeventdata.time_begin from taskeventdata
 					join taskuser on taskeventdata.id = taskuser.taskid where taskeventdata.scheduler = ? and taskeventdata.friend_group_id IS NOT NULL and taskeventdata.friend_group_id <> """"", GaltetecSingletone.Profile.id))
 						                    .GroupBy(g => g.id)
 						                    .Select(g => new
@@ -221,18 +221,18 @@ namespace Galtetec.Core.ViewModels.Contacts
 						{
 							var wrapper = new GroupWrapper(group, this);
 
-							var contactTasks = tasksData.FirstOrDefault(c => c.friend_group_id == group.id);
-							if (contactTasks != null)
+							var groupTasks = tasksByGroup.FirstOrDefault(c => c.friend_group_id == group.id);
+							if (groupTasks != null)
 							{
 								// Overwrites the group's activityTime with the latest task
 								// activity so groups sort alongside contacts by recent work.
 								// Groups with no tasks keep their stored value.
-								wrapper.Contact.activityTime = contactTasks.activityTime.ToString();
-							    wrapper.NotificationsCounter = contactTasks.notifications;
-							    wrapper.NewTasksCount = contactTasks.newTasks;
-							    wrapper.PendingTasksCount = contactTasks.pending;
-							    wrapper.WorkTasksCount = contactTasks.work;
-							    wrapper.CompletedTasksCount = contactTasks.completed;
+								wrapper.Contact.activityTime = groupTasks.activityTime.ToString();
+							    wrapper.NotificationsCounter = groupTasks.notifications;
+							    wrapper.NewTasksCount = groupTasks.newTasks;
+							    wrapper.PendingTasksCount = groupTasks.pending;
+							    wrapper.WorkTasksCount = groupTasks.work;
+							    wrapper.CompletedTasksCount = groupTasks.completed;
 							}
 
 							items.Add(wrapper);
