@@ -84,9 +84,9 @@ namespace Galtetec.Core.ViewModels.Contacts
 		{
 			// Matches by id, or for phone contacts by phone number, so an entry for the same
 			// number is replaced instead of duplicated.
-			var group = Contacts.FirstOrDefault(t => t.id == message.Contact.id || (t.ContactType == ContactType.Contact && t.phone == message.Contact.phone));
-			if (group != null)
-				Contacts [Contacts.IndexOf (group)] = message.Contact;
+			var contact = Contacts.FirstOrDefault(t => t.id == message.Contact.id || (t.ContactType == ContactType.Contact && t.phone == message.Contact.phone));
+			if (contact != null)
+				Contacts [Contacts.IndexOf (contact)] = message.Contact;
 			else
 				Contacts.Add (message.Contact);
 			
