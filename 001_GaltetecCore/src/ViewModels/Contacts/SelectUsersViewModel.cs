@@ -155,10 +155,10 @@ namespace Galtetec.Core.ViewModels.Contacts
         /// </summary>
         public SelectUsersViewModel()
         {
-            var _messenger = Mvx.Resolve<IMvxMessenger>();
+            var messenger = Mvx.Resolve<IMvxMessenger>();
 
-            _synchronizedSubscriptionToken = _messenger.Subscribe<SynchronizedMessage>(Syncronized);
-            _collectionChangeSubscriptionToken = _messenger.Subscribe<ContactsCollectionChangedMessage>(CollectionChanged);
+            _synchronizedSubscriptionToken = messenger.Subscribe<SynchronizedMessage>(Syncronized);
+            _collectionChangeSubscriptionToken = messenger.Subscribe<ContactsCollectionChangedMessage>(CollectionChanged);
 
         }
 
