@@ -217,11 +217,11 @@ namespace Galtetec.Core.ViewModels.Contacts
 
             RaisePropertyChanged(() => Title);
 
-            var listOfCountries = await connection.Table<Contact>().OrderBy<string>(c => c.Name).ToListAsync();
+            var contacts = await connection.Table<Contact>().OrderBy<string>(c => c.Name).ToListAsync();
 
             // Sections are sorted by the first letter, e.g. "Anna" and "Alex" share section "A"; a
             // contact with no name goes to section "".
-            GroupedList = listOfCountries.GroupBy<Contact, string>(c => string.IsNullOrEmpty(c.Name) ? "" : c.Name[0].ToString()).Select(g =>
+            GroupedList = contacts.GroupBy<Contact, string>(c => string.IsNullOrEmpty(c.Name) ? "" : c.Name[0].ToString()).Select(g =>
             {
                 return new SelectableUsersGroup(g.Key.ToString(), g.Select(c =>
                 {
@@ -232,7 +232,7 @@ namespace Galtetec.Core.ViewModels.Contacts
 
             // A second, ungrouped set of rows is built; GroupedList and Contacts hold separate
             // wrappers, so their selections are independent.
-            Contacts = listOfCountries.Select(c =>
+            Contacts = contacts.Select(c =>
             {
                 return new SelectableContact(c, Group.contacts.Any(u => u.id == c.id), this);
             }).ToList();
