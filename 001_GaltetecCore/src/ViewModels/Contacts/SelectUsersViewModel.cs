@@ -302,34 +302,34 @@ namespace Galtetec.Core.ViewModels.Contacts
 
             var platform = Mvx.Resolve<IDeviceInfoService>();
 
-            List<string> _ids = new List<string>();
+            List<string> ids = new List<string>();
 
             // iOS binds the sectioned list, other platforms the flat one, so the selection is read
             // from whichever the view used.
             if (platform.GetPlatform() == "ios")
             {
-                _ids = GroupedList.SelectMany(g => g.Where(c => c.Selected).Select(c => c.Id)).ToList();
+                ids = GroupedList.SelectMany(g => g.Where(c => c.Selected).Select(c => c.Id)).ToList();
 
                 Group.contacts = GroupedList.SelectMany(g => g.Where(c => c.Selected).Select(c => c.Contact)).ToList();
             }
             else
             {
-                _ids = Contacts.Where(c => c.Selected).Select(c => c.Id).ToList();
+                ids = Contacts.Where(c => c.Selected).Select(c => c.Id).ToList();
 
                 Group.contacts = Contacts.Where(c => c.Selected).Select(c => c.Contact).ToList();
             }
 
             // The event carries the full member id list rather than a diff.
-            PostGroupEvent _event = PostGroupEvent.CreateModifyroupPostEvent(new GroupEventData()
+            PostGroupEvent groupEvent = PostGroupEvent.CreateModifyroupPostEvent(new GroupEventData()
             {
                 title = Group.title,
                 id = Group.id,
-                users = _ids
+                users = ids
             });
 
             var syncService = Mvx.Resolve<ISyncService>();
 
-            await syncService.AddEvent(new PostData() { @event = _event, token = GaltetecSingletone.Token });
+            await syncService.AddEvent(new PostData() { @event = groupEvent, token = GaltetecSingletone.Token });
 
             // Unix timestamp of the save, stored as text.
             Group.activityTime = GaltetecUtils.ConvertToUnixTimestamp(DateTime.UtcNow).ToString();
