@@ -319,13 +319,13 @@ namespace Galtetec.Core.ViewModels.Feed
                         }
                         else if (_event is AddFileEvent)
                         {
-                            var ce = (AddFileEvent)_event;
-                            taskdata = await _syncService.GetTaskById(ce.eventData.task_id);
+                            var fe = (AddFileEvent)_event;
+                            taskdata = await _syncService.GetTaskById(fe.eventData.task_id);
                         }
                         else if (_event is DeleteFileEvent)
                         {
-                            var ce = (DeleteFileEvent)_event;
-                            taskdata = await _syncService.GetTaskById(ce.eventData.task_id);
+                            var fe = (DeleteFileEvent)_event;
+                            taskdata = await _syncService.GetTaskById(fe.eventData.task_id);
                         }
                         else 
                         {
