@@ -99,7 +99,7 @@ namespace Galtetec.Core.ViewModels.Feed
                 var res = await _galtetecService.GetFeed(GaltetecSingletone.Token, PageSize, -1);
                 // Contacts are fetched after the feed but before the view models are built,
                 // because GetUserName reads _users.
-                var users = _users = await _syncService.GetContacts();
+                _users = await _syncService.GetContacts();
 
                 Events = new ObservableCollection<EventViewModel>(res.Events.Select((e)=> new EventViewModel(e, GetUserName(e.eventAuthor), _syncService)));
                 // Groups by the culture's short date text, so the group Key matches the
@@ -125,7 +125,7 @@ namespace Galtetec.Core.ViewModels.Feed
             {
                 IsBusy = true;
 
-                var users = _users = await _syncService.GetContacts();
+                _users = await _syncService.GetContacts();
                 Models.Feed res;
                 int last = -1;
                 if(Events.Count > 0) {
