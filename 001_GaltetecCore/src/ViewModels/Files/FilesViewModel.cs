@@ -62,7 +62,7 @@ namespace Galtetec.Core.ViewModels.Files
 
 		public async Task RefreshItems(bool showProgress = false)
 		{
-			var rep = Mvx.Resolve<IMvxMessenger>();
+			var messenger = Mvx.Resolve<IMvxMessenger>();
 
 			if (showProgress)
 				IsLoading = true;
