@@ -168,9 +168,7 @@ namespace Galtetec.Core.ViewModels.Files
 
 		public async Task<string> DoOpenCommand()
 		{
-			var result = await SelectedItem.DoOpenCommand();
-
-			return result;
+			return await SelectedItem.DoOpenCommand();
 		}
 
 		public void Dispose()
