@@ -103,20 +103,20 @@ namespace Galtetec.Core.ViewModels.Tasks
 			}
 			catch (Exception ex)
 			{
-				var rep = Mvx.GetSingleton<IReportService>();
-				if (rep != null)
+				var reportService = Mvx.GetSingleton<IReportService>();
+				if (reportService != null)
 				{
-					string st = "";
+					string initMe = "";
 					try
 					{
-						var sh = Mvx.GetSingleton<ISharedPreferenceManager>();
-						if (sh != null)
-							st = sh.ReadString("initMe");
+						var sharedPreferenceManager = Mvx.GetSingleton<ISharedPreferenceManager>();
+						if (sharedPreferenceManager != null)
+							initMe = sharedPreferenceManager.ReadString("initMe");
 					}
 					catch
 					{ }
 
-					rep.SendReport(ex.Message + "\nStackTrace:" + ex.StackTrace + "\ninitMe=" + st, "");
+					reportService.SendReport(ex.Message + "\nStackTrace:" + ex.StackTrace + "\ninitMe=" + initMe, "");
 				}
 
 			}
