@@ -30,8 +30,8 @@ namespace Galtetec.Core.ViewModels.Tasks
 			var data = await _syncService.GetTaskById(_id);
 			// The task goes through a JSON round trip, so edits work on a separate copy and leave
 			// the object returned by the sync service unchanged until saved.
-			var str = JsonConvert.SerializeObject(data);
-			TaskEventData = JsonConvert.DeserializeObject<TaskEventData>(str);
+			var json = JsonConvert.SerializeObject(data);
+			TaskEventData = JsonConvert.DeserializeObject<TaskEventData>(json);
 
 			Subclauses = new ObservableCollection<SubclauseViewModel>(TaskEventData.subclauses.Select(s => { return new SubclauseViewModel(s, this); }));
 
