@@ -166,7 +166,7 @@ namespace Galtetec.Core.ViewModels.Contacts
 					// by group. A task counts as new if any assignee still has it new. It counts
 					// as pending or work only if no assignee has it new and at least one is in
 					// work. It counts as completed only if no assignee has it new or in work.
-					var tasksData = (connect.Query<GroupData>(@"select taskeventdata.id, taskeventdata.friend_group_id, taskuser.status, taskeventdata.notifications_sTask, taskeventdata.notifications_sComment, taskeventdata.time_activityTime, taskeventdata.time_begin from taskeventdata
+					var tasksByGroup = (connect.Query<GroupData>(@"select taskeventdata.id, taskeventdata.friend_group_id, taskuser.status, taskeventdata.notifications_sTask, taskeventdata.notifications_sComment, taskeventdata.time_activityTime, taskeventdata.time_begin from taskeventdata
 					join taskuser on taskeventdata.id = taskuser.taskid where taskeventdata.scheduler = ? and taskeventdata.friend_group_id IS NOT NULL and taskeventdata.friend_group_id <> """"", GaltetecSingletone.Profile.id))
 						                    .GroupBy(g => g.id)
 						                    .Select(g => new
@@ -221,18 +221,18 @@ namespace Galtetec.Core.ViewModels.Contacts
 						{
 							var wrapper = new GroupWrapper(group, this);
 
-							var contactTasks = tasksData.FirstOrDefault(c => c.friend_group_id == group.id);
-							if (contactTasks != null)
+							var groupTasks = tasksByGroup.FirstOrDefault(c => c.friend_group_id == group.id);
+							if (groupTasks != null)
 							{
 								// Overwrites the group's activityTime with the latest task
 								// activity so groups sort alongside contacts by recent work.
 								// Groups with no tasks keep their stored value.
-								wrapper.Contact.activityTime = contactTasks.activityTime.ToString();
-							    wrapper.NotificationsCounter = contactTasks.notifications;
-							    wrapper.NewTasksCount = contactTasks.newTasks;
-							    wrapper.PendingTasksCount = contactTasks.pending;
-							    wrapper.WorkTasksCount = contactTasks.work;
-							    wrapper.CompletedTasksCount = contactTasks.completed;
+								wrapper.Contact.activityTime = groupTasks.activityTime.ToString();
+							    wrapper.NotificationsCounter = groupTasks.notifications;
+							    wrapper.NewTasksCount = groupTasks.newTasks;
+							    wrapper.PendingTasksCount = groupTasks.pending;
+							    wrapper.WorkTasksCount = groupTasks.work;
+							    wrapper.CompletedTasksCount = groupTasks.completed;
 							}
 
 							items.Add(wrapper);
@@ -327,9 +327,9 @@ namespace Galtetec.Core.ViewModels.Contacts
 
 			// Matches by reference, so the same Contact instance held by a wrapper must be passed.
 			// SingleOrDefault throws if two wrappers share it.
-			var profile = Contacts.SingleOrDefault(t => t.Contact == contact);
-			if (profile != null)
-				Contacts.Remove(profile);
+			var wrapper = Contacts.SingleOrDefault(t => t.Contact == contact);
+			if (wrapper != null)
+				Contacts.Remove(wrapper);
 			UpdateGroupedList();
 
 			await _syncService.DeleteContact(contact);
@@ -342,9 +342,9 @@ namespace Galtetec.Core.ViewModels.Contacts
 			var addEvent = ApproveContactPostEvent.CreateAddContactPostEvent(addEventData);
 			await _syncService.AddEvent(new PostData { @event = addEvent, token = GaltetecSingletone.Token});
 
-			var profile = Contacts.SingleOrDefault(t => t.Contact == contact);
-			if (profile != null)
-				(profile.Contact as Contact).request = RequestType.None;
+			var wrapper = Contacts.SingleOrDefault(t => t.Contact == contact);
+			if (wrapper != null)
+				(wrapper.Contact as Contact).request = RequestType.None;
 
 			// Changing request alone does not regroup the list. Only the Contacts property change
 			// is raised here.
@@ -450,9 +450,9 @@ namespace Galtetec.Core.ViewModels.Contacts
 				var removeEvent = PostGroupEvent.CreateDeleteGroupPostEvent(removeEventData);
 				await _syncService.AddEvent(new PostData { @event = removeEvent, token = GaltetecSingletone.Token });
 
-				var profile = Contacts.SingleOrDefault(t => t.Contact.id == group.id);
-				if (profile != null)
-					Contacts.Remove(profile);
+				var wrapper = Contacts.SingleOrDefault(t => t.Contact.id == group.id);
+				if (wrapper != null)
+					Contacts.Remove(wrapper);
 				UpdateGroupedList();
 
 				await _syncService.DeleteGroup(group);

@@ -155,10 +155,10 @@ namespace Galtetec.Core.ViewModels.Contacts
         /// </summary>
         public SelectUsersViewModel()
         {
-            var _messenger = Mvx.Resolve<IMvxMessenger>();
+            var messenger = Mvx.Resolve<IMvxMessenger>();
 
-            _synchronizedSubscriptionToken = _messenger.Subscribe<SynchronizedMessage>(Syncronized);
-            _collectionChangeSubscriptionToken = _messenger.Subscribe<ContactsCollectionChangedMessage>(CollectionChanged);
+            _synchronizedSubscriptionToken = messenger.Subscribe<SynchronizedMessage>(Syncronized);
+            _collectionChangeSubscriptionToken = messenger.Subscribe<ContactsCollectionChangedMessage>(CollectionChanged);
 
         }
 
@@ -217,11 +217,11 @@ namespace Galtetec.Core.ViewModels.Contacts
 
             RaisePropertyChanged(() => Title);
 
-            var listOfCountries = await connection.Table<Contact>().OrderBy<string>(c => c.Name).ToListAsync();
+            var contacts = await connection.Table<Contact>().OrderBy<string>(c => c.Name).ToListAsync();
 
             // Sections are sorted by the first letter, e.g. "Anna" and "Alex" share section "A"; a
             // contact with no name goes to section "".
-            GroupedList = listOfCountries.GroupBy<Contact, string>(c => string.IsNullOrEmpty(c.Name) ? "" : c.Name[0].ToString()).Select(g =>
+            GroupedList = contacts.GroupBy<Contact, string>(c => string.IsNullOrEmpty(c.Name) ? "" : c.Name[0].ToString()).Select(g =>
             {
                 return new SelectableUsersGroup(g.Key.ToString(), g.Select(c =>
                 {
@@ -232,7 +232,7 @@ namespace Galtetec.Core.ViewModels.Contacts
 
             // A second, ungrouped set of rows is built; GroupedList and Contacts hold separate
             // wrappers, so their selections are independent.
-            Contacts = listOfCountries.Select(c =>
+            Contacts = contacts.Select(c =>
             {
                 return new SelectableContact(c, Group.contacts.Any(u => u.id == c.id), this);
             }).ToList();
@@ -302,34 +302,34 @@ namespace Galtetec.Core.ViewModels.Contacts
 
             var platform = Mvx.Resolve<IDeviceInfoService>();
 
-            List<string> _ids = new List<string>();
+            List<string> ids = new List<string>();
 
             // iOS binds the sectioned list, other platforms the flat one, so the selection is read
             // from whichever the view used.
             if (platform.GetPlatform() == "ios")
             {
-                _ids = GroupedList.SelectMany(g => g.Where(c => c.Selected).Select(c => c.Id)).ToList();
+                ids = GroupedList.SelectMany(g => g.Where(c => c.Selected).Select(c => c.Id)).ToList();
 
                 Group.contacts = GroupedList.SelectMany(g => g.Where(c => c.Selected).Select(c => c.Contact)).ToList();
             }
             else
             {
-                _ids = Contacts.Where(c => c.Selected).Select(c => c.Id).ToList();
+                ids = Contacts.Where(c => c.Selected).Select(c => c.Id).ToList();
 
                 Group.contacts = Contacts.Where(c => c.Selected).Select(c => c.Contact).ToList();
             }
 
             // The event carries the full member id list rather than a diff.
-            PostGroupEvent _event = PostGroupEvent.CreateModifyroupPostEvent(new GroupEventData()
+            PostGroupEvent groupEvent = PostGroupEvent.CreateModifyroupPostEvent(new GroupEventData()
             {
                 title = Group.title,
                 id = Group.id,
-                users = _ids
+                users = ids
             });
 
             var syncService = Mvx.Resolve<ISyncService>();
 
-            await syncService.AddEvent(new PostData() { @event = _event, token = GaltetecSingletone.Token });
+            await syncService.AddEvent(new PostData() { @event = groupEvent, token = GaltetecSingletone.Token });
 
             // Unix timestamp of the save, stored as text.
             Group.activityTime = GaltetecUtils.ConvertToUnixTimestamp(DateTime.UtcNow).ToString();
