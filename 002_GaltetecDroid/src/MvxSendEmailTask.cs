@@ -13,11 +13,11 @@ namespace Galtetec.Droid
         {
             // A mailto URI with ActionSendto limits the choice to e-mail apps; email becomes the
             // recipient.
-            var email1 = new Intent(Intent.ActionSendto); var uri = Uri.FromParts("mailto", email, null);
+            var intent = new Intent(Intent.ActionSendto); var uri = Uri.FromParts("mailto", email, null);
 
-            email1.SetData(uri);
+            intent.SetData(uri);
             
-            this.StartActivity(email1);
+            this.StartActivity(intent);
         }
     }
 }
