@@ -52,8 +52,7 @@ namespace Galtetec.Droid.Helpers
 
         protected override Intent CreateIntentForRequest(MvxViewModelRequest request)
         {
-            var cp = base.CreateIntentForRequest(request);
-            return cp;
+            return base.CreateIntentForRequest(request);
         }
 
         public void Register(Type viewModelType, IFragmentHost host)
