@@ -13,7 +13,7 @@ namespace Galtetec.Droid.Helpers
     /// </summary>
     public class CustomPresenter : MvxFragmentsPresenter, ICustomPresenter
     {
-        private Dictionary<Type, IFragmentHost> _dictionary = new Dictionary<Type, IFragmentHost>();
+        private Dictionary<Type, IFragmentHost> _hosts = new Dictionary<Type, IFragmentHost>();
 
         public CustomPresenter(IEnumerable<Assembly> AndroidViewAssemblies) : base(AndroidViewAssemblies)
         {
@@ -24,7 +24,7 @@ namespace Galtetec.Droid.Helpers
             IFragmentHost host;
             // A registered host that returns false from Show falls through to the default
             // handling.
-            if (_dictionary.TryGetValue(request.ViewModelType, out host) && host.Show(request))
+            if (_hosts.TryGetValue(request.ViewModelType, out host) && host.Show(request))
             {
                 return;
             }
@@ -34,7 +34,7 @@ namespace Galtetec.Droid.Helpers
         protected override void ShowFragment(MvxViewModelRequest request)
         {
             IFragmentHost host;
-            if (_dictionary.TryGetValue(request.ViewModelType, out host) && host.Show(request))
+            if (_hosts.TryGetValue(request.ViewModelType, out host) && host.Show(request))
             {
                 return;
             }
@@ -58,7 +58,7 @@ namespace Galtetec.Droid.Helpers
         public void Register(Type viewModelType, IFragmentHost host)
         {
             // Registering the same view model type again replaces the previous host.
-            _dictionary[viewModelType] = host;
+            _hosts[viewModelType] = host;
         }
     }
 }
