@@ -47,8 +47,7 @@ namespace Galtetec.Droid.Controls
                     {
                         // GetIdentifier returns 0 for an unknown name, and that 0 still replaces
                         // the fallback.
-                        var resId = Resources.GetIdentifier(value, "drawable", Context.PackageName);
-                        _defaultSource = resId;
+                        _defaultSource = Resources.GetIdentifier(value, "drawable", Context.PackageName);
                     }
                     catch (Exception ex)
                     {
