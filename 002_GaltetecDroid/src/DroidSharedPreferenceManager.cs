@@ -26,8 +26,7 @@ namespace Galtetec.Droid
         public bool KeyExists(string key) {
             lock (_locker) {
                 var pref   = GetDefaultSharedPreferences(_applicationContext);
-                var result = pref.Contains(key);
-                return result;
+                return pref.Contains(key);
             }
         }
 
@@ -39,9 +38,7 @@ namespace Galtetec.Droid
             lock (_locker)
             {
                 var pref = GetDefaultSharedPreferences(_applicationContext);
-                var result = pref.GetString(key, defaultValue);
-
-                return result;
+                return pref.GetString(key, defaultValue);
             }
         }
 
@@ -60,9 +57,7 @@ namespace Galtetec.Droid
         public int ReadInt(string key) {
             lock (_locker) {
                 var pref   = GetDefaultSharedPreferences(_applicationContext);
-                var result = pref.GetInt(key, 0);
-
-                return result;
+                return pref.GetInt(key, 0);
             }
         }
 
@@ -81,8 +76,7 @@ namespace Galtetec.Droid
         public bool ReadBool(string key) {
             lock (_locker) {
                 var pref   = GetDefaultSharedPreferences(_applicationContext);
-                var result = pref.GetBoolean(key, false);
-                return result;
+                return pref.GetBoolean(key, false);
             }
         }
 
@@ -133,9 +127,7 @@ namespace Galtetec.Droid
             lock (_locker)
             {
                 var pref = GetDefaultSharedPreferences(_applicationContext);
-                var result = pref.GetString(key, null);
-
-                return result;
+                return pref.GetString(key, null);
             }
         }
     }
