@@ -26,8 +26,7 @@ namespace Galtetec.Droid
         public bool KeyExists(string key) {
             lock (_locker) {
                 var pref   = PreferenceManager.GetDefaultSharedPreferences(_applicationContext);
-                var result = pref.Contains(key);
-                return result;
+                return pref.Contains(key);
             }
         }
 
@@ -35,9 +34,7 @@ namespace Galtetec.Droid
             lock (_locker) {
                 var    pref   = PreferenceManager.GetDefaultSharedPreferences(_applicationContext);
                 // A missing key returns null.
-                var    result = pref.GetString(key, null);
-
-                return result;
+                return pref.GetString(key, null);
             }
         }
 
@@ -57,9 +54,7 @@ namespace Galtetec.Droid
                 var pref   = PreferenceManager.GetDefaultSharedPreferences(_applicationContext);
                 // A missing key reads as 0, the same result as a stored 0. Use KeyExists to tell
                 // them apart.
-                var result = pref.GetInt(key, 0);
-
-                return result;
+                return pref.GetInt(key, 0);
             }
         }
 
@@ -76,8 +71,7 @@ namespace Galtetec.Droid
             lock (_locker) {
                 var pref   = PreferenceManager.GetDefaultSharedPreferences(_applicationContext);
                 // A missing key reads as false, the same result as a stored false.
-                var result = pref.GetBoolean(key, false);
-                return result;
+                return pref.GetBoolean(key, false);
             }
         }
 
