@@ -41,7 +41,7 @@ namespace Galtetec.Droid
                 await syncService.SetAlarms();
 
                 var request = MvxViewModelRequest<HomeViewModel>.GetDefaultRequest();
-                var message = intent.GetStringExtra("AlarmType");
+                var alarmType = intent.GetStringExtra("AlarmType");
 
                 var translator = Mvx.Resolve<IMvxAndroidViewModelRequestTranslator>();
 
@@ -51,7 +51,7 @@ namespace Galtetec.Droid
 
                 var notificationID = 0;
 
-                if (!string.IsNullOrEmpty(message) && message == "DailyReport")
+                if (!string.IsNullOrEmpty(alarmType) && alarmType == "DailyReport")
                 {
                     Intent activityIntent = translator.GetIntentFor(request);
 
