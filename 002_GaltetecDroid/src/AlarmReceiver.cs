@@ -87,7 +87,7 @@ namespace Galtetec.Droid
                      // refreshes its extras.
                      var pendingIntent = PendingIntent.GetActivity(context, -1, activityIntent, PendingIntentFlags.UpdateCurrent);
             
-                    var notification = new Notification(17301647, messageTitle);
+                    var notification = new Notification(Android.Resource.Drawable.SymActionEmail, messageTitle);
                     notification.Flags = NotificationFlags.ShowLights | NotificationFlags.AutoCancel;
                     notification.Sound = RingtoneManager.GetDefaultUri(RingtoneType.Notification);
                     notification.Icon = Resource.Drawable.galtetec_transparent;
