@@ -33,11 +33,11 @@ namespace Galtetec.Droid
             base.OnViewModelSet();
             SetContentView (Resource.Layout.View_Login);
 
-            var listener = FindViewById<TextView>(Resource.Id.tvCountry);
-            listener.Click += TvOnClick;
+            var tvCountry = FindViewById<TextView>(Resource.Id.tvCountry);
+            tvCountry.Click += TvOnClick;
             // Focusing the country field opens the selector just as a click does, so reaching it
             // by keyboard still triggers selection.
-            listener.FocusChange += TvOnFocusChange;
+            tvCountry.FocusChange += TvOnFocusChange;
 
             _tvAgreement = FindViewById<TextView>(Resource.Id.tvAgreement);
             _tvAgreement.MovementMethod = Android.Text.Method.LinkMovementMethod.Instance;
