@@ -98,11 +98,11 @@ namespace Galtetec.Droid
             // Country notification.
             UpdateCountry ();
 
-            var v = (View) FindViewById<EditText>(Resource.Id.etPhone);
+            var etPhone = FindViewById<EditText>(Resource.Id.etPhone);
             // Clearing focus and then requesting it again puts focus on the phone field rather
             // than the country field, which would open the selector.
-            v.ClearFocus();
-            v.RequestFocus();
+            etPhone.ClearFocus();
+            etPhone.RequestFocus();
         }
 
         void TvOnFocusChange(object sender, View.FocusChangeEventArgs focusChangeEventArgs) {
