@@ -60,7 +60,6 @@ namespace Galtetec.Droid.Helpers
                     bitmap.Height, Bitmap.Config.Argb8888);
             Canvas canvas = new Canvas(output);
 
-            var color = Android.Graphics.Color.Red;
             var paint = new Paint();
             var rect = new Rect(0, 0, bitmap.Width, bitmap.Height);
             var rectF = new RectF(rect);
@@ -68,7 +67,7 @@ namespace Galtetec.Droid.Helpers
             paint.AntiAlias = true;
             // Start fully transparent so pixels outside the oval stay clear.
             canvas.DrawARGB(0, 0, 0, 0);
-            paint.Color = color;
+            paint.Color = Android.Graphics.Color.Red;
             canvas.DrawOval(rectF, paint);
 
             // SrcIn keeps source pixels only where the oval is opaque, so the red never shows. The
