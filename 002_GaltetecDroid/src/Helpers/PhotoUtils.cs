@@ -93,15 +93,15 @@ namespace Galtetec.Droid.Helpers
                 if (string.IsNullOrEmpty(avatar))
                     return null;
              
-                var file = new Java.IO.File(context.FilesDir, "Avatars");
-                if (!file.Exists())
+                var avatarsDir = new Java.IO.File(context.FilesDir, "Avatars");
+                if (!avatarsDir.Exists())
                 {
-                    file.Mkdirs();
+                    avatarsDir.Mkdirs();
                 }
 
                 // A .nomedia file keeps the media scanner from listing the cached avatars in the
                 // gallery.
-                var nomedia = new Java.IO.File(file.Path, ".nomedia");
+                var nomedia = new Java.IO.File(avatarsDir.Path, ".nomedia");
                 if(!nomedia.Exists())
                 {
                     nomedia.CreateNewFile();
@@ -110,19 +110,19 @@ namespace Galtetec.Droid.Helpers
                 // The cache key is the last path segment, e.g. "/users/7/a.png" is stored as
                 // "a.png". Paths with the same file name share one file.
                 var fileName = System.IO.Path.GetFileName(avatar);
-                var localFile = System.IO.Path.Combine(file.Path, fileName);
+                var localFile = System.IO.Path.Combine(avatarsDir.Path, fileName);
 
                 var jFile = new Java.IO.File(localFile);
                 if(!jFile.Exists())
                 {
                     using (var httpClient = new HttpClient())
                     {                       
-                        var cancellationToken = new System.Threading.CancellationTokenSource();
+                        var cancellationTokenSource = new System.Threading.CancellationTokenSource();
                         // The avatar path is appended directly, so it is expected to start with
                         // '/'.
                         using (var request = new HttpRequestMessage(HttpMethod.Get, "https://server.example/api" + avatar))
                         {
-                            var response = await httpClient.SendAsync(request, cancellationToken.Token);
+                            var response = await httpClient.SendAsync(request, cancellationTokenSource.Token);
                             // An error answer is not cached as the avatar.
                             response.EnsureSuccessStatusCode();
                             try
