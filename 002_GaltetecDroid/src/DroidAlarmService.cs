@@ -313,9 +313,9 @@ logService.Log("SetAlarm to " + task.AlarmTime
 			// intent rather than reading it.
 			_reportIntent = PendingIntent.GetBroadcast(_context, -1, intent, 0);
 			DateTime date = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-			var money_check_time = (long) (wakeUpAtTime.ToUniversalTime().Subtract(date).TotalMilliseconds);
+			var triggerTime = (long) (wakeUpAtTime.ToUniversalTime().Subtract(date).TotalMilliseconds);
             int repeat_time = 24 * 60 * 60 * 1000;
-            _alarmManager.SetRepeating(AlarmType.RtcWakeup, money_check_time, repeat_time, _reportIntent);
+            _alarmManager.SetRepeating(AlarmType.RtcWakeup, triggerTime, repeat_time, _reportIntent);
         }
 
         public void CancelReportAlarm()
