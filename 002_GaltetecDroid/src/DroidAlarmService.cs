@@ -57,11 +57,11 @@ namespace Galtetec.Droid
             // only record of them.
             _pendingIntents.Add(pendingIntent);
 
-            DateTime date = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             // AlarmManager expects wall-clock milliseconds since the Unix epoch in UTC. For
             // example, 1970-01-02 00:00 UTC gives 86400000.
             _alarmManager.Set(AlarmType.RtcWakeup,
-                              (long)(wakeUpAtTime.ToUniversalTime().Subtract(date).TotalMilliseconds),
+                              (long)(wakeUpAtTime.ToUniversalTime().Subtract(epoch).TotalMilliseconds),
                               pendingIntent);
 
         }
@@ -312,8 +312,8 @@ logService.Log("SetAlarm to " + task.AlarmTime
 			// The reference is kept in _reportIntent, but CancelReportAlarm rebuilds a matching
 			// intent rather than reading it.
 			_reportIntent = PendingIntent.GetBroadcast(_context, -1, intent, 0);
-			DateTime date = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-			var triggerTime = (long) (wakeUpAtTime.ToUniversalTime().Subtract(date).TotalMilliseconds);
+			DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+			var triggerTime = (long) (wakeUpAtTime.ToUniversalTime().Subtract(epoch).TotalMilliseconds);
             int repeat_time = 24 * 60 * 60 * 1000;
             _alarmManager.SetRepeating(AlarmType.RtcWakeup, triggerTime, repeat_time, _reportIntent);
         }
