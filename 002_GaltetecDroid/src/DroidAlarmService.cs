@@ -161,8 +161,7 @@ logService.Log("SetAlarm to " + GaltetecUtils.UnixTimeStampToDateTime(task.time_
                                 today = today.AddDays(1);
                             }
 
-                            var newTime = new DateTime(today.Year, today.Month, today.Day, task.AlarmTime.Hour, task.AlarmTime.Minute, task.AlarmTime.Second);
-                            task.AlarmTime = newTime;
+                            task.AlarmTime = new DateTime(today.Year, today.Month, today.Day, task.AlarmTime.Hour, task.AlarmTime.Minute, task.AlarmTime.Second);
                             break;
 
                         case Recurrence.Consts.RRULE_WEEKLY:
@@ -243,8 +242,7 @@ logService.Log("SetAlarm to " + task.AlarmTime.AddMinutes(-GaltetecSingletone.Ta
                                     today = today.AddDays(1);
                                 }
 
-                                var newTime = new DateTime(today.Year, today.Month, today.Day, task.AlarmTime.Hour, task.AlarmTime.Minute, task.AlarmTime.Second);
-                                task.AlarmTime = newTime;
+                                task.AlarmTime = new DateTime(today.Year, today.Month, today.Day, task.AlarmTime.Hour, task.AlarmTime.Minute, task.AlarmTime.Second);
                                 break;
 
                             case Recurrence.Consts.RRULE_WEEKLY:
