@@ -172,8 +172,8 @@ logService.Log("SetAlarm to " + GaltetecUtils.UnixTimeStampToDateTime(task.time_
                             }
                             // The day is pushed forward first, so today only counts as the weekday
                             // when the time of day is still ahead.
-                            var week = GaltetecUtils.GetNextWeekday(todayW, task.AlarmTime.DayOfWeek);
-                            task.AlarmTime = new DateTime(week.Year, week.Month, week.Day, task.AlarmTime.Hour, task.AlarmTime.Minute, task.AlarmTime.Second);
+                            var nextWeekday = GaltetecUtils.GetNextWeekday(todayW, task.AlarmTime.DayOfWeek);
+                            task.AlarmTime = new DateTime(nextWeekday.Year, nextWeekday.Month, nextWeekday.Day, task.AlarmTime.Hour, task.AlarmTime.Minute, task.AlarmTime.Second);
                             break;
 
                         case Recurrence.Consts.RRULE_MONTHLY:
@@ -195,14 +195,14 @@ logService.Log("SetAlarm to " + GaltetecUtils.UnixTimeStampToDateTime(task.time_
                             var yearToday = remindNow;
                             // The day is clamped to the month's length, so a stored 29 February
                             // falls on the 28th in a year that is not a leap year.
-                            var year = new DateTime(yearToday.Year, task.AlarmTime.Month, Math.Min(task.AlarmTime.Day, DateTime.DaysInMonth(yearToday.Year, task.AlarmTime.Month)), task.AlarmTime.Hour,
+                            var nextYear = new DateTime(yearToday.Year, task.AlarmTime.Month, Math.Min(task.AlarmTime.Day, DateTime.DaysInMonth(yearToday.Year, task.AlarmTime.Month)), task.AlarmTime.Hour,
                                                     task.AlarmTime.Minute, task.AlarmTime.Second);
-                            if (year < yearToday)
+                            if (nextYear < yearToday)
                             {
-                                year = new DateTime(yearToday.AddYears(1).Year, task.AlarmTime.Month, Math.Min(task.AlarmTime.Day, DateTime.DaysInMonth(yearToday.AddYears(1).Year, task.AlarmTime.Month)), task.AlarmTime.Hour,
+                                nextYear = new DateTime(yearToday.AddYears(1).Year, task.AlarmTime.Month, Math.Min(task.AlarmTime.Day, DateTime.DaysInMonth(yearToday.AddYears(1).Year, task.AlarmTime.Month)), task.AlarmTime.Hour,
                                                     task.AlarmTime.Minute, task.AlarmTime.Second);
                             }
-                            task.AlarmTime = year;
+                            task.AlarmTime = nextYear;
                             break;
                     }
                 }
@@ -251,8 +251,8 @@ logService.Log("SetAlarm to " + task.AlarmTime.AddMinutes(-GaltetecSingletone.Ta
                                 {
                                     todayW = todayW.AddDays(1);
                                 }
-                                var week = GaltetecUtils.GetNextWeekday(todayW, task.AlarmTime.DayOfWeek);
-                                task.AlarmTime = new DateTime(week.Year, week.Month, week.Day, task.AlarmTime.Hour, task.AlarmTime.Minute, task.AlarmTime.Second);
+                                var nextWeekday = GaltetecUtils.GetNextWeekday(todayW, task.AlarmTime.DayOfWeek);
+                                task.AlarmTime = new DateTime(nextWeekday.Year, nextWeekday.Month, nextWeekday.Day, task.AlarmTime.Hour, task.AlarmTime.Minute, task.AlarmTime.Second);
                                 break;
 
                             case Recurrence.Consts.RRULE_MONTHLY:
@@ -269,14 +269,14 @@ logService.Log("SetAlarm to " + task.AlarmTime.AddMinutes(-GaltetecSingletone.Ta
 
                             case Recurrence.Consts.RRULE_YEARLY:
                                 var yearToday = now;
-                                var year = new DateTime(yearToday.Year, task.AlarmTime.Month, Math.Min(task.AlarmTime.Day, DateTime.DaysInMonth(yearToday.Year, task.AlarmTime.Month)), task.AlarmTime.Hour,
+                                var nextYear = new DateTime(yearToday.Year, task.AlarmTime.Month, Math.Min(task.AlarmTime.Day, DateTime.DaysInMonth(yearToday.Year, task.AlarmTime.Month)), task.AlarmTime.Hour,
                                                         task.AlarmTime.Minute, task.AlarmTime.Second);
-                                if (year < yearToday)
+                                if (nextYear < yearToday)
                                 {
-                                    year = new DateTime(yearToday.AddYears(1).Year, task.AlarmTime.Month, Math.Min(task.AlarmTime.Day, DateTime.DaysInMonth(yearToday.AddYears(1).Year, task.AlarmTime.Month)), task.AlarmTime.Hour,
+                                    nextYear = new DateTime(yearToday.AddYears(1).Year, task.AlarmTime.Month, Math.Min(task.AlarmTime.Day, DateTime.DaysInMonth(yearToday.AddYears(1).Year, task.AlarmTime.Month)), task.AlarmTime.Hour,
                                                         task.AlarmTime.Minute, task.AlarmTime.Second);
                                 }
-                                task.AlarmTime = year;
+                                task.AlarmTime = nextYear;
                                 break;
                         }
                     }
