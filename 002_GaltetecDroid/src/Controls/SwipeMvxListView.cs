@@ -200,12 +200,12 @@ namespace Galtetec.Droid.Controls
 							{
 								if (EditedView != null && EditedView == child)
 								{
-									var perform = child.FindViewById(Resource.Id.linearLayoutMain);
+									var mainLayout = child.FindViewById(Resource.Id.linearLayoutMain);
 									child.GetHitRect(rect);
 									// Only the left third of an open row is claimed, e.g. width
 									// 900 gives x 0–299; other touches pass through.
 									rect.Left = 0;
-									rect.Right = perform.Width / 3;
+									rect.Right = mainLayout.Width / 3;
 
 
 									if (rect.Contains(x, y))
@@ -224,9 +224,9 @@ namespace Galtetec.Droid.Controls
 								}
 								else
 								{
-									var linearLayout = child.FindViewById(Resource.Id.linearLayoutMain);
+									var mainLayout = child.FindViewById(Resource.Id.linearLayoutMain);
 									// Rows without linearLayoutMain cannot be swiped.
-									if (linearLayout == null)
+									if (mainLayout == null)
 									{
 										return base.OnInterceptTouchEvent(ev);
 									}
@@ -404,16 +404,16 @@ namespace Galtetec.Droid.Controls
 
 							if (SelectedView1 != null)
 							{
-								var tmp = SelectedView1.FindViewById(Resource.Id.linearLayoutMain);
+								var mainLayout = SelectedView1.FindViewById(Resource.Id.linearLayoutMain);
 								var position = (int)(e.GetX() - _viewX);
 								// A row whose right edge would pass the list's right edge is reset
 								// to 0, so only leftward offsets remain.
-								if (position + tmp.Width > Width)
+								if (position + mainLayout.Width > Width)
 								{
 									position = 0;
 								}
-								var right = position + tmp.Width;
-								tmp.Layout(position, tmp.Top, right, tmp.Bottom);
+								var right = position + mainLayout.Width;
+								mainLayout.Layout(position, mainLayout.Top, right, mainLayout.Bottom);
 								return true;
 							}
 						}
@@ -441,17 +441,17 @@ namespace Galtetec.Droid.Controls
 		{
 			if (EditedView != null)
 			{
-				var perform = EditedView.FindViewById(Resource.Id.linearLayoutMain);
-				var anim = new TranslateAnimation(perform.Left, 0, 0, 0);
+				var mainLayout = EditedView.FindViewById(Resource.Id.linearLayoutMain);
+				var anim = new TranslateAnimation(mainLayout.Left, 0, 0, 0);
 				anim.Duration = 100;
 				// Layout jumps to 0 first; the animation then draws from the old offset back to 0.
-				perform.Layout(0, perform.Top, perform.Width, perform.Bottom);
+				mainLayout.Layout(0, mainLayout.Top, mainLayout.Width, mainLayout.Bottom);
 				_isAnimation = true;
 				anim.AnimationEnd += (object sender, Animation.AnimationEndEventArgs args) =>
 				{
 					_isAnimation = false;
 				};
-				perform.StartAnimation(anim);
+				mainLayout.StartAnimation(anim);
 				EditedView = null;
 			}
 		}
