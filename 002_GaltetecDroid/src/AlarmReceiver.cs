@@ -41,7 +41,7 @@ namespace Galtetec.Droid
                 await syncService.SetAlarms();
 
                 var request = MvxViewModelRequest<HomeViewModel>.GetDefaultRequest();
-                var message = intent.GetStringExtra("AlarmType");
+                var alarmType = intent.GetStringExtra("AlarmType");
 
                 var translator = Mvx.Resolve<IMvxAndroidViewModelRequestTranslator>();
 
@@ -51,7 +51,7 @@ namespace Galtetec.Droid
 
                 var notificationID = 0;
 
-                if (!string.IsNullOrEmpty(message) && message == "DailyReport")
+                if (!string.IsNullOrEmpty(alarmType) && alarmType == "DailyReport")
                 {
                     Intent activityIntent = translator.GetIntentFor(request);
 
@@ -87,7 +87,7 @@ namespace Galtetec.Droid
                      // refreshes its extras.
                      var pendingIntent = PendingIntent.GetActivity(context, -1, activityIntent, PendingIntentFlags.UpdateCurrent);
             
-                    var notification = new Notification(17301647, messageTitle);
+                    var notification = new Notification(Android.Resource.Drawable.SymActionEmail, messageTitle);
                     notification.Flags = NotificationFlags.ShowLights | NotificationFlags.AutoCancel;
                     notification.Sound = RingtoneManager.GetDefaultUri(RingtoneType.Notification);
                     notification.Icon = Resource.Drawable.galtetec_transparent;

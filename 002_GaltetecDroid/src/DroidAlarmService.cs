@@ -57,11 +57,11 @@ namespace Galtetec.Droid
             // only record of them.
             _pendingIntents.Add(pendingIntent);
 
-            DateTime date = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             // AlarmManager expects wall-clock milliseconds since the Unix epoch in UTC. For
             // example, 1970-01-02 00:00 UTC gives 86400000.
             _alarmManager.Set(AlarmType.RtcWakeup,
-                              (long)(wakeUpAtTime.ToUniversalTime().Subtract(date).TotalMilliseconds),
+                              (long)(wakeUpAtTime.ToUniversalTime().Subtract(epoch).TotalMilliseconds),
                               pendingIntent);
 
         }
@@ -161,8 +161,7 @@ logService.Log("SetAlarm to " + GaltetecUtils.UnixTimeStampToDateTime(task.time_
                                 today = today.AddDays(1);
                             }
 
-                            var newTime = new DateTime(today.Year, today.Month, today.Day, task.AlarmTime.Hour, task.AlarmTime.Minute, task.AlarmTime.Second);
-                            task.AlarmTime = newTime;
+                            task.AlarmTime = new DateTime(today.Year, today.Month, today.Day, task.AlarmTime.Hour, task.AlarmTime.Minute, task.AlarmTime.Second);
                             break;
 
                         case Recurrence.Consts.RRULE_WEEKLY:
@@ -173,8 +172,8 @@ logService.Log("SetAlarm to " + GaltetecUtils.UnixTimeStampToDateTime(task.time_
                             }
                             // The day is pushed forward first, so today only counts as the weekday
                             // when the time of day is still ahead.
-                            var week = GaltetecUtils.GetNextWeekday(todayW, task.AlarmTime.DayOfWeek);
-                            task.AlarmTime = new DateTime(week.Year, week.Month, week.Day, task.AlarmTime.Hour, task.AlarmTime.Minute, task.AlarmTime.Second);
+                            var nextWeekday = GaltetecUtils.GetNextWeekday(todayW, task.AlarmTime.DayOfWeek);
+                            task.AlarmTime = new DateTime(nextWeekday.Year, nextWeekday.Month, nextWeekday.Day, task.AlarmTime.Hour, task.AlarmTime.Minute, task.AlarmTime.Second);
                             break;
 
                         case Recurrence.Consts.RRULE_MONTHLY:
@@ -196,14 +195,14 @@ logService.Log("SetAlarm to " + GaltetecUtils.UnixTimeStampToDateTime(task.time_
                             var yearToday = remindNow;
                             // The day is clamped to the month's length, so a stored 29 February
                             // falls on the 28th in a year that is not a leap year.
-                            var year = new DateTime(yearToday.Year, task.AlarmTime.Month, Math.Min(task.AlarmTime.Day, DateTime.DaysInMonth(yearToday.Year, task.AlarmTime.Month)), task.AlarmTime.Hour,
+                            var nextYear = new DateTime(yearToday.Year, task.AlarmTime.Month, Math.Min(task.AlarmTime.Day, DateTime.DaysInMonth(yearToday.Year, task.AlarmTime.Month)), task.AlarmTime.Hour,
                                                     task.AlarmTime.Minute, task.AlarmTime.Second);
-                            if (year < yearToday)
+                            if (nextYear < yearToday)
                             {
-                                year = new DateTime(yearToday.AddYears(1).Year, task.AlarmTime.Month, Math.Min(task.AlarmTime.Day, DateTime.DaysInMonth(yearToday.AddYears(1).Year, task.AlarmTime.Month)), task.AlarmTime.Hour,
+                                nextYear = new DateTime(yearToday.AddYears(1).Year, task.AlarmTime.Month, Math.Min(task.AlarmTime.Day, DateTime.DaysInMonth(yearToday.AddYears(1).Year, task.AlarmTime.Month)), task.AlarmTime.Hour,
                                                     task.AlarmTime.Minute, task.AlarmTime.Second);
                             }
-                            task.AlarmTime = year;
+                            task.AlarmTime = nextYear;
                             break;
                     }
                 }
@@ -243,8 +242,7 @@ logService.Log("SetAlarm to " + task.AlarmTime.AddMinutes(-GaltetecSingletone.Ta
                                     today = today.AddDays(1);
                                 }
 
-                                var newTime = new DateTime(today.Year, today.Month, today.Day, task.AlarmTime.Hour, task.AlarmTime.Minute, task.AlarmTime.Second);
-                                task.AlarmTime = newTime;
+                                task.AlarmTime = new DateTime(today.Year, today.Month, today.Day, task.AlarmTime.Hour, task.AlarmTime.Minute, task.AlarmTime.Second);
                                 break;
 
                             case Recurrence.Consts.RRULE_WEEKLY:
@@ -253,8 +251,8 @@ logService.Log("SetAlarm to " + task.AlarmTime.AddMinutes(-GaltetecSingletone.Ta
                                 {
                                     todayW = todayW.AddDays(1);
                                 }
-                                var week = GaltetecUtils.GetNextWeekday(todayW, task.AlarmTime.DayOfWeek);
-                                task.AlarmTime = new DateTime(week.Year, week.Month, week.Day, task.AlarmTime.Hour, task.AlarmTime.Minute, task.AlarmTime.Second);
+                                var nextWeekday = GaltetecUtils.GetNextWeekday(todayW, task.AlarmTime.DayOfWeek);
+                                task.AlarmTime = new DateTime(nextWeekday.Year, nextWeekday.Month, nextWeekday.Day, task.AlarmTime.Hour, task.AlarmTime.Minute, task.AlarmTime.Second);
                                 break;
 
                             case Recurrence.Consts.RRULE_MONTHLY:
@@ -271,14 +269,14 @@ logService.Log("SetAlarm to " + task.AlarmTime.AddMinutes(-GaltetecSingletone.Ta
 
                             case Recurrence.Consts.RRULE_YEARLY:
                                 var yearToday = now;
-                                var year = new DateTime(yearToday.Year, task.AlarmTime.Month, Math.Min(task.AlarmTime.Day, DateTime.DaysInMonth(yearToday.Year, task.AlarmTime.Month)), task.AlarmTime.Hour,
+                                var nextYear = new DateTime(yearToday.Year, task.AlarmTime.Month, Math.Min(task.AlarmTime.Day, DateTime.DaysInMonth(yearToday.Year, task.AlarmTime.Month)), task.AlarmTime.Hour,
                                                         task.AlarmTime.Minute, task.AlarmTime.Second);
-                                if (year < yearToday)
+                                if (nextYear < yearToday)
                                 {
-                                    year = new DateTime(yearToday.AddYears(1).Year, task.AlarmTime.Month, Math.Min(task.AlarmTime.Day, DateTime.DaysInMonth(yearToday.AddYears(1).Year, task.AlarmTime.Month)), task.AlarmTime.Hour,
+                                    nextYear = new DateTime(yearToday.AddYears(1).Year, task.AlarmTime.Month, Math.Min(task.AlarmTime.Day, DateTime.DaysInMonth(yearToday.AddYears(1).Year, task.AlarmTime.Month)), task.AlarmTime.Hour,
                                                         task.AlarmTime.Minute, task.AlarmTime.Second);
                                 }
-                                task.AlarmTime = year;
+                                task.AlarmTime = nextYear;
                                 break;
                         }
                     }
@@ -312,10 +310,10 @@ logService.Log("SetAlarm to " + task.AlarmTime
 			// The reference is kept in _reportIntent, but CancelReportAlarm rebuilds a matching
 			// intent rather than reading it.
 			_reportIntent = PendingIntent.GetBroadcast(_context, -1, intent, 0);
-			DateTime date = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-			var money_check_time = (long) (wakeUpAtTime.ToUniversalTime().Subtract(date).TotalMilliseconds);
+			DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+			var triggerTime = (long) (wakeUpAtTime.ToUniversalTime().Subtract(epoch).TotalMilliseconds);
             int repeat_time = 24 * 60 * 60 * 1000;
-            _alarmManager.SetRepeating(AlarmType.RtcWakeup, money_check_time, repeat_time, _reportIntent);
+            _alarmManager.SetRepeating(AlarmType.RtcWakeup, triggerTime, repeat_time, _reportIntent);
         }
 
         public void CancelReportAlarm()

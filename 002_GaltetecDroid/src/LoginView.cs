@@ -33,11 +33,11 @@ namespace Galtetec.Droid
             base.OnViewModelSet();
             SetContentView (Resource.Layout.View_Login);
 
-            var listener = FindViewById<TextView>(Resource.Id.tvCountry);
-            listener.Click += TvOnClick;
+            var tvCountry = FindViewById<TextView>(Resource.Id.tvCountry);
+            tvCountry.Click += TvOnClick;
             // Focusing the country field opens the selector just as a click does, so reaching it
             // by keyboard still triggers selection.
-            listener.FocusChange += TvOnFocusChange;
+            tvCountry.FocusChange += TvOnFocusChange;
 
             _tvAgreement = FindViewById<TextView>(Resource.Id.tvAgreement);
             _tvAgreement.MovementMethod = Android.Text.Method.LinkMovementMethod.Instance;
@@ -98,11 +98,11 @@ namespace Galtetec.Droid
             // Country notification.
             UpdateCountry ();
 
-            var v = (View) FindViewById<EditText>(Resource.Id.etPhone);
+            var etPhone = FindViewById<EditText>(Resource.Id.etPhone);
             // Clearing focus and then requesting it again puts focus on the phone field rather
             // than the country field, which would open the selector.
-            v.ClearFocus();
-            v.RequestFocus();
+            etPhone.ClearFocus();
+            etPhone.RequestFocus();
         }
 
         void TvOnFocusChange(object sender, View.FocusChangeEventArgs focusChangeEventArgs) {
