@@ -20,7 +20,7 @@ namespace Galtetec.Droid.Views.Adapters
         protected override View GetView(int position, View convertView, ViewGroup parent, int templateId)
         {
             var view = base.GetView(position, convertView, parent, templateId);
-            ImageView btnReg = view.FindViewById<MvxImageView>(Resource.Id.ivDrawerIcon);
+            ImageView icon = view.FindViewById<MvxImageView>(Resource.Id.ivDrawerIcon);
 
             return view;
         }
