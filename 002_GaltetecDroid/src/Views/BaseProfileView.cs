@@ -20,11 +20,11 @@ namespace Galtetec.Droid.Views
 
 			// Looks up the platform's action bar title view by name. Where the platform has no such
 			// view, the title keeps its default font.
-			int resId2 = Resources.GetIdentifier("action_bar_title", "id", "android");
-			var actionbarText1 = FindViewById<Android.Widget.TextView>(resId2);
+			int actionBarTitleId = Resources.GetIdentifier("action_bar_title", "id", "android");
+			var actionBarTitle = FindViewById<Android.Widget.TextView>(actionBarTitleId);
 
-			var type = Android.Graphics.Typeface.CreateFromAsset(ApplicationContext.Assets, "fonts/RobotoCondensed-Regular.ttf");
-			actionbarText1?.SetTypeface(type, Android.Graphics.TypefaceStyle.Bold);
+			var typeFace = Android.Graphics.Typeface.CreateFromAsset(ApplicationContext.Assets, "fonts/RobotoCondensed-Regular.ttf");
+			actionBarTitle?.SetTypeface(typeFace, Android.Graphics.TypefaceStyle.Bold);
 
 			ActionBar.Title = Resources.GetString(Resource.String.profile);
 			ActionBar.SetIcon(Resource.Drawable.ab_app_icon);

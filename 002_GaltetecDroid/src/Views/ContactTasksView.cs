@@ -43,11 +43,11 @@ namespace Galtetec.Droid.Views
 			ActionBar.SetHomeButtonEnabled(true);
 			FindViewById<ImageView>(Android.Resource.Id.Home)?.SetPadding(10, 0, 5, 0);
 
-		    int resId2 = Resources.GetIdentifier("action_bar_title", "id", "android");
-			var actionbarText1 = FindViewById<TextView>(resId2);
+		    int actionBarTitleId = Resources.GetIdentifier("action_bar_title", "id", "android");
+			var actionBarTitle = FindViewById<TextView>(actionBarTitleId);
 
-			var type = Typeface.CreateFromAsset(ApplicationContext.Assets, "fonts/RobotoCondensed-Regular.ttf");
-			actionbarText1?.SetTypeface(type, TypefaceStyle.Bold);
+			var typeFace = Typeface.CreateFromAsset(ApplicationContext.Assets, "fonts/RobotoCondensed-Regular.ttf");
+			actionBarTitle?.SetTypeface(typeFace, TypefaceStyle.Bold);
 
 			ActionBar.Title = Resources.GetString(Resource.String.tasks_with);
 		    ActionBar.SetIcon(Resource.Drawable.ab_app_icon);

@@ -39,8 +39,8 @@ namespace Galtetec.Droid.Views
 
 			// The platform action-bar title view is looked up by its resource name; where the theme
 			// has no such view, the title keeps its default font.
-			int actionBarTitle = Resources.GetIdentifier("action_bar_title", "id", "android");
-			var textView = FindViewById<TextView>(actionBarTitle);
+			int actionBarTitleId = Resources.GetIdentifier("action_bar_title", "id", "android");
+			var textView = FindViewById<TextView>(actionBarTitleId);
 			Typeface font = Typeface.CreateFromAsset(ApplicationContext.Assets, "fonts/RobotoCondensed-Regular.ttf");
 			textView?.SetTypeface(font, TypefaceStyle.Bold);
 
