@@ -26,11 +26,11 @@ namespace Galtetec.Droid.Views
             base.OnViewModelSet();
             // Only the description field is made multi-line here; the name field keeps its layout
             // settings.
-            var editTextTitle = (TextView)FindViewById<EditText>(Resource.Id.editTextDescription);
-            editTextTitle.SetSingleLine(false);
+            var editTextDescription = (TextView)FindViewById<EditText>(Resource.Id.editTextDescription);
+            editTextDescription.SetSingleLine(false);
             // Multi-line with capitalised sentences; SetSingleLine(false) must come before this or
             // it can reset the input type.
-            editTextTitle.InputType = InputTypes.TextFlagMultiLine | InputTypes.TextFlagCapSentences | InputTypes.ClassText;
+            editTextDescription.InputType = InputTypes.TextFlagMultiLine | InputTypes.TextFlagCapSentences | InputTypes.ClassText;
 
             ActionBar.Title = Resources.GetString(Resource.String.UserNewTaskViewTitle);
             ActionBar.SetDisplayShowHomeEnabled(false);
