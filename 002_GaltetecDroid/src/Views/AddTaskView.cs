@@ -50,11 +50,11 @@ namespace Galtetec.Droid.Views
 			ActionBar.SetDisplayShowHomeEnabled(false);
 			ActionBar.SetDisplayHomeAsUpEnabled(true);
 
-			var textMessageModel = FindViewById<EditText>(Resource.Id.textMessage);
+			var messageView = FindViewById<EditText>(Resource.Id.textMessage);
 			// The message field is optional in the layout, so focus is set only when it exists.
-			if (textMessageModel != null)
+			if (messageView != null)
 			{
-				textMessageModel.RequestFocus();
+				messageView.RequestFocus();
 			}
 		}
 	}

@@ -35,14 +35,14 @@ namespace Galtetec.Droid.Views
 			base.OnViewModelSet();
 
 			// Both casts throw if the layout lacks textMessage or textCompany.
-			TextView tv = (TextView)FindViewById<EditText>(Resource.Id.textMessage);
-			tv.SetSingleLine(false);
+			TextView messageView = (TextView)FindViewById<EditText>(Resource.Id.textMessage);
+			messageView.SetSingleLine(false);
 			// Allows several lines of text and capitalises the first letter of each sentence.
-			tv.InputType = InputTypes.ClassText | InputTypes.TextFlagMultiLine | InputTypes.TextFlagCapSentences;
+			messageView.InputType = InputTypes.ClassText | InputTypes.TextFlagMultiLine | InputTypes.TextFlagCapSentences;
 
-			TextView tv1 = (TextView)FindViewById<EditText>(Resource.Id.textCompany);
-			tv1.SetSingleLine(false);
-			tv1.InputType = InputTypes.ClassText | InputTypes.TextFlagMultiLine | InputTypes.TextFlagCapSentences;
+			TextView companyView = (TextView)FindViewById<EditText>(Resource.Id.textCompany);
+			companyView.SetSingleLine(false);
+			companyView.InputType = InputTypes.ClassText | InputTypes.TextFlagMultiLine | InputTypes.TextFlagCapSentences;
 
 		}
 	}
