@@ -58,10 +58,10 @@ namespace Galtetec.Droid.Views
 		public override void OnAttachedToWindow()
 		{
 			base.OnAttachedToWindow();
-			UpdateDatePicker();
+			UpdateTimePicker();
 		}
 
-		private void UpdateDatePicker()
+		private void UpdateTimePicker()
 		{
 			int minuteIndex = 0;
 			// Reads the platform's internal ids by reflection; it throws if a device does not have
