@@ -104,13 +104,13 @@ namespace Galtetec.Droid.Views.Adapters
         /// </summary>
         protected override async Task<bool> LoadData()
         {
-            var m = (FeedViewModel)BindingContext.DataContext;
+            var viewModel = (FeedViewModel)BindingContext.DataContext;
 
-            if (m != null)
+            if (viewModel != null)
             {
                 try
                 {
-                    return await  m.LoadAndAddEvents();
+                    return await  viewModel.LoadAndAddEvents();
                 }
                 catch (Exception ex)
                 {

@@ -76,11 +76,11 @@ namespace Galtetec.Droid.Views.Adapters
         protected override async Task<bool> LoadData()
         {
             _ListView.IsEdited = false;
-            var m = (TasksViewModel)BindingContext.DataContext;
+            var viewModel = (TasksViewModel)BindingContext.DataContext;
 
-            if (m != null)
+            if (viewModel != null)
             {
-                return await m.LoadAndAddTasks();
+                return await viewModel.LoadAndAddTasks();
             }
             return false;
 
