@@ -33,7 +33,7 @@ namespace Galtetec.Droid.Views.Adapters
             _rotateAnimation = new RotateAnimation (0f, 360f, Dimension.RelativeToSelf, 0.5f, Dimension.RelativeToSelf, 0.5f);
             _rotateAnimation.Duration = 600;
             _rotateAnimation.RepeatMode = RepeatMode.Restart;
-            _rotateAnimation.RepeatCount = -1;
+            _rotateAnimation.RepeatCount = Animation.Infinite;
         }
 
         private void StartProgressAnimation()
