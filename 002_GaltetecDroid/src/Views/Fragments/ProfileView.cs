@@ -30,7 +30,7 @@ namespace Galtetec.Droid.Views.Fragments
       
         /// <summary>
         /// Request codes: the chooser uses PICK_FROM_CAMERA (1) and crop uses CROP_IMAGE (2);
-        /// OnActivityResult matches on those literal values.
+        /// OnActivityResult matches on them.
         /// </summary>
         int SELECT_PHOTO = 1;
         int PIC_CROP = 32;
@@ -126,7 +126,7 @@ namespace Galtetec.Droid.Views.Fragments
 			}
 			switch (requestCode)
 			{
-				case 1: 
+				case PICK_FROM_CAMERA: 
 					Intent intent = new Intent(Activity, typeof(Galtetec.Droid.CropImageUtils.CropImage));
 					intent.PutExtra("aspectX", 1);
 					intent.PutExtra("aspectY", 1);
@@ -139,14 +139,13 @@ namespace Galtetec.Droid.Views.Fragments
 					// the saved file path is sent instead.
 					if (data != null && data.Data != null)
 					{
-						Android.Net.Uri someUri = data.Data;
-						intent.PutExtra("data", someUri);
+						intent.PutExtra("data", data.Data);
 					}
 					else
 						intent.PutExtra("image-path", mImageCaptureUri.Path);
 					StartActivityForResult(intent, CROP_IMAGE);
 					break;
-				case 2:
+				case CROP_IMAGE:
 					// Cropped bitmap from the "data" extra; it is shown, then compressed to JPEG
 					// at quality 100 and uploaded.
 					Bitmap result = (Bitmap)data.Extras.GetParcelable("data");
@@ -156,8 +155,7 @@ namespace Galtetec.Droid.Views.Fragments
 					{
 						var stream = new MemoryStream();
 						result.Compress(Bitmap.CompressFormat.Jpeg, 100, stream);
-						var byteArray = stream.ToArray();
-						viewModel.AvatarBitmap = byteArray;
+						viewModel.AvatarBitmap = stream.ToArray();
 						viewModel.DoPostAvatarCommand();
 					}
 					break;
