@@ -100,7 +100,7 @@ namespace Galtetec.Droid.Views
 
             #region three dots menu
             var ivThreeDotsItem = FindViewById(Resource.Id.actionThreeDotsLayout);
-            var popup = FindViewById(Resource.Id.menuIcon);
+            var menuIcon = FindViewById(Resource.Id.menuIcon);
 
             ivThreeDotsItem.Click += (s, arg) =>
             {
@@ -116,16 +116,16 @@ namespace Galtetec.Droid.Views
                 }
                 else
                 {
-                    var view = new PopupMenu(this, popup);
+                    var popupMenu = new PopupMenu(this, menuIcon);
                     // inflate the menu
-                    view.Inflate(Resource.Menu.menu_add_attachment);
+                    popupMenu.Inflate(Resource.Menu.menu_add_attachment);
 
                     // show the menu
-                    view.Show();
+                    popupMenu.Show();
                     // The handler is attached after Show. This works because MenuItemClick only
                     // fires on a later user tap. A new PopupMenu and handler are created on every
                     // click, so no handler is shared between menus.
-                    view.MenuItemClick += MenuOnMenuItemClick;
+                    popupMenu.MenuItemClick += MenuOnMenuItemClick;
                 }
             };
             #endregion
@@ -357,13 +357,13 @@ namespace Galtetec.Droid.Views
         {
             if (menuItemClickEventArgs.Item.ItemId == Resource.Id.menuAddAttachmentImage)
             {
-                var res = await CheckPermissions(Permission.Camera);
-                if (res)
+                var cameraGranted = await CheckPermissions(Permission.Camera);
+                if (cameraGranted)
                 {
                     // Taking a photo needs both camera and storage permission, asked for one after
                     // the other. Refusing either one aborts without any message.
-                    var status2 = await CheckPermissions(Permission.Storage);
-                    if (status2)
+                    var storageGranted = await CheckPermissions(Permission.Storage);
+                    if (storageGranted)
                     {
                         // A fresh file name for each capture keeps earlier photos from being
                         // overwritten. The field keeps the URI because the camera app writes to it
@@ -402,8 +402,8 @@ namespace Galtetec.Droid.Views
             else
             if (menuItemClickEventArgs.Item.ItemId == Resource.Id.menuAddAttachmentAudio)
             {
-                var res = await CheckPermissions(Permission.Storage);
-                if (res)
+                var storageGranted = await CheckPermissions(Permission.Storage);
+                if (storageGranted)
                 {
                     Intent musicPickerIntent = new Intent("android.intent.action.GET_CONTENT");
                     // The URI passed here is whatever the last photo action left behind, and may
@@ -430,8 +430,8 @@ namespace Galtetec.Droid.Views
             else
             if (menuItemClickEventArgs.Item.ItemId == Resource.Id.menuAddAttachmentVideo)
             {
-                var res = await CheckPermissions(Permission.Storage);
-                if (res)
+                var storageGranted = await CheckPermissions(Permission.Storage);
+                if (storageGranted)
                 {
                     Intent galleryIntent = new Intent();
                     galleryIntent.SetType("video/mp4");
@@ -451,8 +451,8 @@ namespace Galtetec.Droid.Views
             else
             if (menuItemClickEventArgs.Item.ItemId == Resource.Id.menuAddAttachmentFile)
             {
-                var res = await CheckPermissions(Permission.Storage);
-                if (res)
+                var storageGranted = await CheckPermissions(Permission.Storage);
+                if (storageGranted)
                 {
                     Intent textPickerIntent = new Intent();
                     textPickerIntent.SetType("*/*");
@@ -672,7 +672,6 @@ namespace Galtetec.Droid.Views
                 }
                 else
                 {
-                    var cr = ContentResolver;
                     var dataPath = "";
                     // Some camera apps return an Intent with no Data, so the pre-set capture URI
                     // is used instead.
@@ -684,7 +683,7 @@ namespace Galtetec.Droid.Views
                     {
                         // A known MIME type means a content URI that needs resolving. Otherwise,
                         // the URI path is taken to be a plain file path.
-                        if (cr.GetType(data.Data) != null)
+                        if (ContentResolver.GetType(data.Data) != null)
                         {
 
                             dataPath = FileUtils.GetPath(this, data.Data);
@@ -726,8 +725,8 @@ namespace Galtetec.Droid.Views
         /// </summary>
         public override bool OnCreateOptionsMenu(IMenu menu)
         {
-            var vm1 = ViewModel as ILoadingStatus;
-            if (vm1 != null && vm1.IsLoading)
+            var loadingStatus = ViewModel as ILoadingStatus;
+            if (loadingStatus != null && loadingStatus.IsLoading)
             {
                 return base.OnCreateOptionsMenu(menu);
             }
