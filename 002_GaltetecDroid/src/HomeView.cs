@@ -366,7 +366,7 @@ namespace Galtetec.Droid
             {
                 MenuInflater.Inflate(Resource.Menu.add_task, menu);
 
-                var view = ((IMenuItem) menu.FindItem(Resource.Id.action_add_task)).ActionView;
+                var view = menu.FindItem(Resource.Id.action_add_task).ActionView;
                 var textView = view.FindViewById<TextView>(Resource.Id.textAddTask);
                 textView.SetTypeface(TypefaceCache.GetTypeface(), TypefaceStyle.Bold);
 
@@ -450,7 +450,7 @@ namespace Galtetec.Droid
             else if (topMostFragmentType == typeof(ProfileViewModel))
             {
                 MenuInflater.Inflate(Resource.Menu.save_profile, menu);
-                var view = ((IMenuItem) menu.FindItem(Resource.Id.save_profile)).ActionView;
+                var view = menu.FindItem(Resource.Id.save_profile).ActionView;
                 var textView = view.FindViewById<TextView>(Resource.Id.textSaveProfile);
                 textView.SetTypeface(TypefaceCache.GetTypeface(), TypefaceStyle.Bold);
                 view.Click += async (sender, args) =>
@@ -810,7 +810,7 @@ namespace Galtetec.Droid
             Log.Debug("TASKDBG", "_firstFragmentTag = " + _firstFragmentTag);
             // When the first fragment is visible, back closes the activity instead of popping the
             // stack.
-            var topMostFragment = (Android.Support.V4.App.Fragment) this.SupportFragmentManager.FindFragmentByTag(_firstFragmentTag);
+            var topMostFragment = this.SupportFragmentManager.FindFragmentByTag(_firstFragmentTag);
             if (topMostFragment != null && topMostFragment.IsVisible)
             {
                 this.Finish();
@@ -827,7 +827,7 @@ namespace Galtetec.Droid
             if (CurrentFocus == null)
                 return;
             InputMethodManager inputMethodManager = (InputMethodManager)GetSystemService(Context.InputMethodService);
-            inputMethodManager.HideSoftInputFromWindow(CurrentFocus.WindowToken, 0);
+            inputMethodManager.HideSoftInputFromWindow(CurrentFocus.WindowToken, HideSoftInputFlags.None);
             CurrentFocus.ClearFocus();
         }
         public void OnBackStackChanged()
