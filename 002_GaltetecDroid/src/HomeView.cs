@@ -129,9 +129,9 @@ namespace Galtetec.Droid
             // is unavailable.
             try
             {
-                var syncService = Mvx.Resolve<IGaltetecService>();
+                var service = Mvx.Resolve<IGaltetecService>();
                 var timeZone = Java.Util.TimeZone.Default.ID;
-                syncService.SetLastActivity(GaltetecSingletone.Token, timeZone);
+                service.SetLastActivity(GaltetecSingletone.Token, timeZone);
                 // Notifications are cleared whenever the screen comes to the foreground.
                 PushHandlerService.RemoveAllNotifications(this);
             }
@@ -409,7 +409,7 @@ namespace Galtetec.Droid
 
                 view.Click += (sender, args) =>
                 {
-                    String rd = "";
+                    String rawData = "";
                     try
                     {
                         // Marks the tutorial as seen. The popup then offers a choice of address
@@ -417,7 +417,7 @@ namespace Galtetec.Droid
                         _sharedPref.WriteInt("AddContactTutorialShown", 1);
                         if (_sharedPref == null)
                         {
-                            rd += "_sharedPref is NULL";
+                            rawData += "_sharedPref is NULL";
                         }
                         var hint = FindViewById<ImageView>(Resource.Id.AddContactHint);
                         if (hint != null)
@@ -442,7 +442,7 @@ namespace Galtetec.Droid
                             messageInner = e.InnerException.Message;
                             stackTraceInner = e.InnerException.StackTrace;
                         }
-                        reportService.SendReport("actionAddContactTitle.Click\r\n" + e.Message + "\r\nStacktrace:" + e.StackTrace + "\r\nInnerException: " + messageInner + "\r\nInnerException Stacktrace: " + stackTraceInner + "\r\nRawData:" + rd,
+                        reportService.SendReport("actionAddContactTitle.Click\r\n" + e.Message + "\r\nStacktrace:" + e.StackTrace + "\r\nInnerException: " + messageInner + "\r\nInnerException Stacktrace: " + stackTraceInner + "\r\nRawData:" + rawData,
                             ApplicationContext.PackageManager.GetPackageInfo(ApplicationContext.PackageName, 0).VersionName);
                     }
                 };
@@ -457,11 +457,11 @@ namespace Galtetec.Droid
                 {
                     try
                     {
-                        var _inputManager = (InputMethodManager) GetSystemService(Context.InputMethodService);
+                        var inputMethodManager = (InputMethodManager) GetSystemService(Context.InputMethodService);
                         // Closes the keyboard, if a view has focus, before saving so that pending
                         // input is committed and the screen is not covered.
                         if (CurrentFocus != null)
-                            _inputManager.HideSoftInputFromWindow(CurrentFocus.WindowToken, HideSoftInputFlags.None);
+                            inputMethodManager.HideSoftInputFromWindow(CurrentFocus.WindowToken, HideSoftInputFlags.None);
                         await ViewModel.SaveProfile();
                     }
                     catch (Exception e)
@@ -736,7 +736,7 @@ namespace Galtetec.Droid
 
         protected override Dialog OnCreateDialog(int id)
         {
-            var test = Android.Provider.Settings.System.GetString(ContentResolver, Android.Provider.Settings.System.Time1224);
+            var timeFormat = Android.Provider.Settings.System.GetString(ContentResolver, Android.Provider.Settings.System.Time1224);
             bool is24HourFormat = DateFormat.Is24HourFormat(this);
             switch (id)
             {
