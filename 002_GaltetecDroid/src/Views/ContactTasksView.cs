@@ -119,9 +119,9 @@ namespace Galtetec.Droid.Views
 					break;
 				case Resource.Id.add_user_task:
 					{
-						var bindingView = (ViewModel as ContactTasksViewModel);
-						if (bindingView != null)
-							bindingView.AddUserTaskCommand.Execute(null);
+						var vm = (ViewModel as ContactTasksViewModel);
+						if (vm != null)
+							vm.AddUserTaskCommand.Execute(null);
 
 						break;
 					}
