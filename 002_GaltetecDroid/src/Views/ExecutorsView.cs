@@ -122,17 +122,17 @@ namespace Galtetec.Droid.Views
 
 				// Each item may be missing from the inflated menu resource, hence the null checks
 				// before toggling visibility.
-				IMenuItem itemContacts = popup.Menu.FindItem(Resource.Id.contacts);
-				if (itemContacts != null)
-					itemContacts.SetVisible(ViewModel.ShowPeople);
+				IMenuItem popupItem = popup.Menu.FindItem(Resource.Id.contacts);
+				if (popupItem != null)
+					popupItem.SetVisible(ViewModel.ShowPeople);
 
-				itemContacts = popup.Menu.FindItem(Resource.Id.new_tel);
-				if (itemContacts != null)
-					itemContacts.SetVisible(ViewModel.ShowPeople);
+				popupItem = popup.Menu.FindItem(Resource.Id.new_tel);
+				if (popupItem != null)
+					popupItem.SetVisible(ViewModel.ShowPeople);
 
-				itemContacts = popup.Menu.FindItem(Resource.Id.new_group);
-				if (itemContacts != null)
-					itemContacts.SetVisible(ViewModel.ShowGroups);
+				popupItem = popup.Menu.FindItem(Resource.Id.new_group);
+				if (popupItem != null)
+					popupItem.SetVisible(ViewModel.ShowGroups);
 
 				popup.Show();
 				// The handler is attached after Show, but before any item can be tapped, so no
