@@ -61,9 +61,9 @@ namespace Galtetec.Droid.Views.Fragments
 			
             // Tapping the add area only shows an info dialog; the OK button does nothing beyond
             // closing it.
-            var linearLayouteTaskAdd = view.FindViewById<LinearLayout>(Resource.Id.linearLayoutAddContacts);
-			if (linearLayouteTaskAdd!=null)
-				linearLayouteTaskAdd.Click += (object sender, EventArgs args) =>
+            var linearLayoutAdd = view.FindViewById<LinearLayout>(Resource.Id.linearLayoutAddContacts);
+			if (linearLayoutAdd!=null)
+				linearLayoutAdd.Click += (object sender, EventArgs args) =>
 				{
 					var alert = new AlertDialog.Builder(Activity);
 	
