@@ -33,7 +33,7 @@ namespace Galtetec.Droid.Views.Adapters
             _rotateAnimation = new RotateAnimation (0f, 360f, Dimension.RelativeToSelf, 0.5f, Dimension.RelativeToSelf, 0.5f);
             _rotateAnimation.Duration = 600;
             _rotateAnimation.RepeatMode = RepeatMode.Restart;
-            _rotateAnimation.RepeatCount = -1;
+            _rotateAnimation.RepeatCount = Animation.Infinite;
         }
 
         private void StartProgressAnimation()
@@ -104,13 +104,13 @@ namespace Galtetec.Droid.Views.Adapters
         /// </summary>
         protected override async Task<bool> LoadData()
         {
-            var m = (FeedViewModel)BindingContext.DataContext;
+            var viewModel = (FeedViewModel)BindingContext.DataContext;
 
-            if (m != null)
+            if (viewModel != null)
             {
                 try
                 {
-                    return await  m.LoadAndAddEvents();
+                    return await  viewModel.LoadAndAddEvents();
                 }
                 catch (Exception ex)
                 {
