@@ -63,8 +63,7 @@ namespace Galtetec.Core.ViewModels
             // IsLoading stays true if the task is missing, because the method returns early after
             // closing, so gated commands stay disabled.
             IsLoading = true;
-            var task = await _syncService.GetTaskById(_id);
-            TaskEventData = task;
+            TaskEventData = await _syncService.GetTaskById(_id);
 
             if (TaskEventData == null)
             {
@@ -862,8 +861,7 @@ namespace Galtetec.Core.ViewModels
                 }
                 // Copy the on-screen comment list back into the task before the edit event, so the
                 // event carries comments added since loading.
-                var comments = Comments.Select(c => c.CommentObj).ToList();
-                TaskEventData.comments = comments;
+                TaskEventData.comments = Comments.Select(c => c.CommentObj).ToList();
 
                 var taskEvent = PostTaskEvent.CreateEditTaskPostTaskEvent(TaskEventData);
                 await _syncService.AddEvent(new PostData
@@ -1188,8 +1186,7 @@ namespace Galtetec.Core.ViewModels
 
         private void UpdateTaskComments()
         {
-            var comments = Comments.Select(c => c.CommentObj).ToList();
-            TaskEventData.comments = comments;
+            TaskEventData.comments = Comments.Select(c => c.CommentObj).ToList();
         }
 
         private async void NewFileAdded(NewFileMessage newFileMessage)
@@ -1212,8 +1209,7 @@ namespace Galtetec.Core.ViewModels
 
         private void UpdateTaskFiles()
         {
-            var files = Files.Select(c => c.FileObj).ToList();
-            TaskEventData.files = files;
+            TaskEventData.files = Files.Select(c => c.FileObj).ToList();
         }
 
         private async void FileDeleted(FileDeletedMessage message)
