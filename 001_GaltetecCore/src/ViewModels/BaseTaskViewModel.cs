@@ -1056,12 +1056,10 @@ namespace Galtetec.Core.ViewModels
             {
                 // Only the scheduler may change the executor, and only while the task is new,
                 // repeating or in work.
-                var s = (TaskEventData.status == Models.TaskStatus.@new
+                return (TaskEventData.status == Models.TaskStatus.@new
                     || TaskEventData.status == Models.TaskStatus.repeat
                     || TaskEventData.status == Models.TaskStatus.work)
                     && TaskEventData.scheduler == GaltetecSingletone.Profile.id;
-
-                 return s;
             }
         }
 
