@@ -570,9 +570,9 @@ namespace Galtetec.Core.ViewModels
                         FileViewModel vm in new List<FileViewModel>(notifyCollectionChangedEventArgs.OldItems.Cast<FileViewModel>())
                         )
                     {
-                        var temp = vm;
+                        var fileViewModel = vm;
                         // The loop variable is copied before the lambda captures it.
-                        TaskEventData.files.RemoveAll(s => s.id.Equals(temp.Id));
+                        TaskEventData.files.RemoveAll(s => s.id.Equals(fileViewModel.Id));
                     }
                     break;
                 }
@@ -912,18 +912,18 @@ namespace Galtetec.Core.ViewModels
             {
                 case NotifyCollectionChangedAction.Add:
                     {
-                        foreach (CommentViewModel qvm in new List<CommentViewModel>(e.NewItems.Cast<CommentViewModel>()))
+                        foreach (CommentViewModel vm in new List<CommentViewModel>(e.NewItems.Cast<CommentViewModel>()))
                         {
-                            TaskEventData.comments.Add(qvm.CommentObj);
+                            TaskEventData.comments.Add(vm.CommentObj);
                         }
                         break;
                     }
                 case NotifyCollectionChangedAction.Remove:
                     {
-                        foreach (CommentViewModel qvm in new List<CommentViewModel>(e.OldItems.Cast<CommentViewModel>()))
+                        foreach (CommentViewModel vm in new List<CommentViewModel>(e.OldItems.Cast<CommentViewModel>()))
                         {
-                            var sub = qvm;
-                            TaskEventData.comments.RemoveAll(s => s.id.Equals(sub.Id));
+                            var commentViewModel = vm;
+                            TaskEventData.comments.RemoveAll(s => s.id.Equals(commentViewModel.Id));
                         }
                         break;
                     }
@@ -948,18 +948,18 @@ namespace Galtetec.Core.ViewModels
             {
                 case NotifyCollectionChangedAction.Add:
                     {
-                        foreach (SubclauseViewModel qvm in new List<SubclauseViewModel>(e.NewItems.Cast<SubclauseViewModel>()))
+                        foreach (SubclauseViewModel vm in new List<SubclauseViewModel>(e.NewItems.Cast<SubclauseViewModel>()))
                         {
-                            TaskEventData.subclauses.Add(qvm.SubClausesObj);
+                            TaskEventData.subclauses.Add(vm.SubClausesObj);
                         }
                         break;
                     }
                 case NotifyCollectionChangedAction.Remove:
                     {
-                        foreach (SubclauseViewModel qvm in new List<SubclauseViewModel>(e.OldItems.Cast<SubclauseViewModel>()))
+                        foreach (SubclauseViewModel vm in new List<SubclauseViewModel>(e.OldItems.Cast<SubclauseViewModel>()))
                         {
-                            var sub = qvm;
-                            TaskEventData.subclauses.RemoveAll(s => s.id.Equals(sub.Id));
+                            var subclauseViewModel = vm;
+                            TaskEventData.subclauses.RemoveAll(s => s.id.Equals(subclauseViewModel.Id));
                         }
                         break;
                     }
