@@ -587,28 +587,28 @@ namespace Galtetec.Core.ViewModels
         /// </summary>
         public virtual void FindSections()
         {
-            var first = MyTasks.FirstOrDefault(p => p.SectionType == SectionType.New);
-            if (first != null)
+            var newTask = MyTasks.FirstOrDefault(p => p.SectionType == SectionType.New);
+            if (newTask != null)
             {
-                first.SectionText = Strings.Incoming;
+                newTask.SectionText = Strings.Incoming;
             }
 
-            var second = MyTasks.FirstOrDefault(p => p.SectionType == SectionType.InWork);
-            if (second != null)
+            var inWorkTask = MyTasks.FirstOrDefault(p => p.SectionType == SectionType.InWork);
+            if (inWorkTask != null)
             {
-                second.SectionText = Strings.Active;
+                inWorkTask.SectionText = Strings.Active;
             }
 
-            var third = MyTasks.FirstOrDefault(p => p.SectionType == SectionType.Periodic);
-            if (third != null)
+            var periodicTask = MyTasks.FirstOrDefault(p => p.SectionType == SectionType.Periodic);
+            if (periodicTask != null)
             {
-                third.SectionText = Strings.Periodic;
+                periodicTask.SectionText = Strings.Periodic;
             }
 
-            var four = MyTasks.FirstOrDefault(p => p.SectionType == SectionType.Completed);
-            if (four != null)
+            var completedTask = MyTasks.FirstOrDefault(p => p.SectionType == SectionType.Completed);
+            if (completedTask != null)
             {
-                four.SectionText = Strings.Completed;
+                completedTask.SectionText = Strings.Completed;
             }
 
         }
