@@ -493,23 +493,23 @@ namespace Galtetec.Core.ViewModels
                 GroupedList.Add(new TasksGroup(Strings.Periodic, viewmodelPeriodicTasks));
             }
 
-            var viewmodel = compTasks.ToList().Select(s => new TaskWrapper(s, this, GetUserName(s.scheduler)
+            var viewmodelCompleted = compTasks.ToList().Select(s => new TaskWrapper(s, this, GetUserName(s.scheduler)
                             , s.users == null || s.users.All(u => u.status == TaskStatus.compl) ? TaskStatus.compl : TaskStatus.disapprove)).ToList();
 
             // The load-archive row is a placeholder with an empty task, shown only while more
             // tasks exist than are loaded. Taps on it are handled in DoEditCommand.
             if (!IsArchiveVisible && _allTasksCount > _tasks.Count)
             {
-                viewmodel.Add(new TaskWrapper(new TaskEventData(), this, "", TaskStatus.work) { IsLoadArchiveButton = true }); 
+                viewmodelCompleted.Add(new TaskWrapper(new TaskEventData(), this, "", TaskStatus.work) { IsLoadArchiveButton = true }); 
             }
 
             if (IsArchiveVisible)
             {
-                viewmodel.Add(new TaskWrapper(new TaskEventData(), this, "", TaskStatus.work) { IsHideArchiveButton = true });
+                viewmodelCompleted.Add(new TaskWrapper(new TaskEventData(), this, "", TaskStatus.work) { IsHideArchiveButton = true });
             }
 
-            if (viewmodel.Count > 0)
-                GroupedList.Add(new TasksGroup(Strings.Completed, viewmodel));
+            if (viewmodelCompleted.Count > 0)
+                GroupedList.Add(new TasksGroup(Strings.Completed, viewmodelCompleted));
 
             RaisePropertyChanged(() => GroupedList);
 
@@ -518,7 +518,7 @@ namespace Galtetec.Core.ViewModels
             var tasks = viewmodelNew;
             tasks.AddRange(viewmodelActive);
             tasks.AddRange(viewmodelPeriodicTasks);
-            tasks.AddRange(viewmodel);
+            tasks.AddRange(viewmodelCompleted);
 
             MyTasks = new ObservableCollection<TaskWrapper>(tasks);
             FindSections();
