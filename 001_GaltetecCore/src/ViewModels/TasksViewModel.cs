@@ -535,12 +535,10 @@ namespace Galtetec.Core.ViewModels
         {
             try
             {
-                var counter =
+                NotificationsCounter =
                     MyTasks.Count(t =>
                                   t.TaskEventData.scheduler == GaltetecSingletone.Profile.id && t.TaskEventData.notifications_sTask ||
                                   t.TaskEventData.scheduler == GaltetecSingletone.Profile.id && t.TaskEventData.notifications_sComment);
-
-                NotificationsCounter = counter;
             }
             catch (Exception e)
             {
