@@ -769,12 +769,12 @@ namespace Galtetec.Core.ViewModels
             {
                 return Strings.Me;
             }
-            var c = _users.SingleOrDefault(u => u.id.Equals(userId));
-            if (c == null)
+            var contact = _users.SingleOrDefault(u => u.id.Equals(userId));
+            if (contact == null)
             {
                 return "";
             }
-            return c.Name;
+            return contact.Name;
         }
 
         private IMvxCommand _okCommand;

@@ -565,8 +565,8 @@ namespace Galtetec.Core.ViewModels
 
             // SingleOrDefault throws if two contacts share an id. An unknown scheduler yields an
             // empty name.
-            Contact p = _users.SingleOrDefault(u => u.id.Equals(scheduler));
-            return p == null ? "" : p.Name;
+            Contact contact = _users.SingleOrDefault(u => u.id.Equals(scheduler));
+            return contact == null ? "" : contact.Name;
         }
 
         private void ClearSections()
