@@ -691,10 +691,10 @@ namespace Galtetec.Core.ViewModels
         /// </summary>
         public async void DoDeleteOrRejectCommand(TaskEventData task)
         {
-            var ftask = _tasks.FirstOrDefault(t => t.id == task.id);
-            if (ftask != null)
+            var loadedTask = _tasks.FirstOrDefault(t => t.id == task.id);
+            if (loadedTask != null)
             {
-                _tasks.Remove(ftask);
+                _tasks.Remove(loadedTask);
             }
             RefreshItems();
             task.time_activityTime = DateTime.UtcNow.ConvertToUnixTimestamp();
