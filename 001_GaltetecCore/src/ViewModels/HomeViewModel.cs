@@ -574,18 +574,18 @@ namespace Galtetec.Core.ViewModels
         /// </summary>
         public static async Task SubmitProfile()
         {
-            var _syncService = Resolve<ISyncService>();
+            var syncService = Resolve<ISyncService>();
             PostProfileEvent ev = PostProfileEvent.CreateEditProfilePostEvent(GaltetecSingletone.Profile);
             ev.eventData.token = "";
             ev.eventData.id = GaltetecSingletone.Profile.id;
             ev.eventData.phone = GaltetecSingletone.Profile.phone;
 
-            ev.eventParticipants = (await _syncService.GetContacts()).Select(c => c.id).ToList();
+            ev.eventParticipants = (await syncService.GetContacts()).Select(c => c.id).ToList();
             ev.eventParticipants.Add(GaltetecSingletone.Profile.id);
 
-            await _syncService.AddEvent(new PostData() {@event = ev, token = GaltetecSingletone.Token});
-            await _syncService.SaveProfile(GaltetecSingletone.Profile);
-            await _syncService.SetDailyReportAlarm();
+            await syncService.AddEvent(new PostData() {@event = ev, token = GaltetecSingletone.Token});
+            await syncService.SaveProfile(GaltetecSingletone.Profile);
+            await syncService.SetDailyReportAlarm();
         }
 
         public async Task SaveProfile()
