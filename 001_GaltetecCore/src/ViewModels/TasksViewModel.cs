@@ -493,23 +493,23 @@ namespace Galtetec.Core.ViewModels
                 GroupedList.Add(new TasksGroup(Strings.Periodic, viewmodelPeriodicTasks));
             }
 
-            var viewmodel = compTasks.ToList().Select(s => new TaskWrapper(s, this, GetUserName(s.scheduler)
+            var viewmodelCompleted = compTasks.ToList().Select(s => new TaskWrapper(s, this, GetUserName(s.scheduler)
                             , s.users == null || s.users.All(u => u.status == TaskStatus.compl) ? TaskStatus.compl : TaskStatus.disapprove)).ToList();
 
             // The load-archive row is a placeholder with an empty task, shown only while more
             // tasks exist than are loaded. Taps on it are handled in DoEditCommand.
             if (!IsArchiveVisible && _allTasksCount > _tasks.Count)
             {
-                viewmodel.Add(new TaskWrapper(new TaskEventData(), this, "", TaskStatus.work) { IsLoadArchiveButton = true }); 
+                viewmodelCompleted.Add(new TaskWrapper(new TaskEventData(), this, "", TaskStatus.work) { IsLoadArchiveButton = true }); 
             }
 
             if (IsArchiveVisible)
             {
-                viewmodel.Add(new TaskWrapper(new TaskEventData(), this, "", TaskStatus.work) { IsHideArchiveButton = true });
+                viewmodelCompleted.Add(new TaskWrapper(new TaskEventData(), this, "", TaskStatus.work) { IsHideArchiveButton = true });
             }
 
-            if (viewmodel.Count > 0)
-                GroupedList.Add(new TasksGroup(Strings.Completed, viewmodel));
+            if (viewmodelCompleted.Count > 0)
+                GroupedList.Add(new TasksGroup(Strings.Completed, viewmodelCompleted));
 
             RaisePropertyChanged(() => GroupedList);
 
@@ -518,7 +518,7 @@ namespace Galtetec.Core.ViewModels
             var tasks = viewmodelNew;
             tasks.AddRange(viewmodelActive);
             tasks.AddRange(viewmodelPeriodicTasks);
-            tasks.AddRange(viewmodel);
+            tasks.AddRange(viewmodelCompleted);
 
             MyTasks = new ObservableCollection<TaskWrapper>(tasks);
             FindSections();
@@ -535,12 +535,10 @@ namespace Galtetec.Core.ViewModels
         {
             try
             {
-                var counter =
+                NotificationsCounter =
                     MyTasks.Count(t =>
                                   t.TaskEventData.scheduler == GaltetecSingletone.Profile.id && t.TaskEventData.notifications_sTask ||
                                   t.TaskEventData.scheduler == GaltetecSingletone.Profile.id && t.TaskEventData.notifications_sComment);
-
-                NotificationsCounter = counter;
             }
             catch (Exception e)
             {
@@ -567,8 +565,8 @@ namespace Galtetec.Core.ViewModels
 
             // SingleOrDefault throws if two contacts share an id. An unknown scheduler yields an
             // empty name.
-            Contact p = _users.SingleOrDefault(u => u.id.Equals(scheduler));
-            return p == null ? "" : p.Name;
+            Contact contact = _users.SingleOrDefault(u => u.id.Equals(scheduler));
+            return contact == null ? "" : contact.Name;
         }
 
         private void ClearSections()
@@ -587,28 +585,28 @@ namespace Galtetec.Core.ViewModels
         /// </summary>
         public virtual void FindSections()
         {
-            var first = MyTasks.FirstOrDefault(p => p.SectionType == SectionType.New);
-            if (first != null)
+            var newTask = MyTasks.FirstOrDefault(p => p.SectionType == SectionType.New);
+            if (newTask != null)
             {
-                first.SectionText = Strings.Incoming;
+                newTask.SectionText = Strings.Incoming;
             }
 
-            var second = MyTasks.FirstOrDefault(p => p.SectionType == SectionType.InWork);
-            if (second != null)
+            var inWorkTask = MyTasks.FirstOrDefault(p => p.SectionType == SectionType.InWork);
+            if (inWorkTask != null)
             {
-                second.SectionText = Strings.Active;
+                inWorkTask.SectionText = Strings.Active;
             }
 
-            var third = MyTasks.FirstOrDefault(p => p.SectionType == SectionType.Periodic);
-            if (third != null)
+            var periodicTask = MyTasks.FirstOrDefault(p => p.SectionType == SectionType.Periodic);
+            if (periodicTask != null)
             {
-                third.SectionText = Strings.Periodic;
+                periodicTask.SectionText = Strings.Periodic;
             }
 
-            var four = MyTasks.FirstOrDefault(p => p.SectionType == SectionType.Completed);
-            if (four != null)
+            var completedTask = MyTasks.FirstOrDefault(p => p.SectionType == SectionType.Completed);
+            if (completedTask != null)
             {
-                four.SectionText = Strings.Completed;
+                completedTask.SectionText = Strings.Completed;
             }
 
         }
@@ -693,10 +691,10 @@ namespace Galtetec.Core.ViewModels
         /// </summary>
         public async void DoDeleteOrRejectCommand(TaskEventData task)
         {
-            var ftask = _tasks.FirstOrDefault(t => t.id == task.id);
-            if (ftask != null)
+            var loadedTask = _tasks.FirstOrDefault(t => t.id == task.id);
+            if (loadedTask != null)
             {
-                _tasks.Remove(ftask);
+                _tasks.Remove(loadedTask);
             }
             RefreshItems();
             task.time_activityTime = DateTime.UtcNow.ConvertToUnixTimestamp();
