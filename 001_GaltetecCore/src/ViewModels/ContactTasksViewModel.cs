@@ -32,21 +32,21 @@ namespace Galtetec.Core.ViewModels
         /// </summary>
         public override void FindSections()
         {
-            var item1 = MyTasks.FirstOrDefault(p => p.SectionType == SectionType.New);
-            if (item1 != null)
-                item1.SectionText = Properties.Strings.Outgoing;
+            var newTask = MyTasks.FirstOrDefault(p => p.SectionType == SectionType.New);
+            if (newTask != null)
+                newTask.SectionText = Properties.Strings.Outgoing;
 
-            var item2 = MyTasks.FirstOrDefault(p => p.SectionType == SectionType.InWork);
-            if (item2 != null)
-                item2.SectionText = Properties.Strings.Active;
+            var inWorkTask = MyTasks.FirstOrDefault(p => p.SectionType == SectionType.InWork);
+            if (inWorkTask != null)
+                inWorkTask.SectionText = Properties.Strings.Active;
 
-            var item3 = MyTasks.FirstOrDefault(p => p.SectionType == SectionType.Periodic);
-            if (item3 != null)
-                item3.SectionText = Properties.Strings.Periodic;
+            var periodicTask = MyTasks.FirstOrDefault(p => p.SectionType == SectionType.Periodic);
+            if (periodicTask != null)
+                periodicTask.SectionText = Properties.Strings.Periodic;
 
-            var item5 = MyTasks.FirstOrDefault(p => p.SectionType == SectionType.Completed);
-            if (item5 != null)
-                item5.SectionText = Properties.Strings.Completed;
+            var completedTask = MyTasks.FirstOrDefault(p => p.SectionType == SectionType.Completed);
+            if (completedTask != null)
+                completedTask.SectionText = Properties.Strings.Completed;
         }
 
         public override async void DoEditCommand()
