@@ -15,7 +15,7 @@ namespace Galtetec.Core.ViewModels
 	/// </summary>
 	public class CommentViewModel : MvxViewModel
     {
-        private readonly CommentObj _subClausesObj;
+        private readonly CommentObj _commentObj;
         private string _text;
         private string _id;
         private readonly BaseTaskViewModel _parent;
@@ -24,7 +24,7 @@ namespace Galtetec.Core.ViewModels
 
         public CommentViewModel(CommentObj subClausesObj, string authorName, BaseTaskViewModel parent, string recipientName)
         {
-            _subClausesObj = subClausesObj;
+            _commentObj = subClausesObj;
             _parent = parent;
             _author = authorName;
             _recipientName = recipientName;
@@ -32,17 +32,17 @@ namespace Galtetec.Core.ViewModels
 
         public override string ToString()
         {
-            return _subClausesObj.text;
+            return _commentObj.text;
         }
 
         public string Text { 
             get
             {
-                return _subClausesObj.text;
+                return _commentObj.text;
             }
             set
             {
-                _subClausesObj.text = value;
+                _commentObj.text = value;
                 RaisePropertyChanged(() => Text);
             }
         }
@@ -51,11 +51,11 @@ namespace Galtetec.Core.ViewModels
         {
             get
             {
-                return _subClausesObj.id;
+                return _commentObj.id;
             }
             set
             {
-                _subClausesObj.id = value;
+                _commentObj.id = value;
                 RaisePropertyChanged(() => Id);
             }
         }
@@ -65,13 +65,13 @@ namespace Galtetec.Core.ViewModels
             get {
                 // Stored time is a Unix timestamp, converted to a DateTime and then to local time
                 // for display.
-                return GaltetecUtils.UnixTimeStampToDateTime(_subClausesObj.time).ToLocalTime();
+                return GaltetecUtils.UnixTimeStampToDateTime(_commentObj.time).ToLocalTime();
             }
         }
 
         public CommentObj CommentObj
         {
-            get { return _subClausesObj; }
+            get { return _commentObj; }
         }
 
         public string Author
@@ -83,12 +83,12 @@ namespace Galtetec.Core.ViewModels
                 // comments from others.
                 if (_parent.IsGroupTask)
                 {
-                    if (this._subClausesObj.group_comment)
+                    if (this._commentObj.group_comment)
                     {
                         return _author + " → "+Strings.ToAll;
                     }
                     else {
-                        if (_subClausesObj.userId == GaltetecSingletone.Profile.id)
+                        if (_commentObj.userId == GaltetecSingletone.Profile.id)
                         {
                             // Without a recipient name, the user's own direct comment shows just
                             // the author.
@@ -115,7 +115,7 @@ namespace Galtetec.Core.ViewModels
         {
             get
             {
-                if (_subClausesObj.userId == GaltetecSingletone.Profile.id)
+                if (_commentObj.userId == GaltetecSingletone.Profile.id)
                 {
                     return "res:outbox";
                 }
@@ -141,7 +141,7 @@ namespace Galtetec.Core.ViewModels
             {
                 // Replies go to the other side of the conversation: the recipient if the current
                 // user wrote the comment, otherwise its author.
-                string recipientId = _subClausesObj.userId == GaltetecSingletone.Profile.id ? _subClausesObj.recipient : _subClausesObj.userId;
+                string recipientId = _commentObj.userId == GaltetecSingletone.Profile.id ? _commentObj.recipient : _commentObj.userId;
                 (_parent as TaskViewModel).SendComment(text, recipientId);
             });
 
@@ -153,7 +153,7 @@ namespace Galtetec.Core.ViewModels
         /// </summary>
         public bool IsReplyButtonVisible
         {
-            get { return _parent.IsGroupTask && !_subClausesObj.group_comment; }
+            get { return _parent.IsGroupTask && !_commentObj.group_comment; }
         }
     }
 }
