@@ -61,10 +61,10 @@ namespace Galtetec.Core.ViewModels
 			RaisePropertyChanged(() => DailyLocalNotifications);
 			RaisePropertyChanged(() => TaskReminderWhenTaskStarted);
 
-			var dt = DateTime.Now;
+			var now = DateTime.Now;
 			// Only hour and minute are kept, on today's date. For example, a stored 8 and 30 gives
 			// today at 08:30:00.
-			_dailyLocalNotificationsTime = new DateTime(dt.Year, dt.Month, dt.Day, GaltetecSingletone.DailyLocalNotificationHour, GaltetecSingletone.DailyLocalNotificationMinute, 0);
+			_dailyLocalNotificationsTime = new DateTime(now.Year, now.Month, now.Day, GaltetecSingletone.DailyLocalNotificationHour, GaltetecSingletone.DailyLocalNotificationMinute, 0);
 
 			_dailyLocalNotifications = GaltetecSingletone.DailyLocalNotifications;
 			_taskReminderWhenTaskStarted = GaltetecSingletone.TaskReminderWhenTaskStarted;
@@ -105,10 +105,10 @@ namespace Galtetec.Core.ViewModels
 				_reminderTime = _reminderValues[1];
 			}
 
-			var _messenger = Mvx.Resolve<IMvxMessenger>();
+			var messenger = Mvx.Resolve<IMvxMessenger>();
 			// The token is kept in a field so the subscription stays alive, since the messenger
 			// holds subscriptions weakly.
-			_subscriptionToken = _messenger.Subscribe<ProfileChangedMessage>((message) => OnProfileChanged(message));
+			_subscriptionToken = messenger.Subscribe<ProfileChangedMessage>((message) => OnProfileChanged(message));
 		}
 
 		private void OnProfileChanged(ProfileChangedMessage message)
@@ -325,8 +325,8 @@ namespace Galtetec.Core.ViewModels
 					// The token is blanked on the event payload, which goes to contacts. The
 					// request itself carries the token separately in PostData.
 					ev.eventData.token = "";
-					var ppl = await _syncService.GetContacts();
-					ev.eventParticipants = ppl.Select(c => c.id).ToList();
+					var contacts = await _syncService.GetContacts();
+					ev.eventParticipants = contacts.Select(c => c.id).ToList();
 					// The user's own id is added so the event also reaches the user's other
 					// sessions alongside every contact.
 					ev.eventParticipants.Add(GaltetecSingletone.Profile.id);
@@ -334,8 +334,8 @@ namespace Galtetec.Core.ViewModels
 					await _syncService.AddEvent(new PostData { @event = ev, token = GaltetecSingletone.Token });
 					await _syncService.SaveProfile(ev.eventData);
 
-					var _messenger = Mvx.Resolve<IMvxMessenger>();
-					_messenger?.Publish(new AvatarUpdatedMessage(this));
+					var messenger = Mvx.Resolve<IMvxMessenger>();
+					messenger?.Publish(new AvatarUpdatedMessage(this));
 				}
 			}
 			catch (System.Exception ex)
@@ -444,8 +444,8 @@ namespace Galtetec.Core.ViewModels
 					// The results of these calls are not awaited. The local save, the message and
 					// the server edit are all started without waiting for them to finish.
 					_syncService.SaveProfile(GaltetecSingletone.Profile);
-					var _messenger = Mvx.Resolve<IMvxMessenger>();
-					_messenger.Publish(new TasksSortOrderChangedMessage(this));
+					var messenger = Mvx.Resolve<IMvxMessenger>();
+					messenger.Publish(new TasksSortOrderChangedMessage(this));
 					_galtetecService.EditTaskSort(GaltetecSingletone.Token, GaltetecSingletone.Profile.tasksSort);
 				}
 			}
