@@ -53,12 +53,11 @@ namespace Galtetec.Core.ViewModels
                     }
                     break;
                 case NotifyCollectionChangedAction.Remove:
-                    foreach (CommentViewModel del in new List<CommentViewModel>(e.OldItems.Cast<CommentViewModel>()))
+                    foreach (CommentViewModel comment in new List<CommentViewModel>(e.OldItems.Cast<CommentViewModel>()))
                     {
-                        var sub = del;
                         // Removal matches on id, so every model comment with that id is dropped,
                         // not just one entry.
-                        TaskEventData.comments.RemoveAll(s => s.id.Equals(sub.Id));
+                        TaskEventData.comments.RemoveAll(s => s.id.Equals(comment.Id));
                     }
                     break;
                     case NotifyCollectionChangedAction.Replace:
