@@ -158,8 +158,7 @@ namespace Galtetec.Core.ViewModels
                                 now = now.AddDays(1);
                             }
 
-                            DateTime result = new DateTime(now.Year, now.Month, now.Day, timeCalc.AlarmTime.Hour, timeCalc.AlarmTime.Minute, timeCalc.AlarmTime.Second);
-                            timeCalc.AlarmTime = result;
+                            timeCalc.AlarmTime = new DateTime(now.Year, now.Month, now.Day, timeCalc.AlarmTime.Hour, timeCalc.AlarmTime.Minute, timeCalc.AlarmTime.Second);
 
                             break;
 						case "RRULE:FREQ=WEEKLY":
