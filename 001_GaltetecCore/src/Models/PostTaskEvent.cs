@@ -38,9 +38,9 @@ namespace Galtetec.Core.Models
 			else
 			{
 				// For a group task, every member receives it; task.users must not be null here.
-				foreach (var i in task.users)
+				foreach (var user in task.users)
 				{
-					postEvent.eventParticipants.Add(i.id);
+					postEvent.eventParticipants.Add(user.id);
 				}
 			}
 			// The task object itself is the payload, not a copy, so later changes to it show in
