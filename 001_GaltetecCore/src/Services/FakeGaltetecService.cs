@@ -63,20 +63,20 @@ namespace Galtetec.Core.Services
 
 			for (int i = 0; i < count; i++)
 			{
-				var newContact = new ProfileModel();
-				newContact.result = new ProfileResult ();
-				newContact.result.profile = new Profile();
+				var newProfile = new ProfileModel();
+				newProfile.result = new ProfileResult ();
+				newProfile.result.profile = new Profile();
 				// Gives "79" plus 9 digits from 100000000–899999999, e.g. "79123456789", always 11
 				// characters.
-				newContact.result.phone = "79"+rnd.Next(100000000,900000000).ToString();
-				newContact.result.profile.email = _emails[rnd.Next(0,_emails.Count)]+newContact.result.phone+"@gmail.com";
+				newProfile.result.phone = "79"+rnd.Next(100000000,900000000).ToString();
+				newProfile.result.profile.email = _emails[rnd.Next(0,_emails.Count)]+newProfile.result.phone+"@gmail.com";
 				// Appending i keeps names distinct within one list.
-				newContact.result.profile.name = _names[rnd.Next(0,_names.Count)]+i;
-				newContact.result.profile.avatar = "http://api.app.example/"+_avatars[rnd.Next(0,_avatars.Count)];
+				newProfile.result.profile.name = _names[rnd.Next(0,_names.Count)]+i;
+				newProfile.result.profile.avatar = "http://api.app.example/"+_avatars[rnd.Next(0,_avatars.Count)];
 				// Next(0,2) yields 0 or 1, mapping to false or true.
-				newContact.result.profile.emailNotifications = Convert.ToBoolean(rnd.Next(0,2));
+				newProfile.result.profile.emailNotifications = Convert.ToBoolean(rnd.Next(0,2));
 
-				res.Add(newContact);
+				res.Add(newProfile);
 			}
 
 			//new list sorted by email notifications flag
