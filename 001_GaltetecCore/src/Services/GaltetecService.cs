@@ -106,9 +106,9 @@ namespace Galtetec.Core.Services
             var response = await httpClient.GetAsync(url);
             response.EnsureSuccessStatusCode();
             string content = await response.Content.ReadAsStringAsync();
-            var responce = JsonConvert.DeserializeObject<GetData>(content);
+            var data = JsonConvert.DeserializeObject<GetData>(content);
             // RawData is always the empty string here, unlike in Sync.
-            return new GetDataResultWithLog { RawData = "", GetData = responce.result };
+            return new GetDataResultWithLog { RawData = "", GetData = data.result };
         }
 
         /// <summary>
@@ -117,8 +117,8 @@ namespace Galtetec.Core.Services
         public async Task<SyncDataResult> Sync(SyncData syncData)
         {
             var httpClient = new HttpClient();
-            var sss = JsonConvert.SerializeObject(syncData);
-            var response = await httpClient.PostAsync(ApiUrl + "/sync/", new StringContent(sss, Encoding.UTF8, "application/json"));
+            var json = JsonConvert.SerializeObject(syncData);
+            var response = await httpClient.PostAsync(ApiUrl + "/sync/", new StringContent(json, Encoding.UTF8, "application/json"));
             // A 500 is turned into a plain Exception with the message "500" before the general
             // status check runs. Callers can tell a server error apart from other failures, which
             // surface as HttpRequestException from EnsureSuccessStatusCode.
