@@ -71,8 +71,7 @@ namespace Galtetec.Core.Services
         public async Task RegisterPush(string token, string device, string device_type, string deviceId, string lang, string version)
         {
             var httpClient = new HttpClient();
-            var url2 = "";
-            var url = ApiUrl + string.Format(@"/add_device_token/?token={0}&device={1}&device_type={2}&device_id={3}&lang={4}&version={5}" + url2, token, device, device_type, deviceId, lang, version);
+            var url = ApiUrl + string.Format(@"/add_device_token/?token={0}&device={1}&device_type={2}&device_id={3}&lang={4}&version={5}", token, device, device_type, deviceId, lang, version);
 
             var response = await httpClient.GetAsync(url);
             response.EnsureSuccessStatusCode();
