@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Net;
 using System.Net.Http;
 using System.Text;
 using Newtonsoft.Json;
@@ -121,7 +122,7 @@ namespace Galtetec.Core.Services
             // A 500 is turned into a plain Exception with the message "500" before the general
             // status check runs. Callers can tell a server error apart from other failures, which
             // surface as HttpRequestException from EnsureSuccessStatusCode.
-            if ((int)response.StatusCode == 500)
+            if (response.StatusCode == HttpStatusCode.InternalServerError)
             {
                 throw new Exception("500");
             }
