@@ -160,8 +160,8 @@ namespace Galtetec.Core.Services
         /// </summary>
         public List<ProfileModel> GetProfilesList()
         {
-            var galtetecService = new FakeGaltetecService();
-            return galtetecService.GetProfilesList();
+            var fakeService = new FakeGaltetecService();
+            return fakeService.GetProfilesList();
         }
 
         public async Task<List<Contact>> GetLastEvents(string token, string eventId)
