@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Net;
 using System.Net.Http;
 using System.Text;
 using Newtonsoft.Json;
@@ -71,8 +72,7 @@ namespace Galtetec.Core.Services
         public async Task RegisterPush(string token, string device, string device_type, string deviceId, string lang, string version)
         {
             var httpClient = new HttpClient();
-            var url2 = "";
-            var url = ApiUrl + string.Format(@"/add_device_token/?token={0}&device={1}&device_type={2}&device_id={3}&lang={4}&version={5}" + url2, token, device, device_type, deviceId, lang, version);
+            var url = ApiUrl + string.Format(@"/add_device_token/?token={0}&device={1}&device_type={2}&device_id={3}&lang={4}&version={5}", token, device, device_type, deviceId, lang, version);
 
             var response = await httpClient.GetAsync(url);
             response.EnsureSuccessStatusCode();
@@ -106,9 +106,9 @@ namespace Galtetec.Core.Services
             var response = await httpClient.GetAsync(url);
             response.EnsureSuccessStatusCode();
             string content = await response.Content.ReadAsStringAsync();
-            var responce = JsonConvert.DeserializeObject<GetData>(content);
+            var data = JsonConvert.DeserializeObject<GetData>(content);
             // RawData is always the empty string here, unlike in Sync.
-            return new GetDataResultWithLog { RawData = "", GetData = responce.result };
+            return new GetDataResultWithLog { RawData = "", GetData = data.result };
         }
 
         /// <summary>
@@ -117,12 +117,12 @@ namespace Galtetec.Core.Services
         public async Task<SyncDataResult> Sync(SyncData syncData)
         {
             var httpClient = new HttpClient();
-            var sss = JsonConvert.SerializeObject(syncData);
-            var response = await httpClient.PostAsync(ApiUrl + "/sync/", new StringContent(sss, Encoding.UTF8, "application/json"));
+            var json = JsonConvert.SerializeObject(syncData);
+            var response = await httpClient.PostAsync(ApiUrl + "/sync/", new StringContent(json, Encoding.UTF8, "application/json"));
             // A 500 is turned into a plain Exception with the message "500" before the general
             // status check runs. Callers can tell a server error apart from other failures, which
             // surface as HttpRequestException from EnsureSuccessStatusCode.
-            if ((int)response.StatusCode == 500)
+            if (response.StatusCode == HttpStatusCode.InternalServerError)
             {
                 throw new Exception("500");
             }
@@ -160,8 +160,8 @@ namespace Galtetec.Core.Services
         /// </summary>
         public List<ProfileModel> GetProfilesList()
         {
-            var galtetecService = new FakeGaltetecService();
-            return galtetecService.GetProfilesList();
+            var fakeService = new FakeGaltetecService();
+            return fakeService.GetProfilesList();
         }
 
         public async Task<List<Contact>> GetLastEvents(string token, string eventId)
