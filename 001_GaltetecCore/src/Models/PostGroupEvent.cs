@@ -49,7 +49,7 @@ namespace Galtetec.Core.Models
         /// <summary>
         /// Tags the base group event as a group modification.
         /// </summary>
-        public static PostGroupEvent CreateModifyroupPostEvent(GroupEventData eventData)
+        public static PostGroupEvent CreateModifyGroupPostEvent(GroupEventData eventData)
         {
             var newEvent = CreateBaseGroupEvent(eventData);
             newEvent.eventType = EventType.modifyGroupEvent;

@@ -320,7 +320,7 @@ namespace Galtetec.Core.ViewModels.Contacts
             }
 
             // The event carries the full member id list rather than a diff.
-            PostGroupEvent groupEvent = PostGroupEvent.CreateModifyroupPostEvent(new GroupEventData()
+            PostGroupEvent groupEvent = PostGroupEvent.CreateModifyGroupPostEvent(new GroupEventData()
             {
                 title = Group.title,
                 id = Group.id,
