@@ -12,7 +12,7 @@ namespace Galtetec.Core.Models
         /// Builds an approve-incoming-user event that involves the current user and the approved
         /// user.
         /// </summary>
-        public static ApproveContactPostEvent CreateAddContactPostEvent(ApproveIncomingUserEventData eventData)
+        public static ApproveContactPostEvent CreateApproveContactPostEvent(ApproveIncomingUserEventData eventData)
         {
             var newEvent = new ApproveContactPostEvent();
             newEvent.eventCreated = DateTime.UtcNow.ConvertToUnixTimestamp();

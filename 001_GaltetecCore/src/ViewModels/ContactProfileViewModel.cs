@@ -166,7 +166,7 @@ namespace Galtetec.Core.ViewModels
                 Mvx.Resolve<IReportService>().SendReport("DoApproveCommand() _contact=null", "");
                 return;
             }
-            var ev = ApproveContactPostEvent.CreateAddContactPostEvent(new ApproveIncomingUserEventData() { title = UserName, userId = _contact.id, phone = _contact.phone });
+            var ev = ApproveContactPostEvent.CreateApproveContactPostEvent(new ApproveIncomingUserEventData() { title = UserName, userId = _contact.id, phone = _contact.phone });
             await _syncService.AddEvent(new PostData() { @event = ev, token = GaltetecSingletone.Token });
             // The request flag is cleared only after the approve event is queued, and the list is
             // notified before the local save.

@@ -339,7 +339,7 @@ namespace Galtetec.Core.ViewModels.Contacts
 		public async void DoApproveCommand(Contact contact)
 		{
 			var addEventData = new ApproveIncomingUserEventData() { title = contact.Name, userId = contact.id, phone= contact.phone };
-			var addEvent = ApproveContactPostEvent.CreateAddContactPostEvent(addEventData);
+			var addEvent = ApproveContactPostEvent.CreateApproveContactPostEvent(addEventData);
 			await _syncService.AddEvent(new PostData { @event = addEvent, token = GaltetecSingletone.Token});
 
 			var wrapper = Contacts.SingleOrDefault(t => t.Contact == contact);
