@@ -112,7 +112,7 @@ namespace Galtetec.Droid.Controls
 		}
 
 		public event EventHandler<EventArgs> SelectedChanged;
-		public View SelectedView1
+		public View SelectedRowView
 		{
 			get
 			{
@@ -124,7 +124,7 @@ namespace Galtetec.Droid.Controls
 
 				if (_selectedView != null)
 				{
-					// MarkAsRead runs here on the UI thread, while SelectedView1 still holds the row.
+					// MarkAsRead runs here on the UI thread, while SelectedRowView still holds the row.
 					MarkAsRead();
 				}
 
@@ -138,7 +138,7 @@ namespace Galtetec.Droid.Controls
 		/// </summary>
 		private async void MarkAsRead()
 		{
-			var viewItem = SelectedView1 as MvxListItemView;
+			var viewItem = SelectedRowView as MvxListItemView;
 			if (viewItem != null)
 			{
 				var vm = viewItem.DataContext as TaskWrapper;
@@ -299,7 +299,7 @@ namespace Galtetec.Droid.Controls
 						float deltaX = _upX - _downX;
 						float deltaY = _upY - _downY;
 
-						if (SelectedView1 == null)
+						if (SelectedRowView == null)
 						{
 							// A mostly horizontal move over 50 px is consumed so it does not count
 							// as a click.
@@ -310,7 +310,7 @@ namespace Galtetec.Droid.Controls
 							break;
 						}
 
-						var deleteView = SelectedView1.FindViewById(Resource.Id.linearLayoutMain);
+						var deleteView = SelectedRowView.FindViewById(Resource.Id.linearLayoutMain);
 						// Opens after more than 75 px leftwards; a leftward fling has negative
 						// velocity, so it always passes the check.
 						if (deltaX < -75 && xVelocity < 50)
@@ -328,8 +328,8 @@ namespace Galtetec.Droid.Controls
 								deleteView.ClearAnimation();
 								_isAnimation = false;
 							};
-							EditedView = SelectedView1;
-							SelectedView1 = null;
+							EditedView = SelectedRowView;
+							SelectedRowView = null;
 							deleteView.StartAnimation(anim);
 						}
 						else
@@ -345,13 +345,13 @@ namespace Galtetec.Droid.Controls
 								_isAnimation = false;
 							};
 							EditedView = null;
-							SelectedView1 = null;
+							SelectedRowView = null;
 							deleteView.StartAnimation(anim);
 							return true;
 						}
 						break;
 					case MotionEventActions.Move:
-						if (_downView != null || SelectedView1 != null)
+						if (_downView != null || SelectedRowView != null)
 						{
 							if (_velocity != null)
 							{
@@ -379,7 +379,7 @@ namespace Galtetec.Droid.Controls
 										}
 										else
 										{
-											SelectedView1 = _downView;
+											SelectedRowView = _downView;
 											_downView = null;
 										}
 
@@ -402,9 +402,9 @@ namespace Galtetec.Droid.Controls
 								}
 							}
 
-							if (SelectedView1 != null)
+							if (SelectedRowView != null)
 							{
-								var mainLayout = SelectedView1.FindViewById(Resource.Id.linearLayoutMain);
+								var mainLayout = SelectedRowView.FindViewById(Resource.Id.linearLayoutMain);
 								var position = (int)(e.GetX() - _viewX);
 								// A row whose right edge would pass the list's right edge is reset
 								// to 0, so only leftward offsets remain.
@@ -431,7 +431,7 @@ namespace Galtetec.Droid.Controls
 		protected override void ExecuteCommandOnItem(System.Windows.Input.ICommand command, int position)
 		{
 			// Item commands are ignored while a row is open, animating, dragged or just closed.
-			if (EditedView != null || _isAnimation || SelectedView1 != null || _isEndEditAction)
+			if (EditedView != null || _isAnimation || SelectedRowView != null || _isEndEditAction)
 				return;
 
 			base.ExecuteCommandOnItem(command, position);

@@ -152,7 +152,7 @@ namespace Galtetec.Droid.Views
 		{
 			// Pull-to-refresh is disabled while a row is selected or being edited, so swipes are
 			// not taken over.
-			_swipeRefreshLayout.Enabled = _list.SelectedView1 == null;
+			_swipeRefreshLayout.Enabled = _list.SelectedRowView == null;
 		}
 
 		private void ListOnEditChanged(object sender, System.EventArgs eventArgs)

@@ -29,7 +29,7 @@ namespace Galtetec.Droid.Views.Adapters
             if (ListView != null)
             {
                 ListView.EndEditView();
-                ListView.SelectedView1 = null;
+                ListView.SelectedRowView = null;
             }
         }
 
@@ -65,7 +65,7 @@ namespace Galtetec.Droid.Views.Adapters
         {
             if (ListView != null)
             {
-                ListView.SelectedView1 = null;
+                ListView.SelectedRowView = null;
             }
         }
     }

@@ -87,7 +87,7 @@ namespace Galtetec.Droid.Views.Fragments
 		/// </summary>
 		private void ListOnSelectedChanged(object sender, EventArgs eventArgs)
 		{
-            _swipeRefreshLayout.Enabled = _list.SelectedView1 == null;
+            _swipeRefreshLayout.Enabled = _list.SelectedRowView == null;
         }
 
 		private void ListOnEditChanged(object sender, EventArgs eventArgs)
