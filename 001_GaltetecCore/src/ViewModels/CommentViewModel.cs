@@ -22,9 +22,9 @@ namespace Galtetec.Core.ViewModels
         private string _author;
         private string _recipientName;
 
-        public CommentViewModel(CommentObj subClausesObj, string authorName, BaseTaskViewModel parent, string recipientName)
+        public CommentViewModel(CommentObj commentObj, string authorName, BaseTaskViewModel parent, string recipientName)
         {
-            _commentObj = subClausesObj;
+            _commentObj = commentObj;
             _parent = parent;
             _author = authorName;
             _recipientName = recipientName;
