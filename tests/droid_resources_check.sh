@@ -1,9 +1,9 @@
 #!/usr/bin/env bash
-# Checks 002_GaltetecDroid/Resources with aapt as Xamarin.Android would build them, that every
+# Checks Galtetec.Droid/Resources with aapt as Xamarin.Android would build them, that every
 # Resource.<Kind>.<Name> the Droid code uses has an entry in the generated R.java, and that every
 # asset the code opens is there.
 set -euo pipefail
-cd "$(dirname "$0")/../002_GaltetecDroid"
+cd "$(dirname "$0")/../Galtetec.Droid"
 FW=${FRAMEWORK_RES:-/usr/share/android-framework-res/framework-res.apk}
 tmp=$(mktemp -d); trap 'rm -rf "$tmp"' EXIT
 
@@ -19,7 +19,7 @@ R=$(find "$tmp/gen" -name R.java)
 # R.java entries as kind.name; file-based kinds compare lower-cased.
 files='^(layout|drawable|menu|anim|animator|xml|raw|mipmap|interpolator|transition|font)$'
 awk -v f="$files" '/public static final class/ { k = $5 } /public static final int/ { split($5, a, "="); n = a[1]; if (k ~ f) n = tolower(n); print k "." n }' "$R" | sort -u > "$tmp/have"
-grep -rhoE '(^|[^.[:alnum:]_])Resource\.[A-Z][a-z]+\.[A-Za-z_][A-Za-z0-9_]*' --include='*.cs' src |
+grep -rhoE '(^|[^.[:alnum:]_])Resource\.[A-Z][a-z]+\.[A-Za-z_][A-Za-z0-9_]*' --include='*.cs' . |
 	sed -E 's/^.*Resource\.//' | sort -u | while IFS=. read -r kind name; do
 	case $kind in
 		Animation) k=anim ;; Dimension) k=dimen ;; Attribute) k=attr ;; *) k=$(echo "$kind" | tr A-Z a-z) ;;
@@ -29,10 +29,10 @@ grep -rhoE '(^|[^.[:alnum:]_])Resource\.[A-Z][a-z]+\.[A-Za-z_][A-Za-z0-9_]*' --i
 done > "$tmp/missing"
 
 # Every asset path the code opens (Typeface.CreateFromAsset, Assets.Open…) is a file under Assets/.
-grep -rhoE '(CreateFromAsset|Assets\.Open[A-Za-z]*)\([^")]*"[^"]+"' --include='*.cs' src | sed -E 's/.*"([^"]+)"$/\1/' | sort -u |
+grep -rhoE '(CreateFromAsset|Assets\.Open[A-Za-z]*)\([^")]*"[^"]+"' --include='*.cs' . | sed -E 's/.*"([^"]+)"$/\1/' | sort -u |
 	while read -r a; do [ -f "Assets/$a" ] || echo "Assets/$a"; done >> "$tmp/missing"
 
 if [ -s "$tmp/missing" ]; then
 	echo "Missing Android resources or assets:"; cat "$tmp/missing"; exit 1
 fi
-echo "Android resources: all $(grep -rhoE '(^|[^.[:alnum:]_])Resource\.[A-Z][a-z]+\.[A-Za-z0-9_]+' --include='*.cs' src | sed -E 's/^.*Resource\.//' | sort -u | wc -l) names found"
+echo "Android resources: all $(grep -rhoE '(^|[^.[:alnum:]_])Resource\.[A-Z][a-z]+\.[A-Za-z0-9_]+' --include='*.cs' . | sed -E 's/^.*Resource\.//' | sort -u | wc -l) names found"
